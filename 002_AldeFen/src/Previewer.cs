@@ -1,0 +1,132 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Threading;
+
+namespace AldeFen
+{
+	/// <summary>
+	/// Summary description for Previewer.
+	/// </summary>
+	public class Previewer: IDisposable
+	{
+		public delegate void PreviewLoadedHandler(Bitmap preview);
+
+		private class PreviewQueueItem
+		{
+			private PreviewLoadedHandler callBack;
+			private PhotoImage photo;
+			private int w, h;
+
+			public PhotoImage Photo
+			{
+				get { return photo; }
+			}
+
+			public PreviewLoadedHandler CallBack
+			{
+				get { return callBack; }
+			}
+
+			internal PreviewQueueItem(PhotoImage photo, PreviewLoadedHandler callBack, int w, int h)
+			{
+				this.photo = photo;
+				this.callBack = callBack;
+				this.w = w;
+				this.h = h;
+			}
+
+			internal PreviewQueueItem(PhotoImage photo, PreviewLoadedHandler callBack): this(photo, callBack, 120, 90)
+			{
+			}
+		}
+
+		private Queue photoQueue;
+		private Thread mainThread;
+		private Thread workerThread;
+
+		public Previewer()
+		{
+			photoQueue = new Queue();
+			mainThread = new Thread(new ThreadStart(ImageListener));
+			mainThread.Start();
+		}
+
+		public void AddPhoto (PhotoImage photo, PreviewLoadedHandler callBack)
+		{
+			AddPhoto(photo, callBack, 120, 90);
+		}
+
+
+		public void AddPhoto (PhotoImage photo, PreviewLoadedHandler callBack, int w, int h)
+		{
+			lock (photoQueue) photoQueue.Enqueue(new PreviewQueueItem(photo, callBack, w, h));
+		}
+
+		public void AddPhoto(string photoFileName, PreviewLoadedHandler callBack)
+		{
+			AddPhoto(photoFileName, callBack, 120, 90);
+		}
+
+		public void AddPhoto(string photoFileName, PreviewLoadedHandler callBack, int w, int h)
+		{
+			PhotoImage photo = new PhotoImage(photoFileName, false);
+			AddPhoto(photo, callBack);
+		}
+
+		private void ImageLoader()
+		{
+			PreviewQueueItem pqi = null;
+			Bitmap preview = null;
+			try
+			{
+				lock (photoQueue)
+				{
+					pqi = (PreviewQueueItem) photoQueue.Dequeue();
+				}
+				PhotoImage photo = pqi.Photo;
+				if (photo != null) preview = photo.GetPreview(120, 120);
+			}
+			catch (Exception e)
+			{
+				string s = e.ToString();
+			}
+			finally
+			{
+				pqi.CallBack.BeginInvoke(preview, null, null);
+			}
+		}
+
+		private void ImageListener()
+		{
+			while(mainThread.IsAlive)
+				if (photoQueue.Count > 0)
+				{
+					workerThread = new Thread(new ThreadStart(ImageLoader));
+					workerThread.Start();
+					workerThread.Join();
+					workerThread = null;
+				}
+		}
+
+		#region IDisposable Members
+
+		public void Dispose()
+		{
+			if (workerThread != null)
+			{
+				workerThread.Abort();
+				workerThread = null;
+			}
+			if (mainThread != null)
+			{
+				mainThread.Abort();
+				mainThread = null;
+			}
+		}
+
+		#endregion
+	}
+
+
+}

@@ -1,0 +1,19 @@
+namespace Quarevel.Misc.Exceptions
+{
+	/// <summary>
+	/// Summary description for OutofMemoryHdrGenerationReduceNoise.
+	/// </summary>
+	public class OutOfMemoryHdrGenerationReduceNoise : ProcessException
+	{
+		/// <summary>
+		/// Code -4 is given to the base, but Message is replaced by fixed advice text.
+		/// </summary>
+		public OutOfMemoryHdrGenerationReduceNoise() : base(-4)
+		{
+		}
+		public override string Message 
+		{
+			get {return "Not enough memory to reduce noise, please try generating the HDR image again with the \"Reduce Noise\" option turned off.\r\n Once the HDR image has been generated, please go to the \"Utilities\" menu and choose the  \"Reduce Noise\" option.";}
+		}
+	}
+}
