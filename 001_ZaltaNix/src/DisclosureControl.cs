@@ -128,7 +128,7 @@ namespace ZaltaNix
 			// btnExpand
 			// 
             this.btnExpand.AutoSize = false;
-			this.btnExpand.ControlType = Quarevel.Misc.ECustomControlType.Button;
+			this.btnExpand.ControlType = Quarevel.Misc.ECustomControlType.Workflow;
 			this.btnExpand.Icon = null;
 			this.btnExpand.ImeMode = System.Windows.Forms.ImeMode.NoControl;
 			this.btnExpand.IsPushButton = false;

@@ -188,7 +188,7 @@ namespace ZaltaNix
             // 
             this.pnlTitle.BackColor = System.Drawing.Color.FromArgb(190, 190, 190);
             this.pnlTitle.Controls.Add(this.lblTitle);
-            this.pnlTitle.ControlType = Misc.ECustomControlType.PlainButton;
+            this.pnlTitle.ControlType = Quarevel.Misc.ECustomControlType.Normal;
             this.pnlTitle.Location = new System.Drawing.Point(8, 4);
             this.pnlTitle.Name = "pnlTitle";
             this.pnlTitle.Size = new System.Drawing.Size(184, 16);

@@ -22,7 +22,7 @@ namespace ZaltaNix
     {
         #region Data
 
-        private ECustomControlType ctrlType = ECustomControlType.ECCT_Undefined;
+        private ECustomControlType ctrlType = ECustomControlType.Normal;
         private Bitmap[] images;            // buttons normal in the combo
         private Bitmap[] imagesSunken;      // buttons when combo is sunken
         private Bitmap[] imagesActive;      // butons when combo is active
@@ -163,10 +163,10 @@ namespace ZaltaNix
             int b = 8;     // width of corners
             string rscName = "ButtonsWorkflow";
 
-            if (ctrlType == ECustomControlType.ECCT_Button)
+            if (ctrlType == ECustomControlType.Workflow)
                 rscName = "ButtonsWorkflow";
 
-            if (ctrlType == ECustomControlType.ECCT_Tutorial_Button)
+            if (ctrlType == ECustomControlType.Tutorial)
                 rscName = "ButtonsTutorial";
 
             if (IsImageButton)
@@ -180,10 +180,10 @@ namespace ZaltaNix
                 }
 
                 string glyphRscName =
-                    (ctrlType == ECustomControlType.ECCT_Undo_Button ? "ButtonsUndoGlyph" :
-                    (ctrlType == ECustomControlType.ECCT_Redo_Button ? "ButtonsRedoGlyph" :
-                    (ctrlType == ECustomControlType.ECCT_WindowFrame_Close_Button ? "Windowframe_Close_buttons" :
-                    (ctrlType == ECustomControlType.ECCT_WindowFrame_Maxmin_Button ? "Windowframe_Min_buttons" : "Windowframe_Min_buttons"))));
+                    (ctrlType == ECustomControlType.UndoButton ? "ButtonsUndoGlyph" :
+                    (ctrlType == ECustomControlType.RedoButton ? "ButtonsRedoGlyph" :
+                    (ctrlType == ECustomControlType.CloseButton ? "Windowframe_Close_buttons" :
+                    (ctrlType == ECustomControlType.MaximizeButton ? "Windowframe_Min_buttons" : "Windowframe_Min_buttons"))));
 
                 imgGlyph = ControlImages.GetImage(glyphRscName, true, 0);
                 imgGlyphSunken = ControlImages.GetImage(glyphRscName, true, 1);
@@ -275,17 +275,17 @@ namespace ZaltaNix
         {
             get
             {
-                return (ControlType == ECustomControlType.ECCT_Undo_Button ||
-                    ControlType == ECustomControlType.ECCT_Redo_Button ||
-                    ControlType == ECustomControlType.ECCT_WindowFrame_Close_Button ||
-                    ControlType == ECustomControlType.ECCT_WindowFrame_Min_Button ||
-                    ControlType == ECustomControlType.ECCT_WindowFrame_Maxmin_Button);
+                return (ControlType == ECustomControlType.UndoButton ||
+                    ControlType == ECustomControlType.RedoButton ||
+                    ControlType == ECustomControlType.CloseButton ||
+                    ControlType == ECustomControlType.MinimizeButton ||
+                    ControlType == ECustomControlType.MaximizeButton);
             }
         }
 
         private bool IsRoundedButton
         {
-            get { return (ControlType == ECustomControlType.ECCT_Undo_Button || ControlType == ECustomControlType.ECCT_Redo_Button); }
+            get { return (ControlType == ECustomControlType.UndoButton || ControlType == ECustomControlType.RedoButton); }
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace ZaltaNix
 		/// </summary>
 		private void BuildCloseButton() {
 			btnClose = new KButton();
-            btnClose.ControlType = ECustomControlType.SysButtonClose;
+            btnClose.ControlType = ECustomControlType.CloseButton;
 			bmCloseActive = ControlImages.GetImage("Windowframe_Close_buttons", true, 0);
 			bmCloseHover = ControlImages.GetImage("Windowframe_Close_buttons", true, 1);
 
@@ -245,9 +245,9 @@ namespace ZaltaNix
 			Console.WriteLine("Panel={0}", panel.ToString());
 
 			if (panel == pnLeft) {
-				return EBorderLocation.BorderLeft;
+				return EBorderLocation.Left;
 			} else if (panel == pnRight) {
-				return EBorderLocation.BorderRight;
+				return EBorderLocation.Right;
 			} else if (panel == pnBottom) {
 				// Corners use the form width. For example, with Width 400 and a 3-pixel border, X
 				// above 397 counts as BottomRight.
@@ -256,7 +256,7 @@ namespace ZaltaNix
 				} else if (mouse.X > Width-borderRight) {
 					return EBorderLocation.BottomRight;
 				} else {
-					return EBorderLocation.BorderBottom;
+					return EBorderLocation.Bottom;
 				}
 			} else if (panel == titlePanel) {
 				if (mouse.Y < borderTopSizable) {
@@ -265,18 +265,18 @@ namespace ZaltaNix
 					} else if (mouse.X > Width-borderRight) {
 						return EBorderLocation.TopRight;
 					} else {
-						return EBorderLocation.BorderTop;
+						return EBorderLocation.Top;
 					}
 				} else {
 					if (mouse.X < borderLeft) {
-						return EBorderLocation.BorderLeft;
+						return EBorderLocation.Left;
 					} else if (mouse.X > Width-borderRight) {
-						return EBorderLocation.BorderRight;
+						return EBorderLocation.Right;
 					}
 				}
 			}
 
-			return EBorderLocation.Client;
+			return EBorderLocation.Center;
 		}
 
 		private bool inDragMode;

@@ -14,7 +14,7 @@ namespace ZaltaNix
 	public class RoundedPanel : System.Windows.Forms.Panel
 	{
 		#region private members
-		private ECustomControlType ctrlType = ECustomControlType.None;
+		private ECustomControlType ctrlType = ECustomControlType.Normal;
 
 		private Bitmap[] images;
 		private Bitmap[] imagesDisabled;
@@ -41,13 +41,13 @@ namespace ZaltaNix
 		private void SliceImages() {
 			string imageFile = "GroupBox";
 
-			if (ctrlType == ECustomControlType.GroupWorkflow) {
+			if (ctrlType == ECustomControlType.Workflow) {
 				imageFile = "GroupBoxWorkflow";
-			} else if (ctrlType == ECustomControlType.GroupTutorial) {
+			} else if (ctrlType == ECustomControlType.Tutorial) {
 				imageFile = "GroupBoxTutorial";
-			} else if (ctrlType == ECustomControlType.TabWorkflow) {
+			} else if (ctrlType == ECustomControlType.TabLike) {
 				imageFile = "TabBox";
-			} else if (ctrlType == ECustomControlType.KFormTitleBar) {
+			} else if (ctrlType == ECustomControlType.Title) {
 				imageFile = "Windowframe_Titlebar";
 
 				Bitmap b = ControlImages.GetImage(imageFile);

@@ -51,14 +51,14 @@ namespace ZaltaNix
 			int loc = Width - start;
 
 			// close
-			btnClose = new KButton(ECustomControlType.SysButtonClose);
+			btnClose = new KButton(ECustomControlType.CloseButton);
 			btnClose.Location = new Point(loc, (Height - SysButtonSize.Height) / 2);
 			btnClose.BackColor = Color.Transparent;
 			btnClose.Anchor = AnchorStyles.Right;
 			Controls.Add(btnClose);
 
 			// minimize
-			btnMin = new KButton(ECustomControlType.SysButtonMin);
+			btnMin = new KButton(ECustomControlType.MinimizeButton);
 			loc -= start;
 			btnMin.Location = new Point(loc, (Height - SysButtonSize.Height) / 2);
 			btnMin.BackColor = Color.Transparent;
@@ -67,7 +67,7 @@ namespace ZaltaNix
 			btnMin.Anchor = AnchorStyles.Right;
 
 			// maximize
-			btnMax = new KButton(ECustomControlType.SysButtonMax);
+			btnMax = new KButton(ECustomControlType.MaximizeButton);
 			loc -= start;
 			btnMax.Location = new Point(loc, (Height - SysButtonSize.Height) / 2);
 			btnMax.BackColor = Color.Transparent;
@@ -137,14 +137,14 @@ namespace ZaltaNix
 			Panel p = new Panel();
 
 			// close
-			btnClose = new KButton(ECustomControlType.SysButtonClose);
+			btnClose = new KButton(ECustomControlType.CloseButton);
 			p.Controls.Add(btnClose);
 			p.Dock = DockStyle.Right;
 			Controls.Add(p);
 
 			// minimize
 			p = new Panel();
-			btnMin = new KButton(ECustomControlType.SysButtonMin);
+			btnMin = new KButton(ECustomControlType.MinimizeButton);
 			btnMin.Visible = parent.MinimizeBox;
 			p.Controls.Add(btnMin);
 			p.Dock = DockStyle.Right;
@@ -152,7 +152,7 @@ namespace ZaltaNix
 
 			// maximize
 			p = new Panel();
-			btnMax = new KButton(ECustomControlType.SysButtonMax);
+			btnMax = new KButton(ECustomControlType.MaximizeButton);
 			btnMax.Visible = parent.MaximizeBox;
 			p.Controls.Add(btnMax);
 			Controls.Add(p);

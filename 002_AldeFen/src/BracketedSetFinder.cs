@@ -111,7 +111,7 @@ namespace AldeFen
 				PhotoImage image = new PhotoImage( file.FullName, false );
 
 				//skip over non-supported images and images missing exif
-				if ( image.ImageFormat == Misc.EImageFormatType.eUnknown || image.ExifBuffer == null )
+				if ( image.ImageFormat == Quarevel.Misc.EImageFormatType.Unknown || image.ExifBuffer == null )
 					continue;
 				
 				//get the exposure info

@@ -24,7 +24,7 @@ namespace AldeFen
 				int result = InteropPM.GetHdrHistogram (w, h, pBuffer, pixDimPtr, histoHDRPtr);
 
 				if (result < 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocHisto);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Histogram);
 			}
 
 			return histoHDR;
@@ -55,7 +55,7 @@ namespace AldeFen
 														pOut);
 
 				if (result < 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocHisto);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Histogram);
 			}
 
 			return infoHdrHisto;
@@ -80,7 +80,7 @@ namespace AldeFen
 				if (result == -4)
 					result = InteropPM.ReadRadianceFileFromDisk (fileName, pInfoHDR, pImage);
 				if (result < 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocRead);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Decoding);
 			}
 
 			return bufImage;
@@ -95,7 +95,7 @@ namespace AldeFen
 				int result = InteropPM.GetHdrMinMax (w, h, pBuffer, pixDimPtr);
 
 				if (result < 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocMinMax);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.MinMax);
 			}
 
 			return pixDim;
@@ -118,7 +118,7 @@ namespace AldeFen
 			{
 				int result = InteropPM.ReadExrFile (fileName, pInfos, pImage);
 				if (result < 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocMinMax);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.MinMax);
 			}
 
 			return pixDim;
@@ -142,7 +142,7 @@ namespace AldeFen
 			{
 				retCode = InteropPM.Psd2Rgbe (fileName, psdInfosPtr, imgBufPtr);
 				if (retCode < 0)
-					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.LocRead);
+					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 			}
 
 			return imgBuf;
@@ -163,7 +163,7 @@ namespace AldeFen
 			{
 				retCode = InteropPM.FloatingPointTiff2Rgbe (fileName, wImage, hImage, pImage, imgBufPtr);
 				if (retCode < 0)
-					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.LocRead);
+					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 			}
 
 			return imgBuf;
@@ -238,7 +238,7 @@ namespace AldeFen
 						throw new System.OutOfMemoryException ();
 
 					if (retCode < 0)
-						throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.LocRead);
+						throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 				}
 				finally
 				{
@@ -313,7 +313,7 @@ namespace AldeFen
 						throw new System.OutOfMemoryException ();
 
 					if (retCode < 0)
-						throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.LocRead);
+						throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 				}
 				finally
 				{
@@ -348,7 +348,7 @@ namespace AldeFen
 					throw new System.OutOfMemoryException ();
 
 				if (retCode < 0)
-					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.LocRead);
+					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 			}
 
 			return bufImage;
@@ -426,7 +426,7 @@ namespace AldeFen
 				// Unlike the readers, a result of 0 also counts as failure here. Only a positive
 				// result is returned.
 				if (result <= 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocGeneration);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Rendering);
 			}
 
 			return result;
@@ -467,7 +467,7 @@ namespace AldeFen
 				                    			pHdr);
 
 				if (result <= 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocGeneration);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Rendering);
 			}
 
 			return result;
@@ -616,7 +616,7 @@ namespace AldeFen
 
 				// As in GenerateHdr, zero is treated as failure.
 				if (result <= 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocGeneration);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Rendering);
 			}
 
 			return result;
@@ -660,7 +660,7 @@ namespace AldeFen
 													hdrBufferPointer);
 
 				if (result <= 0)
-					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.LocGeneration);
+					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Rendering);
 			}
 
 			return result;
@@ -1583,7 +1583,7 @@ namespace AldeFen
 		public static float[] GetDefaultXmpParams (int method)
 		{
 			// Falls back to the default document type.
-			return GetDefaultXmpParams (method, (int) EHdrDocumentType.Default);
+			return GetDefaultXmpParams (method, (int) EHdrDocumentType.Hdr);
 		}
 
 		public static unsafe int[] TM1init (int width, int height, int radInteger, int radTM)

@@ -634,14 +634,14 @@ namespace AldeFen
 				// Depends only on bit depth. An 8-bit image from an HDR container still counts as
 				// Eight.
 				if (BitsPerSample == 32)
-					return(EHdrDocumentType.Thirty2);
+					return(EHdrDocumentType.Hdr);
 				
 				if (BitsPerSample == 16)
-					return(EHdrDocumentType.Sixteen);
+					return(EHdrDocumentType.Tiff);
 				
 				
 				// pseudo-32 (tif or psd), basically no need for tone mapping
-				return(EHdrDocumentType.Eight);
+				return(EHdrDocumentType.Ldr);
 			}
 		}
 
@@ -1411,7 +1411,7 @@ namespace AldeFen
 			// Missing statistics mean the HDR data could not be read, so loading fails here rather
 			// than later.
 			if (pd == null)
-				throw new CantOpenHdrException(0, CantOpenHdrException.ExceptionLocation.PhotoImage);
+				throw new CantOpenHdrException(0, CantOpenHdrException.ExceptionLocation.MinMax);
 
 			this.PixelDimensions = pd;
 		}

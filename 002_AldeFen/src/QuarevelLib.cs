@@ -265,10 +265,10 @@ namespace AldeFen
 			int len = 940;
 			switch (profile)
 			{
-				case EColorProfile.ColorProfileRIMM:
+				case EColorProfile.ProPhotoRgb:
 					len = 1076;
 					break;
-				case EColorProfile.ColorProfileAdobeRGB:
+				case EColorProfile.AdobeRgb:
 					len = 560;
 					break;
 			}
@@ -286,19 +286,19 @@ namespace AldeFen
 			EImageFormatType format, int outputColorSpace)
 		{
 			byte[] iccBuffer = null;
-			if (((info.BitsPerSample != 32) || (format == EImageFormatType.FormatRadiance)) && (info.IccProfileLength > 0))
+			if (((info.BitsPerSample != 32) || (format == EImageFormatType.Hdr)) && (info.IccProfileLength > 0))
 			{
 				int res = 0;
 				iccBuffer = new byte[info.IccProfileLength];
 				fixed (byte* p = &iccBuffer[0])
 				{
-					if (format == EImageFormatType.FormatJpeg)
+					if (format == EImageFormatType.Jpeg)
 						res = InteropPM.GetJpegIccProfile(fileName, p);
-					if (format == EImageFormatType.FormatPsd)
+					if (format == EImageFormatType.Psd)
 						res = InteropPM.GetPsdIccProfile(fileName, p);
-					if (format == EImageFormatType.FormatTiff)
+					if (format == EImageFormatType.Tiff)
 						res = InteropPM.GetTiffIccProfile(fileName, 0, p);
-					if (format == EImageFormatType.FormatRadiance && info.IccProfileLength > 0)
+					if (format == EImageFormatType.Hdr && info.IccProfileLength > 0)
 					{
 						res = InteropPM.ExtractColorProfile(outputColorSpace, p);
 						if (res <= 0) info.IccProfileLength = 0;
@@ -359,18 +359,18 @@ namespace AldeFen
 			int[] gps = new int[ 24 ];
 			info.GpsBuffer = gps;
 
-			if ((format != EImageFormatType.FormatJpeg) &&
-				(format != EImageFormatType.FormatTiff) &&
-				(format != EImageFormatType.FormatPsd) &&
-				(format != EImageFormatType.FormatRAW) &&
-				(format != EImageFormatType.FormatRadiance)) return;
+			if ((format != EImageFormatType.Jpeg) &&
+				(format != EImageFormatType.Tiff) &&
+				(format != EImageFormatType.Psd) &&
+				(format != EImageFormatType.Raw) &&
+				(format != EImageFormatType.Hdr)) return;
 
 			int status = 0;
 			fixed (int* p1 = &exif[0])
 			{
 				fixed (int* p2 = &gps[0])
 				{
-					if (format == EImageFormatType.FormatRAW)
+					if (format == EImageFormatType.Raw)
 					{
 						int[] infoBuffer = info.InfoBuffer;
 						exif[0] = infoBuffer[7];
@@ -397,23 +397,23 @@ namespace AldeFen
 							status = InteropPM.MemCopyInt(p1, 148, p3, 144, 20);
 						}
 					}
-					else if ((format == EImageFormatType.FormatJpeg) ||
-						(format == EImageFormatType.FormatTiff) ||
-						(format == EImageFormatType.FormatPsd))
+					else if ((format == EImageFormatType.Jpeg) ||
+						(format == EImageFormatType.Tiff) ||
+						(format == EImageFormatType.Psd))
 					{
 						int nType = 0;
 
 						switch (format)
 						{
-							case EImageFormatType.FormatTiff: nType = 0; break;
-							case EImageFormatType.FormatJpeg: nType = 1; break;
-							case EImageFormatType.FormatPsd: nType = 2; break;
+							case EImageFormatType.Tiff: nType = 0; break;
+							case EImageFormatType.Jpeg: nType = 1; break;
+							case EImageFormatType.Psd: nType = 2; break;
 						}
 
 						status = InteropPM.GetExifData(fileName, nType , p1, p2);
-						if (format == EImageFormatType.FormatJpeg) info.Orientation = exif[20];
+						if (format == EImageFormatType.Jpeg) info.Orientation = exif[20];
 					}
-					else if (format == EImageFormatType.FormatRadiance)
+					else if (format == EImageFormatType.Hdr)
 						status = InteropPM.GetRadianceMetadata(fileName, p1);
 				}
 			}
@@ -423,7 +423,7 @@ namespace AldeFen
 				info.ExifBuffer = exif;
 				info.GpsBuffer = gps;
 
-				if ((format == EImageFormatType.FormatRadiance) && (exif[7] >= 0))
+				if ((format == EImageFormatType.Hdr) && (exif[7] >= 0))
 				{
 					switch (exif[7])
 					{
@@ -446,28 +446,28 @@ namespace AldeFen
 			MiscUtils.TraceMsg("Getting imageFileInfo({0})", (int)format);
 			fixed (int* p = &infobuf[0])
 			{
-				if (format == EImageFormatType.FormatJpeg)
+				if (format == EImageFormatType.Jpeg)
 					status = InteropPM.GetJpegInfo(fileName, p);
-				if (format == EImageFormatType.FormatTiff)
+				if (format == EImageFormatType.Tiff)
 					status = InteropPM.GetTiffInfo(fileName, 0, p);
-				if (format == EImageFormatType.FormatPsd)
+				if (format == EImageFormatType.Psd)
 					status = InteropPM.GetPsdInfo(fileName, p);
-				if (format == EImageFormatType.FormatBmp)
+				if (format == EImageFormatType.Bmp)
 					status = InteropPM.GetBmpInfo(fileName, p);
-				if (format == EImageFormatType.FormatExr)
+				if (format == EImageFormatType.Exr)
 					status = InteropPM.GetExrInfo(fileName, p);
 				rgbwCoords = new float[13];
 
 				fixed (float* f = &rgbwCoords[0])
 				{
-					if (format == EImageFormatType.FormatRadiance)
+					if (format == EImageFormatType.Hdr)
 						status = InteropPM.GetRgbeInfo(fileName, f, p);
-					if (format == EImageFormatType.FormatRAW)
+					if (format == EImageFormatType.Raw)
 						status = InteropPM.GetRawInfo(fileName, f, p);
 				}
 			}
 
-			bool isCompressed = (format == EImageFormatType.FormatTiff ) && (status > 0) && (infobuf[7] == 8);
+			bool isCompressed = (format == EImageFormatType.Tiff ) && (status > 0) && (infobuf[7] == 8);
 			if ((status > 0) && !isCompressed )
 			{
 				MiscUtils.TraceMsg("Getting image info ({0})", MiscUtils.DumpArray(infobuf));
@@ -477,14 +477,14 @@ namespace AldeFen
 			{
 				MiscUtils.TraceMsg("Couldn't open image ({0})", status);
 				CantOpenImageException.ELoadingImageError reason = 0;
-				if ((status == -3) && (format == EImageFormatType.FormatPsd))
-					reason = CantOpenImageException.ELoadingImageError.PNG_shortHeader;
+				if ((status == -3) && (format == EImageFormatType.Psd))
+					reason = CantOpenImageException.ELoadingImageError.PsdNotRgb;
 				else if (isCompressed)
-					reason = CantOpenImageException.ELoadingImageError.TIFF_compressed;
+					reason = CantOpenImageException.ELoadingImageError.TiffIsZip;
 				throw new CantOpenImageException(reason, fileName);
 			}
 
-			if (format == EImageFormatType.FormatExr)
+			if (format == EImageFormatType.Exr)
 			{
 				imageInfo.SamplesPerPixel = 3;
 				imageInfo.BitsPerSample = 32;
@@ -531,9 +531,9 @@ namespace AldeFen
 			this.infoStatus = infoStatus;
 			imageFormat = format;
 			this.rgbwCoords = rgbwCoords;
-			if (format == EImageFormatType.FormatPsd)
+			if (format == EImageFormatType.Psd)
 				dataOffset = info[3];
-			if (format == EImageFormatType.FormatRadiance)
+			if (format == EImageFormatType.Hdr)
 			{
 				fileSize = info[2];
 				SamplesPerPixel = 3;
@@ -612,7 +612,7 @@ namespace AldeFen
 
 		public bool IsCompressed
 		{
-			get { return (imageFormat == EImageFormatType.FormatTiff ) && (infoStatus > 0) && (info[7] == 8); }
+			get { return (imageFormat == EImageFormatType.Tiff ) && (infoStatus > 0) && (info[7] == 8); }
 		}
 
 		public float[] RgbwCoords

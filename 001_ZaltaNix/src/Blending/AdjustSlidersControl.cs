@@ -147,15 +147,15 @@ namespace ZaltaNix.Blending {
         /// </summary>
         private void InitializeComponent() {
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AdjustSlidersControl));
-            this.roundedPanel1 = new ZaltaNix.Blending.RoundedPanel();
-            this.chkImage360 = new ZaltaNix.Blending.KCheckBox();
-            this.sldMidtone = new ZaltaNix.Blending.KSlider();
-            this.sldBlackClip = new ZaltaNix.Blending.KSlider();
-            this.sldWhiteClip = new ZaltaNix.Blending.KSlider();
-            this.sldShadows = new ZaltaNix.Blending.KSlider();
-            this.sldAccentuation = new ZaltaNix.Blending.KSlider();
-            this.sldColorSaturation = new ZaltaNix.Blending.KSlider();
-            this.sldBlendingPoint = new ZaltaNix.Blending.KSlider();
+            this.roundedPanel1 = new ZaltaNix.RoundedPanel();
+            this.chkImage360 = new ZaltaNix.KCheckBox();
+            this.sldMidtone = new ZaltaNix.KSlider();
+            this.sldBlackClip = new ZaltaNix.KSlider();
+            this.sldWhiteClip = new ZaltaNix.KSlider();
+            this.sldShadows = new ZaltaNix.KSlider();
+            this.sldAccentuation = new ZaltaNix.KSlider();
+            this.sldColorSaturation = new ZaltaNix.KSlider();
+            this.sldBlendingPoint = new ZaltaNix.KSlider();
             this.roundedPanel1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -177,7 +177,7 @@ namespace ZaltaNix.Blending {
             this.roundedPanel1.Controls.Add(this.sldAccentuation);
             this.roundedPanel1.Controls.Add(this.sldColorSaturation);
             this.roundedPanel1.Controls.Add(this.sldBlendingPoint);
-            this.roundedPanel1.ControlType = Quarevel.Misc.ECustomControlType.DARK_CONTROL;
+            this.roundedPanel1.ControlType = Quarevel.Misc.ECustomControlType.Normal;
             this.roundedPanel1.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("roundedPanel1.Dock")));
             this.roundedPanel1.Enabled = ((bool)(resources.GetObject("roundedPanel1.Enabled")));
             this.roundedPanel1.Font = ((System.Drawing.Font)(resources.GetObject("roundedPanel1.Font")));

@@ -125,7 +125,7 @@ namespace ZaltaNix.Blending
 			this.roundedPanel1.Controls.Add(this.sldRadius);
 			this.roundedPanel1.Controls.Add(this.sldColorSaturation);
 			this.roundedPanel1.Controls.Add(this.sldStrength);
-			this.roundedPanel1.ControlType = ECustomControlType.NORMAL;
+			this.roundedPanel1.ControlType = ECustomControlType.Normal;
 			this.roundedPanel1.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("roundedPanel1.Dock")));
 			this.roundedPanel1.Enabled = ((bool)(resources.GetObject("roundedPanel1.Enabled")));
 			this.roundedPanel1.Font = ((System.Drawing.Font)(resources.GetObject("roundedPanel1.Font")));

@@ -198,7 +198,7 @@ namespace ZaltaNix.Blending
 			this.panelOuter.AutoScrollMinSize = ((System.Drawing.Size)(resources.GetObject("panelOuter.AutoScrollMinSize")));
 			this.panelOuter.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(190)), ((System.Byte)(190)), ((System.Byte)(190)));
 			this.panelOuter.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("panelOuter.BackgroundImage")));
-			this.panelOuter.ControlType = ECustomControlType.NORMAL;
+			this.panelOuter.ControlType = ECustomControlType.Normal;
 			this.panelOuter.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("panelOuter.Dock")));
 			this.panelOuter.Enabled = ((bool)(resources.GetObject("panelOuter.Enabled")));
 			this.panelOuter.Font = ((System.Drawing.Font)(resources.GetObject("panelOuter.Font")));

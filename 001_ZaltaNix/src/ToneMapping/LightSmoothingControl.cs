@@ -210,7 +210,7 @@ namespace ZaltaNix.ToneMapping
 			this.pnlMain.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("pnlMain.BackgroundImage")));
 			this.pnlMain.Controls.Add(this.pnlButtons);
 			this.pnlMain.Controls.Add(this.chkPresetsMode);
-			this.pnlMain.ControlType = Quarevel.Misc.ECustomControlType.FormNonShadow;
+			this.pnlMain.ControlType = Quarevel.Misc.ECustomControlType.Normal;
 			this.pnlMain.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("pnlMain.Dock")));
 			this.pnlMain.Enabled = ((bool)(resources.GetObject("pnlMain.Enabled")));
 			this.pnlMain.Font = ((System.Drawing.Font)(resources.GetObject("pnlMain.Font")));
@@ -258,7 +258,7 @@ namespace ZaltaNix.ToneMapping
 			this.btnMax.Anchor = ((System.Windows.Forms.AnchorStyles)(resources.GetObject("btnMax.Anchor")));
 			this.btnMax.AutoSize = false;
 			this.btnMax.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("btnMax.BackgroundImage")));
-			this.btnMax.ControlType = Quarevel.Misc.ECustomControlType.FormNonShadow;
+			this.btnMax.ControlType = Quarevel.Misc.ECustomControlType.Normal;
 			this.btnMax.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("btnMax.Dock")));
 			this.btnMax.Enabled = ((bool)(resources.GetObject("btnMax.Enabled")));
 			this.btnMax.FlatStyle = ((System.Windows.Forms.FlatStyle)(resources.GetObject("btnMax.FlatStyle")));
@@ -286,7 +286,7 @@ namespace ZaltaNix.ToneMapping
 			this.btnHigh.Anchor = ((System.Windows.Forms.AnchorStyles)(resources.GetObject("btnHigh.Anchor")));
 			this.btnHigh.AutoSize = false;
 			this.btnHigh.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("btnHigh.BackgroundImage")));
-			this.btnHigh.ControlType = Quarevel.Misc.ECustomControlType.FormNonShadow;
+			this.btnHigh.ControlType = Quarevel.Misc.ECustomControlType.Normal;
 			this.btnHigh.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("btnHigh.Dock")));
 			this.btnHigh.Enabled = ((bool)(resources.GetObject("btnHigh.Enabled")));
 			this.btnHigh.FlatStyle = ((System.Windows.Forms.FlatStyle)(resources.GetObject("btnHigh.FlatStyle")));
@@ -314,7 +314,7 @@ namespace ZaltaNix.ToneMapping
 			this.btnMid.Anchor = ((System.Windows.Forms.AnchorStyles)(resources.GetObject("btnMid.Anchor")));
 			this.btnMid.AutoSize = false;
 			this.btnMid.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("btnMid.BackgroundImage")));
-			this.btnMid.ControlType = Quarevel.Misc.ECustomControlType.FormNonShadow;
+			this.btnMid.ControlType = Quarevel.Misc.ECustomControlType.Normal;
 			this.btnMid.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("btnMid.Dock")));
 			this.btnMid.Enabled = ((bool)(resources.GetObject("btnMid.Enabled")));
 			this.btnMid.FlatStyle = ((System.Windows.Forms.FlatStyle)(resources.GetObject("btnMid.FlatStyle")));
@@ -342,7 +342,7 @@ namespace ZaltaNix.ToneMapping
 			this.btnLow.Anchor = ((System.Windows.Forms.AnchorStyles)(resources.GetObject("btnLow.Anchor")));
 			this.btnLow.AutoSize = false;
 			this.btnLow.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("btnLow.BackgroundImage")));
-			this.btnLow.ControlType = Quarevel.Misc.ECustomControlType.FormNonShadow;
+			this.btnLow.ControlType = Quarevel.Misc.ECustomControlType.Normal;
 			this.btnLow.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("btnLow.Dock")));
 			this.btnLow.Enabled = ((bool)(resources.GetObject("btnLow.Enabled")));
 			this.btnLow.FlatStyle = ((System.Windows.Forms.FlatStyle)(resources.GetObject("btnLow.FlatStyle")));
@@ -370,7 +370,7 @@ namespace ZaltaNix.ToneMapping
 			this.btnMin.Anchor = ((System.Windows.Forms.AnchorStyles)(resources.GetObject("btnMin.Anchor")));
 			this.btnMin.AutoSize = false;
 			this.btnMin.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("btnMin.BackgroundImage")));
-			this.btnMin.ControlType = Quarevel.Misc.ECustomControlType.FormNonShadow;
+			this.btnMin.ControlType = Quarevel.Misc.ECustomControlType.Normal;
 			this.btnMin.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("btnMin.Dock")));
 			this.btnMin.Enabled = ((bool)(resources.GetObject("btnMin.Enabled")));
 			this.btnMin.FlatStyle = ((System.Windows.Forms.FlatStyle)(resources.GetObject("btnMin.FlatStyle")));

@@ -230,7 +230,7 @@ namespace ZaltaNix.ToneMapping
             this.panelHistogramTC.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(190)), ((System.Byte)(190)), ((System.Byte)(190)));
             this.panelHistogramTC.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("panelHistogramTC.BackgroundImage")));
             this.panelHistogramTC.Controls.Add(this.histogramControlTC);
-            this.panelHistogramTC.ControlType = Quarevel.Misc.ECustomControlType.Opaque;
+            this.panelHistogramTC.ControlType = Quarevel.Misc.ECustomControlType.Normal;
             this.panelHistogramTC.Dock = ((System.Windows.Forms.DockStyle)(resources.GetObject("panelHistogramTC.Dock")));
             this.panelHistogramTC.Enabled = ((bool)(resources.GetObject("panelHistogramTC.Enabled")));
             this.panelHistogramTC.Font = ((System.Drawing.Font)(resources.GetObject("panelHistogramTC.Font")));

@@ -97,13 +97,13 @@ namespace AldeFen.Processing
 
 			switch (BlendingType)
 			{
-                case EBlendingType.GoodLighting:
+                case EBlendingType.Average:
                     resultDataBuffer = InteropWrapper.Average(NbImages, w, h, stride, (processBGR) ? 1 : 0, spp, bpsIn, bpsOut, imagesBuffer);
                     break;
-                case EBlendingType.Natural :
+                case EBlendingType.Auto :
                     resultDataBuffer = InteropWrapper.HSAuto(NbImages, w, h, stride, (processBGR) ? 1 : 0, spp, bpsIn, bpsOut, imagesBuffer);
                     break;
-                case EBlendingType.Settings:
+                case EBlendingType.Adjust:
                     float[] blendParams = CurrentSettings.GetParams();
                     resultDataBuffer = InteropWrapper.HSAdjust(
                         blendParams, NbImages, w, h, stride,
@@ -164,8 +164,8 @@ namespace AldeFen.Processing
             base.PostProcess();
             // Only these three methods mark the output with this call; the average and two-image
             // blends leave it as is.
-            if (BlendingType == EBlendingType.Natural ||
-                BlendingType == EBlendingType.Settings ||
+            if (BlendingType == EBlendingType.Auto ||
+                BlendingType == EBlendingType.Adjust ||
                 BlendingType == EBlendingType.Intensive)
                 OutputPhoto.Qwertyuiop();
         }

@@ -77,7 +77,7 @@ namespace AldeFen.Processing
 			Name = "HdrGenerator";
 			settings = new HdrSettings();
 			AlignImages = true;
-            CurveType = ECurveType.SIMPLE;
+            CurveType = ECurveType.FromColorProfile;
 			useGlobalBuffer = true;
 			LoadThreaded = true;
 		}
@@ -91,21 +91,21 @@ namespace AldeFen.Processing
 			{
 				int[] buf1 = InputPhotos[i].ExifBuffer;
 				if (buf1 == null)
-					return (EExposureInfo.EXP_MISSING);
+					return (EExposureInfo.None);
 
                 for (int j = i + 1; j < NbImages; j++)
                 {
 					int[] buf2 = InputPhotos[j].ExifBuffer;
 					if (buf2 == null)
-						return (EExposureInfo.EXP_MISSING);
+						return (EExposureInfo.None);
 
 					if (buf1[0] == buf2[0] && buf1[1] == buf2[1]
 						&& buf1[2] == buf2[2] && buf1[3] == buf2[3]
 						&& buf1[5] == buf2[5])
-						return (EExposureInfo.EXP_SAME);
+						return (EExposureInfo.Same);
 				}
 			}
-			return (EExposureInfo.EXP_DIFFERENT);
+			return (EExposureInfo.Standard);
 		}
 		private void SetDelta()
 		{
@@ -116,7 +116,7 @@ namespace AldeFen.Processing
 			// One curve entry per possible input level, for example 256 at 8 bit and 65536 at 16
 			// bit.
 			curve = new Single[1 << bpsIn];
-            if (CurveType == ECurveType.LUMINANCE)
+            if (CurveType == ECurveType.Recovered)
 			{
 				int delta = InteropWrapper.CalculateCurve(NbImages, w, h, bpsIn,
 					spp, deltaT, imagesBuffer, curve);
@@ -130,7 +130,7 @@ namespace AldeFen.Processing
 				// The first entry carries the value divided by 1000, for example 2200 becomes 2.2.
 				curve[0] = delta / 1000f;
 			}
-			else if (CurveType == ECurveType.SIMPLE && profileLen > 0 && profileBuffer != null)
+			else if (CurveType == ECurveType.FromColorProfile && profileLen > 0 && profileBuffer != null)
 			{
 				float[] profGamma = new float[1];
 				int foundTRC = InteropWrapper.TrcFromProfile(profileBuffer,
@@ -213,7 +213,7 @@ namespace AldeFen.Processing
 			int ghostThresh = (int)GhostingDetection;
 			// Disregard mode is told apart by adding 10 to the detection level; the first byte of
 			// the HDR buffer then records the level without that offset.
-			if (GhostingType == EGhostingType.DISREGARD)
+			if (GhostingType == EGhostingType.Ripples)
 				ghostThresh += 10;
             // Four bytes per pixel, as the comment below notes, not three samples.
             byte[] hdrDataBuffer = new byte[ w * h * 4];
@@ -223,7 +223,7 @@ namespace AldeFen.Processing
 			
             MiscUtils.TraceMsg("({0}) About to generate HDR", Name);
 
-            if (GhostingType == EGhostingType.DETECT)
+            if (GhostingType == EGhostingType.Moving)
             {
                 MiscUtils.TraceMsg("({0}) Generating HDR ghosted", Name);
                 
@@ -246,7 +246,7 @@ namespace AldeFen.Processing
             }
             MiscUtils.TraceMsg("({0}) Creating results HDR image", Name);
             PhotoImage resultHdr = new PhotoImage(w, h, 3, bpsIn,
-                EImageFormatType.HDR, EPhotoImageType.MERGED);
+                EImageFormatType.Hdr, EPhotoImageType.Normal);
             
             resultHdr.ImageBuffer = hdrDataBuffer;
 

@@ -61,10 +61,10 @@ namespace AldeFen.Processing
 				converter.InputImages = new string[] {largeFileName};
 				converter.OutputImages = new string[] {destFile};
 				converter.OutputImageFormat = destFormat;
-				converter.ConversionType = EConvertType.IMAGEFORMAT;
+				converter.ConversionType = EConvertType.HdrToLdr;
 				converter.OutputPath = FileUtils.GetFilePath(destFile);
-				converter.DetailsEnhance = (Method == EToneMappingMethod.DETAILSENHANCER);
-				converter.ToneCompress = (Method == EToneMappingMethod.TONECOMPRESSOR2);
+				converter.DetailsEnhance = (Method == EToneMappingMethod.DetailsEnhancer);
+				converter.ToneCompress = (Method == EToneMappingMethod.ToneCompressor);
 				converter.RemoveWatermark = false;
 				converter.GenerateHdr = false;
 				// Scratch disk use is enabled so large files need not fit in memory.

@@ -46,9 +46,9 @@ namespace AldeFen.Processing
 				// Maps the method to the integer the native call expects: 0 by default, 1
 				// bilinear, 2 bicubic.
 				int methodInt = 0;
-				if (method == EInterpolationMethod.BILINEAR)
+				if (method == EInterpolationMethod.Bilinear)
 					methodInt = 1;
-				else if (method == EInterpolationMethod.BICUBIC)
+				else if (method == EInterpolationMethod.Bicubic)
 					methodInt = 2;
 				// The unwrapped panorama is twice as wide as the source, so its row stride is
 				// computed for double width.

@@ -511,7 +511,7 @@ namespace AldeFen.Processing
         /// </summary>
         public void InvokeExecuteProcess()
         {
-            EProcessDoneState state = EProcessDoneState.Done;
+            EProcessDoneState state = EProcessDoneState.Success;
             try
             {
                 ExecuteProcess();
@@ -526,7 +526,7 @@ namespace AldeFen.Processing
                     state = EProcessDoneState.Abort;
                 else
                 {
-                    state = EProcessDoneState.Fatal;
+                    state = EProcessDoneState.Error;
                     LastException = ex;
                 }
             }
@@ -538,7 +538,7 @@ namespace AldeFen.Processing
                     callBack.BeginInvoke(this, state, null, null);
 
                 // PostProcess runs only after a successful full process, never for previews.
-                if (!IsPreview && state == EProcessDoneState.Done)
+                if (!IsPreview && state == EProcessDoneState.Success)
                     PostProcess();
             }
         }
@@ -900,7 +900,7 @@ namespace AldeFen.Processing
                 // Images that already hold a buffer are not reloaded, and only buffers loaded here
                 // are removed after the copy below.
                 loadImage = !img.HasBuffer;
-                string loadTile = img.RealFormat == EImageFormatType.RAW ? 
+                string loadTile = img.RealFormat == EImageFormatType.Raw ? 
                     string.Format(LocalText.TextTxtLoad3, img.ShortFileName) : LocalText.TextTxtLoad2;
                 ProgressMeter.SetProgress(loadTile, i + 1, NumSteps);
 

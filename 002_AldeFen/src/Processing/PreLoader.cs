@@ -74,7 +74,7 @@ namespace AldeFen.Processing
         protected override void  LoadImageBuffer(int imageIndex)
 		{
 			PhotoImage photo = InputPhotos[imageIndex];
-			if (photo.ImageFormat != EImageFormatType.RAW)
+			if (photo.ImageFormat != EImageFormatType.Raw)
 				photo.LoadBuffer(loadAsBatch);
 			else
                 photo.ImageBuffer = photo.GetRawBuffer(11, (int)OutputColorSpace, Quarevel.Misc.RegistryAccess.DefaultWhiteBalance);

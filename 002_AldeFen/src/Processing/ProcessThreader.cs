@@ -181,7 +181,7 @@ namespace AldeFen.Processing
                 }
             }
             if ( errors.Length > 0 )
-                throw new Misc.Exceptions.QuarevelException( errors.ToString(), ex );
+                throw new Quarevel.Misc.Exceptions.QuarevelException( errors.ToString(), ex );
         }
 
         public void ToneMapSimple(

@@ -105,7 +105,7 @@ namespace AldeFen.Processing
 			((ToneMappingSettings)settings).DocumentType = docType;
 		} // ctor
 		public ToneMapper():
-			this(EHdrDocumentType.ORIGINAL_HDR)
+			this(EHdrDocumentType.Hdr)
 		{
 		} // ctor
 		public ToneMapper(EToneMappingMethod method, EHdrDocumentType docType):
@@ -119,7 +119,7 @@ namespace AldeFen.Processing
 			
 		} // ctor
 		public ToneMapper(EToneMappingMethod method):
-			this(method, EHdrDocumentType.ORIGINAL_HDR)
+			this(method, EHdrDocumentType.Hdr)
 		{
 		} // ctor
 		#endregion Constructors and Initialization
@@ -138,10 +138,10 @@ namespace AldeFen.Processing
 			// Methods other than these two produce no buffer, leaving OutputPhoto unchanged.
 			switch (Method)
 			{
-                case EToneMappingMethod.TONECOMPRESSOR2:
+                case EToneMappingMethod.ToneCompressor:
 					resultDataBuffer = ToneCompressor();
 					break;
-				case EToneMappingMethod.DETAILSENHANCER:
+				case EToneMappingMethod.DetailsEnhancer:
                     MiscUtils.TraceEnvironment();
 					resultDataBuffer = DetailsEnhancer();
                     MiscUtils.TraceEnvironment();
@@ -196,7 +196,7 @@ namespace AldeFen.Processing
 		{
 			base.PostProcess();
 			// Only the details enhancer output gets this extra call.
-			if (Method == EToneMappingMethod.DETAILSENHANCER)
+			if (Method == EToneMappingMethod.DetailsEnhancer)
                 OutputPhoto.Qwertyuiop();
 
 		}

@@ -83,7 +83,9 @@ namespace Quarevel.Misc
 
 		// these to spectify adjust LDR adjustment and intensive run (sorry, for confusion they are also flags to Quarevel core...)
 		Adjust= 10,
-		Intensive
+		Intensive,
+		BlendAverageTm,
+		BlendAverageTmEnhanced
 	};
 
 	/// <summary>
@@ -294,7 +296,9 @@ namespace Quarevel.Misc
     {
         Hdr,
         Tiff,
-        Ldr
+        Ldr,
+        HDR64bits,
+        HDR32bitsExr
     }
     public enum EToneMappingPreviewSizeType
     {

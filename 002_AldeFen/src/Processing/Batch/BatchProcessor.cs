@@ -8,7 +8,7 @@ using System.Collections;
 using Quarevel;
 using Quarevel.Utils;
 using Quarevel.Misc;
-using Quarevel.Misc.QuarevelEvents;
+using static Quarevel.Misc.QuarevelEvents;
 using AldeFen.Processing.Settings;
 
 namespace AldeFen.Processing.Batch
@@ -112,7 +112,7 @@ namespace AldeFen.Processing.Batch
 		private ToneMappingSettings settingsTC      = null;
 		private ToneMappingSettings settingsDE      = null;
 		private HdrSettings        settingsHdr      = null;
-		private EImageFormatType   hdrSaveType      = EImageFormatType.HighDynamicRange;
+		private EImageFormatType   hdrSaveType      = EImageFormatType.Hdr;
 		private EImageFormatType   ldrSaveType      = EImageFormatType.Jpeg;
 		private ENamingType        namingType       = ENamingType.FirstImage;
 		private string             namingSuffix     = String.Empty;
@@ -430,8 +430,8 @@ namespace AldeFen.Processing.Batch
 					if (HdrGenerationSettings.ReduceNoise)
 						sb.AppendFormat("{0} ", "-no");
 					if (HdrGenerationSettings.GhostingType != EGhostingType.None)
-						sb.AppendFormat("{0} {1}{2} ", "-g", HdrGenerationSettings.GhostingType==EGhostingType.HighlightsOnly ? "1" : "", (int)HdrGenerationSettings.GhostingDetection);
-					if (HdrGenerationSettings.CurveType == ECurveType.Smooth)
+						sb.AppendFormat("{0} {1}{2} ", "-g", HdrGenerationSettings.GhostingType==EGhostingType.Ripples ? "1" : "", (int)HdrGenerationSettings.GhostingDetection);
+					if (HdrGenerationSettings.CurveType == ECurveType.Recovered)
 						sb.AppendFormat("{0} 1 ", "-cu");
 					if (HdrGenerationSettings.StripByStrip)
 						sb.AppendFormat("{0} ", "-mh");
@@ -571,7 +571,7 @@ namespace AldeFen.Processing.Batch
 				sb.AppendFormat("{0} {1} ", "-bi", LdrBits);
 			
 			//Applying HDR Save a little before LDR to super impose "-h remove" after it.
-			if (HdrSaveType == EImageFormatType.OpenExrHdr)
+			if (HdrSaveType == EImageFormatType.Exr)
 				sb.AppendFormat("{0} {1} ", "-h", "exr");
 			
 			if (DeleteHdr)	//overrides the HDR save directive
@@ -581,7 +581,7 @@ namespace AldeFen.Processing.Batch
 			if (LdrSaveType == EImageFormatType.Jpeg && JpegQuality!=100)
 				sb.AppendFormat("{0} {1} ", "-j", JpegQuality);
 			// Only Tiff16Ldr selects TIFF. Every other LDR type is saved as JPEG.
-			sb.AppendFormat("{0} {1} ", "-s", LdrSaveType==EImageFormatType.Tiff16Ldr ? "tif" : "jpg");
+			sb.AppendFormat("{0} {1} ", "-s", LdrSaveType==EImageFormatType.Tiff ? "tif" : "jpg");
 
 			// The output path is always quoted. An extra backslash is written before the closing
 			// quote.
@@ -748,7 +748,7 @@ namespace AldeFen.Processing.Batch
 			procQuarevelCL.StartInfo.WorkingDirectory = RegistryAccess.MainApplicationPath;
 			// Options come first and the quoted input files last.
 			procQuarevelCL.StartInfo.Arguments = string.Format("{0} {1} ", BuildArguments(), GetCurrentFiles());
-			NotifyProgress("Command: QuarevelCL " + procQuarevelCL.StartInfo.Arguments, ELoggingType.Advanced);
+			NotifyProgress("Command: QuarevelCL " + procQuarevelCL.StartInfo.Arguments, ELoggingType.Debug);
 			Console.WriteLine("Command: " + procQuarevelCL.StartInfo.Arguments);
 			procQuarevelCL.StartInfo.UseShellExecute = false;
 			procQuarevelCL.StartInfo.CreateNoWindow = true;
@@ -879,7 +879,7 @@ namespace AldeFen.Processing.Batch
 					}
 					catch (FormatException)
 					{
-						NotifyProgress(String.Format("Output QuarevelCL: {0}", line), ELoggingType.Advanced);
+						NotifyProgress(String.Format("Output QuarevelCL: {0}", line), ELoggingType.Debug);
 					}
 				}
 			}
@@ -887,7 +887,7 @@ namespace AldeFen.Processing.Batch
 			{
 				// Any other read failure ends reading for this set, and only an advanced log entry
 				// is made.
-				NotifyProgress("*** Error in read output: " + x.Message, ELoggingType.Advanced);
+				NotifyProgress("*** Error in read output: " + x.Message, ELoggingType.Debug);
 			}
 		}
 
@@ -904,7 +904,7 @@ namespace AldeFen.Processing.Batch
 		}
 		private void TreatReturnCode(int code)
 		{
-			NotifyProgress(String.Format("---Quitting process #{0} exit code is: {1}. Process really terminated: {2}", ProgressGlobal, procQuarevelCL.ExitCode, procQuarevelCL.HasExited), ELoggingType.Advanced); 
+			NotifyProgress(String.Format("---Quitting process #{0} exit code is: {1}. Process really terminated: {2}", ProgressGlobal, procQuarevelCL.ExitCode, procQuarevelCL.HasExited), ELoggingType.Debug); 
 			lastReturnCode = code;
 			// Zero and positive exit codes count as success. Only negative codes get an error
 			// message.
@@ -986,13 +986,13 @@ namespace AldeFen.Processing.Batch
 			{
 						
 
-				NotifyProgress("** Error occured during batch: " + x.Message, ELoggingType.Advanced);
+				NotifyProgress("** Error occured during batch: " + x.Message, ELoggingType.Debug);
 				Console.WriteLine("Got exception starting batch: " + x + "\r\n" + x.StackTrace);
 				String msg = (x).Message;
 			}
 			finally
 			{
-				NotifyProgress(String.Format("\t\tMem used: {0}", MiscUtils.maxProcessMemory), ELoggingType.Advanced);
+				NotifyProgress(String.Format("\t\tMem used: {0}", MiscUtils.maxProcessMemory), ELoggingType.Debug);
 				MiscUtils.Process2Monitor = null;
 
 				//since we do not get to call ((System.Diagnostics.Process)procQuarevelCL).Close();
@@ -1092,7 +1092,7 @@ namespace AldeFen.Processing.Batch
 			if (BatchFinished!=null)
 				BatchFinished(cancelled);
 			if (notifierCallBack!=null)
-				notifierCallBack(this, cancelled?EProcessDoneState.Cancelled:EProcessDoneState.Normal);
+				notifierCallBack(this, cancelled?EProcessDoneState.Cancel:EProcessDoneState.Success);
 		}
 		#endregion
 		#region IProcess Members

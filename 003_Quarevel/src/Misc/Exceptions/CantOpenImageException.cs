@@ -14,7 +14,8 @@ namespace Quarevel.Misc.Exceptions
 			Unknown,
 			Reading,
 			PsdNotRgb,
-			TiffIsZip
+			TiffIsZip,
+			RawConversionFailed
 		}
 
 		/// <summary>
@@ -48,6 +49,10 @@ namespace Quarevel.Misc.Exceptions
 					case ELoadingImageError.TiffIsZip:
 					{
 						return (LocalText.TextMsgErrTifComp2);
+					}
+					case ELoadingImageError.RawConversionFailed:
+					{
+						return (LocalText.TextMsgErrRawConversion);
 					}
 					default:
 						return string.Empty;
