@@ -159,7 +159,7 @@ namespace AldeFen.Processing.Settings
 			set { this[QuarevelConstants.PropertyMicroContrast] = value; }
 		}
 		/// <summary>
-		/// Smoothing of the fine detail, 0..30.
+		/// Smoothing of the fine detail, 0..10.
 		/// </summary>
 		public float MicroSmoothing
 		{
