@@ -1135,7 +1135,7 @@ namespace Quarevel.Misc
         private static string FullQuarevelKey { get { return BaseKey + "\\" + QuarevelKey; } }
 
         /// <summary>
-        /// Takes the directory, including its trailing backslash, from the Location of
+        /// Takes the directory, including its trailing directory separator, from the Location of
         /// MainAssembly. MainAssembly must be set before this is read; otherwise it throws.
         /// </summary>
         public static string MainApplicationPath
@@ -1146,7 +1146,7 @@ namespace Quarevel.Misc
                 string directory;
                 {
                     string fullPath = assembly.Location;
-                    directory = fullPath.Substring(0, fullPath.LastIndexOf("\\") + 1);
+                    directory = fullPath.Substring(0, fullPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 }
 
                 return directory;
