@@ -159,16 +159,14 @@ namespace Quarevel.Utils
 
 		public PBuffer Allocate(Type type, int toAlloc)
 		{
-			// Addresses go through ToInt32, so the arithmetic only holds while the region lies
-			// below 2 GB.
-			int			allocEnd = LastAllocated.Address.ToInt32() + 
+			long		allocEnd = LastAllocated.Address.ToInt64() + 
 								   LastAllocated.Length * LastAllocated.ElementSize;
 			IntPtr		allocPtr = new IntPtr(allocEnd);
 
 			int			bytesToAlloc = toAlloc * Marshal.SizeOf(type);
-			int			end = allocEnd + bytesToAlloc; 
+			long		end = allocEnd + bytesToAlloc; 
 
-			if (end > (baseBuffer.Address.ToInt32() + baseBuffer.Length))
+			if (end > (baseBuffer.Address.ToInt64() + baseBuffer.Length))
 				throw new OutOfMemoryException(String.Format("Internal Memory manager couldn't find block big enough " +
 											   "to allocate {0} ({1}x{2}) bytes.",
 											    bytesToAlloc, toAlloc, Marshal.SizeOf(type)));
@@ -176,7 +174,7 @@ namespace Quarevel.Utils
 			allocateds.Add(buffer);
 			
 			MiscUtils.TraceMsg("*** ALLOCATED block of {0:#,0} {1}({2}) at {3}", 
-				toAlloc, buffer.ElementType.ToString(), buffer.FullLength, allocPtr.ToInt32());
+				toAlloc, buffer.ElementType.ToString(), buffer.FullLength, allocPtr.ToInt64());
 
 			return buffer;
 		}
@@ -196,7 +194,7 @@ namespace Quarevel.Utils
 				if (buf.Address == ptr2Free)
 				{
 					allocateds.RemoveAt(i);
-					MiscUtils.TraceMsg("*** FRED block of {0:#,0} at {1}", buf.Length, buf.Address.ToInt32());
+					MiscUtils.TraceMsg("*** FRED block of {0:#,0} at {1}", buf.Length, buf.Address.ToInt64());
 					return;
 				}
 			}
