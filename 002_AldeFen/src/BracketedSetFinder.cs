@@ -165,7 +165,7 @@ namespace AldeFen
 							// image still begins the next run.
 							if( IsBracketedSet( files ) )
 							{
-                                sets.Add( files.ToArray() );
+                                sets.Add( files.ToArray( typeof( PhotoImage ) ) );
 								MiscUtils.TraceMsg( "-- Adding set of length " + files.Count );
 							}
 							else
@@ -183,7 +183,7 @@ namespace AldeFen
 			// here.
 			if ( IsBracketedSet( files ) )
 			{
-                sets.Add( files.ToArray() );
+                sets.Add( files.ToArray( typeof( PhotoImage ) ) );
 				MiscUtils.TraceMsg( "-- Adding set of length " + files.Count );
 			}
 			return (PhotoImage[][]) sets.ToArray( typeof( PhotoImage[] ));

@@ -65,7 +65,7 @@ namespace Quarevel
 			menuProcessGenerateHdr = new MenuItem("&Generate HDR");
 			menuProcessToneMapping = new MenuItem("&Tone Mapping");
 			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
-			menuProcessBatch = new MenuItem("&Batch Processing...");
+			menuProcessBatch = new MenuItem("&Batch Processing...", new EventHandler(menuProcessBatch_Click));
 			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball");
 			menuProcess = new MenuItem("&Process", new MenuItem[] { menuProcessGenerateHdr, menuProcessToneMapping, menuProcessExposureFusion, menuProcessBatch, menuProcessUnwrap });
 
@@ -171,7 +171,7 @@ namespace Quarevel
 			menuProcessGenerateHdr.Enabled = false;
 			menuProcessToneMapping.Enabled = false;
 			menuProcessExposureFusion.Enabled = false;
-			menuProcessBatch.Enabled = false;
+			menuProcessBatch.Enabled = true;
 			menuProcessUnwrap.Enabled = false;
 			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = false;
 			menuHelpOnline.Enabled = menuHelpFAQ.Enabled = menuHelpUpdates.Enabled = false;

@@ -33,7 +33,8 @@ namespace Quarevel.Utils
 		}
 		public static string GetFileOnly(string filePath) 
 		{
-			return GetFileOnly(filePath, @"\");
+			// Folders end at a backslash or, where it differs, the platform's separator.
+			return filePath == null ? null : GetFileOnly(filePath.Replace(Path.DirectorySeparatorChar, '\\'), @"\");
 		}
 		
 		/// <summary>
@@ -45,7 +46,7 @@ namespace Quarevel.Utils
 			string path = null;
 			if (filePath != null && filePath.Length > 0) 
 			{
-				int pos = filePath.LastIndexOf(@"\");
+				int pos = filePath.Replace(Path.DirectorySeparatorChar, '\\').LastIndexOf(@"\");
 				if (pos >= 0) 
 				{
 					path = filePath.Substring(0, pos);
@@ -70,7 +71,7 @@ namespace Quarevel.Utils
 			string file = null;
 			if (filePath != null && filePath.Length > 0) 
 			{
-				string path = GetFilePath(filePath);
+				string path = GetFilePath(filePath).Replace(Path.DirectorySeparatorChar, '\\');
 
 				if (path.EndsWith(@"\")) 
 				{

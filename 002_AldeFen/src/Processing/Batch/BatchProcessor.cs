@@ -132,7 +132,7 @@ namespace AldeFen.Processing.Batch
 		// Object state variables
 		private string msgOverride = null;
 		//progress accessor with message logging
-		private int ProgressGlobal { 
+		protected int ProgressGlobal { 
 			get {return progressGlobal;}
 			set {progressGlobal = value; NotifyProgress(false, progressGlobal, maxGlobalProgress);} 
 		}
@@ -396,7 +396,7 @@ namespace AldeFen.Processing.Batch
 		/// Build the arguments to pass to the process
 		/// </summary>
 		/// <returns>Argument string</returns>
-		protected string BuildArguments()
+		protected virtual string BuildArguments()
 		{
 			// The local progress maximum is rebuilt for every set. It starts at 1 and each enabled
 			// stage below adds one. For example, HDR with Details Enhancer and alignment gives 4.

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+using AldeFen;
+using AldeFen.Processing.Batch;
+using AldeFen.Processing.Settings;
+using Quarevel.Misc;
+
+namespace Quarevel.Tests
+{
+	public class BatchTests : IDisposable
+	{
+		private string folder = Path.Combine(Path.GetTempPath(), "batch-" + Guid.NewGuid().ToString("N"));
+		private StringBuilder log = new StringBuilder();
+		private ManualResetEvent finished = new ManualResetEvent(false);
+
+		public BatchTests()
+		{
+			RegistryAccess.MainAssembly = typeof(MainForm).Assembly;
+			Directory.CreateDirectory(folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
+		/// <summary>
+		/// A small JPEG written by the program's own writer, with the EXIF exposure time 1/speed
+		/// at f/8 and the time it was taken; brighter for longer exposures.
+		/// </summary>
+		private string WriteJpeg(string name, int width, int speed, DateTime taken)
+		{
+			PhotoImage photo = new PhotoImage(width, 24, 3, 8);
+			byte[] buffer = new byte[photo.RowStride * 24];
+			for (int i = 0; i < buffer.Length; i++)
+				buffer[i] = (byte)Math.Min(255, (i % 97 + 20) * 400 / speed);
+			photo.ImageBuffer = buffer;
+			int[] exif = new int[42];
+			exif[0] = 1; exif[1] = speed; exif[2] = 8; exif[3] = 1; exif[5] = 100;
+			byte[] date = Encoding.ASCII.GetBytes(taken.ToString("yyyy:MM:dd HH:mm:ss"));
+			Buffer.BlockCopy(date, 0, exif, ExifInfo.IndexTime * 4, date.Length);
+			photo.ExifBuffer = exif;
+			photo.FileName = Path.Combine(folder, name);
+			Assert.True(photo.Save(EImageFormatType.Jpeg));
+			return photo.FileName;
+		}
+
+		private string[] WriteSet(string prefix, DateTime taken)
+		{
+			return new string[] { WriteJpeg(prefix + "1.jpg", 32, 400, taken),
+				WriteJpeg(prefix + "2.jpg", 32, 100, taken.AddSeconds(1)), WriteJpeg(prefix + "3.jpg", 32, 25, taken.AddSeconds(2)) };
+		}
+
+		/// <summary>
+		/// Runs the batch to its end and gives the output folder
+		/// </summary>
+		private string RunBatch(BatchProcessor batch, string[] images, int[] sets)
+		{
+			batch.InputImages = images;
+			batch.NumberOfImagesInSet = sets;
+			batch.AlignImages = false;
+			batch.OutputPath = Path.Combine(folder, "out");
+			Directory.CreateDirectory(batch.OutputPath);
+			batch.BatchProgressing += new QuarevelEvents.BatchProgressHandler(Batch_BatchProgressing);
+			batch.BatchFinished += new QuarevelEvents.BatchFinishedHandler(Batch_BatchFinished);
+			batch.StartBatch();
+			Assert.True(finished.WaitOne(120000), log.ToString());
+			return Path.Combine(folder, "out");
+		}
+
+		private void Batch_BatchProgressing(string progressMessage, ELoggingType messageType)
+		{
+			if (messageType == ELoggingType.Normal)
+				lock (log)
+					log.AppendLine(progressMessage);
+		}
+
+		private void Batch_BatchFinished(bool cancelled)
+		{
+			finished.Set();
+		}
+
+		[Fact]
+		public void SetGivesHdrToneMappedAndFusedImages()
+		{
+			BatchProcessor batch = new BatchProcessor();
+			batch.GenerateHdr = batch.DetailsEnhance = batch.BlendAverage = true;
+			batch.HdrGenerationSettings = new HdrSettings();
+			batch.DetailsEnhancerSettings = new ToneMappingSettings(EToneMappingMethod.DetailsEnhancer);
+			string output = RunBatch(batch, WriteSet("a", new DateTime(2020, 5, 1, 10, 0, 0)), new int[] { 3 });
+
+			Assert.True(File.Exists(Path.Combine(output, "a1.hdr")), log.ToString());
+			Assert.True(File.Exists(Path.Combine(output, "a1_DetailsEnhancer.jpg")), log.ToString());
+			Assert.True(File.Exists(Path.Combine(output, "a1_Average.jpg")), log.ToString());
+			Assert.Contains(LocalText.TextMsgBatchHdri, log.ToString());
+			Assert.Contains(LocalText.TextMsgBatchEnd.Replace("{0}", string.Empty), log.ToString());
+		}
+
+		[Fact]
+		public void FinderGroupsBracketedSetsAndLeavesOtherPhotos()
+		{
+			DateTime taken = new DateTime(2020, 5, 1, 10, 0, 0);
+			string[] first = WriteSet("a", taken);
+			WriteJpeg("b.jpg", 32, 100, taken.AddMinutes(1));
+			string[] second = WriteSet("c", taken.AddMinutes(2));
+
+			PhotoImage[][] sets = new BracketedSetFinder(2, 3, 3, false).GetSets(folder);
+
+			Assert.Equal(2, sets.Length);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal(first[i], sets[0][i].FileName);
+				Assert.Equal(second[i], sets[1][i].FileName);
+			}
+		}
+
+		[Fact]
+		public void SetOfImagesOfDifferentSizesLogsItsError()
+		{
+			BatchProcessor batch = new BatchProcessor();
+			batch.GenerateHdr = true;
+			batch.HdrGenerationSettings = new HdrSettings();
+			DateTime taken = new DateTime(2020, 5, 1, 10, 0, 0);
+			RunBatch(batch, new string[] { WriteJpeg("a1.jpg", 32, 400, taken), WriteJpeg("a2.jpg", 40, 100, taken) }, new int[] { 2 });
+
+			Assert.Contains(LocalText.TextMsgBatchErrCode + " -201", log.ToString());
+			Assert.Contains(LocalText.TextMsgBatchErrsize, log.ToString());
+		}
+	}
+}
