@@ -39,7 +39,7 @@ namespace ZaltaNix
 
         public const string ImageNameFormButtonsClose = "Windowframe_Close_buttons";
         public const string ImageNameFormButtonsMinimize = "Windowframe_Min_buttons";
-        public const string ImageNameFormButtonsMaximize = "Windowframe_Min_buttons";
+        public const string ImageNameFormButtonsMaximize = "Windowframe_Max_buttons";
         public const string ImageNameFormTitle = "Windowframe_Titlebar";
         public const string ImageNameFolderIcon = "FolderIcon";
 
@@ -334,11 +334,11 @@ namespace ZaltaNix
                     int h = pattH;
                     if (x+pattW > newW)
                     {
-                        w = newW-pattW;
+                        w = newW-x;
                     }
                     if (y+pattH > newH)
                     {
-                        h = newH-pattH;
+                        h = newH-y;
                     }
 
                     Rectangle destRect = new Rectangle(x, y, w, h);
@@ -356,6 +356,7 @@ namespace ZaltaNix
         /// bitmap is returned to every caller.
         /// </summary>
         private static Hashtable builtImages = new Hashtable();
+        private static ImageAttributes stretchAttributes = new ImageAttributes();
 		/// <summary>
 		/// Build a grid control from 9 parts.
 		/// </summary>
@@ -382,6 +383,7 @@ namespace ZaltaNix
                 builtImages.Add(images, cacheTable);
             }
 
+            stretchAttributes.SetWrapMode(System.Drawing.Drawing2D.WrapMode.TileFlipXY);
             // All corners are assumed to share the size of the top-left part.
             int cornerW = images[0].Width;
             int cornerH = images[0].Height; 
@@ -422,6 +424,10 @@ namespace ZaltaNix
                         h = newH;
 
                     Rectangle destRectTile = new Rectangle(offsetX, offsetY, w, h);
+                    // Drawn to three corner points: Mono's libgdiplus does not stretch a source
+                    // rectangle into a destination rectangle when one of the two scales is 1. The
+                    // flipped wrap keeps a stretched part's last pixels from fading out.
+                    Point[] destPoints = { destRectTile.Location, new Point(destRectTile.Right, offsetY), new Point(offsetX, destRectTile.Bottom) };
                     // The middle source rectangles are shrunk by one pixel on each side, which
                     // keeps the edge pixels from being sampled when stretching.
                     if ( col == 1 ) cutRect.Inflate( -1, 0 );
@@ -434,14 +440,14 @@ namespace ZaltaNix
                         // This is a repeated pattern:
                         g.DrawImage( TilePattern( images[ctrlIdx],
 							destRectTile.Size), 
-							destRectTile,
+							destPoints,
 							cutRect,
-							GraphicsUnit.Pixel);
+							GraphicsUnit.Pixel, stretchAttributes);
                     else
                         g.DrawImage( images[ctrlIdx],
-							destRectTile,
+							destPoints,
 							cutRect,
-							GraphicsUnit.Pixel);
+							GraphicsUnit.Pixel, stretchAttributes);
 
                     offsetX+=w;
                 }

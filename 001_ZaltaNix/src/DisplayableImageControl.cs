@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -36,6 +37,7 @@ namespace ZaltaNix
 		private float exposureLevel = 1.0f;
 
 		private byte[] tBuffer;
+		private byte[] displayBuffer;
 		private byte[] TransformedBuffer
 		{
 			get
@@ -473,6 +475,103 @@ namespace ZaltaNix
 		/// </summary>
 		protected override void OnPaintBackground(PaintEventArgs e)
 		{
+		}
+
+		/// <summary>
+		/// Rebuilds the back bitmap when the photo, zoom, exposure or position changed, copies it to
+		/// the screen and draws the box over it, in black or white against the photo under it.
+		/// </summary>
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			Graphics g = e.Graphics;
+			if (photoImage == null || !photoImage.HasBuffer)
+			{
+				g.Clear(BackColor);
+				return;
+			}
+			if (forceRefresh || displayBuffer == null || currentX != x || currentY != y)
+			{
+				if (forceRefresh || displayBuffer == null)
+					displayBuffer = GetDisplayBuffer();
+				currentX = x;
+				currentY = y;
+				RenderImage();
+				forceRefresh = false;
+			}
+			g.DrawImage(image, 0, 0);
+
+			if (showBox && selectBox != Rectangle.Empty)
+			{
+				Rectangle drawRect = new Rectangle(Pixel2Screen(selectBox.Location), Size2Screen(selectBox.Size));
+				Color boxColor = (drawRect.Width > 0 && drawRect.Width < Math.Min(Width, Height) - 1) ? GetBoxColor(drawRect) : Color.White;
+				g.DrawRectangle(new Pen(boxColor), drawRect);
+				g.DrawRectangle(boxPen, drawRect);
+				prevDrawRect = drawRect;
+			}
+		}
+
+		/// <summary>
+		/// The 8-bit BGR rows shown: the display-profile buffer of an LDR photo, or an HDR photo
+		/// reproduced at the exposure, where a lower ExposureLevel narrows the range around the
+		/// photo's average.
+		/// </summary>
+		unsafe private byte[] GetDisplayBuffer()
+		{
+			if (!photoImage.IsHdr)
+				return TransformedBuffer;
+			byte[] ldr = new byte[photoImage.Height * photoImage.RowStride];
+			fixed (byte* src = &TransformedBuffer[0], dst = &ldr[0])
+			{
+				InteropPM.ReproduceRgbe(photoImage.Width, photoImage.Height, photoImage.RowStride,
+					photoImage.PixelAverage * exposureLevel, src, dst);
+			}
+			return ldr;
+		}
+
+		/// <summary>
+		/// Fills the back bitmap with the photo at the zoom, from the offset (currentX, currentY) in
+		/// zoomed pixels, nearest pixel, and the back colour where the photo ends. 16-bit samples
+		/// give their high byte; one-sample rows give grey.
+		/// </summary>
+		unsafe private void RenderImage()
+		{
+			int w = photoImage.Width;
+			int h = photoImage.Height;
+			int bytes = (!photoImage.IsHdr && photoImage.BitsPerSample == 16) ? 2 : 1;
+			int pixelBytes = (photoImage.IsHdr ? 3 : photoImage.SamplesPerPixel) * bytes;
+			int green = (pixelBytes > 2 * bytes) ? bytes : 0;
+			int red = 2 * green;
+			int stride = photoImage.RowStride * bytes;
+			Color back = BackColor;
+
+			int[] srcX = new int[maxWidth];
+			for (int dx = 0; dx < maxWidth; dx++)
+				srcX[dx] = (int)((dx + currentX) / factor);
+
+			BitmapData data = image.LockBits(new Rectangle(0, 0, maxWidth, maxHeight), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+			fixed (byte* src = &displayBuffer[0])
+			{
+				for (int dy = 0; dy < maxHeight; dy++)
+				{
+					byte* dst = (byte*)data.Scan0 + dy * data.Stride;
+					int sy = (int)((dy + currentY) / factor);
+					for (int dx = 0; dx < maxWidth; dx++, dst += 3)
+					{
+						if (sy >= h || srcX[dx] >= w)
+						{
+							dst[0] = back.B;
+							dst[1] = back.G;
+							dst[2] = back.R;
+							continue;
+						}
+						byte* p = src + sy * stride + srcX[dx] * pixelBytes + bytes - 1;
+						dst[0] = p[0];
+						dst[1] = p[green];
+						dst[2] = p[red];
+					}
+				}
+			}
+			image.UnlockBits(data);
 		}
 
 		#endregion Paint events

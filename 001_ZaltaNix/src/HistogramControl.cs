@@ -216,7 +216,7 @@ namespace ZaltaNix
 
             Graphics g = e.Graphics;
 			// FILL BACKGROUND
-			g.FillRectangle(new SolidBrush(this.BackColor), this.Bounds);
+			g.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
 
 			float width = Width;
 			float height = Height;

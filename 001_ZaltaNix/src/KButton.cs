@@ -183,7 +183,7 @@ namespace ZaltaNix
                     (ctrlType == ECustomControlType.UndoButton ? "ButtonsUndoGlyph" :
                     (ctrlType == ECustomControlType.RedoButton ? "ButtonsRedoGlyph" :
                     (ctrlType == ECustomControlType.CloseButton ? "Windowframe_Close_buttons" :
-                    (ctrlType == ECustomControlType.MaximizeButton ? "Windowframe_Min_buttons" : "Windowframe_Min_buttons"))));
+                    (ctrlType == ECustomControlType.MaximizeButton ? "Windowframe_Max_buttons" : "Windowframe_Min_buttons"))));
 
                 imgGlyph = ControlImages.GetImage(glyphRscName, true, 0);
                 imgGlyphSunken = ControlImages.GetImage(glyphRscName, true, 1);
@@ -329,9 +329,9 @@ namespace ZaltaNix
             Bitmap[] imgs = images;
 			if (IsSunken) imgs = imagesSunken;
             if (!Enabled) imgs = imagesDisabled;
-            // For a push button that is selected, the pushed images replace every other state,
+            // For a push button, the pushed or unpushed images replace every other state,
             // including the disabled look.
-            if (isPushButton == true && IsSelectePushButton == true)
+            if (isPushButton == true)
             {
                 imgs = IsSelectePushButton == true ? this.imagesPushed : this.imagesUnPushed;
             }

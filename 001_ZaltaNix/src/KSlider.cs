@@ -228,8 +228,8 @@ namespace ZaltaNix
             cursorPixInc = ((float)trailWidth)/((float)valueRange);
             CalcCursorRectangle();
 
-            // Every call builds and adds a fresh text box, and GetSliderImage calls this on every
-            // paint.
+            // GetSliderImage calls this on every paint; the text box is built and added only once.
+            if(this.txtVal != null) return;
             this.txtVal = new KTextSliderControl(this);
             txtVal.Font = this.textFont;
             txtVal.Location = new Point(Width - 50, this.TextHeight);

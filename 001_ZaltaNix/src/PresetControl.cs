@@ -173,7 +173,7 @@ namespace ZaltaNix
 				lblPreset.Visible = false;
 				// The label is hidden, so the combo moves up and the control shrinks by the
 				// label's height.
-				cbxPreset.Location = new Point(cbxPreset.Left,cbxPreset.Height-lblPreset.Height);
+				cbxPreset.Location = new Point(cbxPreset.Left,cbxPreset.Top-lblPreset.Height);
 				this.Size = new Size(this.Width,this.Height-lblPreset.Height);
 				saveXmpDialog.InitialDirectory = RegistryAccess.XmpSettingsPath;
 				openXmpDialog.InitialDirectory = RegistryAccess.LastOpenDirectory;
