@@ -45,9 +45,7 @@ namespace ZaltaNix.Win32.Dialogs
                 ctrlSave = new SaveSettingsControl();
                 this.Controls.Add(ctrlSave);
                 
-                // The height grows by the settings control height scaled with the X DPI ratio,
-                // while the export offset below uses the Y ratio.
-                size.Height += (int)(ctrlSave.Height*GraphicsUtils.DpiRatioX);
+                size.Height += (int)(ctrlSave.Height*GraphicsUtils.DpiRatioY);
                 ctrlExport.Top = (int)(ctrlSave.Height*GraphicsUtils.DpiRatioY);
             }
             this.Controls.Add(ctrlExport);
