@@ -50,5 +50,28 @@ namespace AldeFen
 			p[3] = (byte)(e + 128);
 		}
 		#endregion
+
+		#region LDR samples
+		/// <summary>
+		/// Reads sample number index of an 8- or 16-bit buffer (16-bit samples are little-endian).
+		/// </summary>
+		internal static int GetSample(byte* p, long index, int bps)
+		{
+			return bps == 16 ? ((ushort*)p)[index] : p[index];
+		}
+
+		/// <summary>
+		/// Writes sample number index of an 8- or 16-bit buffer, clamped to the sample range.
+		/// </summary>
+		internal static void SetSample(byte* p, long index, int bps, int value)
+		{
+			int max = bps == 16 ? 65535 : 255;
+			value = value < 0 ? 0 : (value > max ? max : value);
+			if (bps == 16)
+				((ushort*)p)[index] = (ushort)value;
+			else
+				p[index] = (byte)value;
+		}
+		#endregion
 	}
 }

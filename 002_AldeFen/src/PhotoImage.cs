@@ -854,7 +854,7 @@ namespace AldeFen
 				if (GlobalIndex >= 0)
 				{
 					IntPtr ip = this.GlobalImageBuffer;
-					ip = new IntPtr(ip.ToInt32() + GlobalIndex * this.GetImageBufferSize(isBatch));
+					ip = new IntPtr(ip.ToInt64() + GlobalIndex * this.GetImageBufferSize(isBatch));
 					destPtr = (byte*) ip.ToPointer();
 				}
 				else destPtr = imgPtr;
@@ -1621,6 +1621,28 @@ namespace AldeFen
 			newImg.ProfileLen = this.ProfileLen;
 			
 			return newImg;
+		}
+
+		/// <summary>
+		/// Decodes the raw file reduced to an 8-bit BGR buffer of width x height, or of height x
+		/// width for a sideways raw, which GetRawpreviewImage turns afterwards.
+		/// </summary>
+		private unsafe byte[] GetRawPreviewBuffer(int width, int height, int temperature, bool isSideWays)
+		{
+			int[] rrb = new int[41];
+			rrb[0] = Width;
+			rrb[1] = Height;
+			rrb[2] = isSideWays ? height : width;
+			rrb[3] = isSideWays ? width : height;
+			byte[] buffer = new byte[QuarevelLib.CalcRowStride(rrb[2], SamplesPerPixel) * rrb[3]];
+
+			fixed (int *rrbPtr = &rrb[0])
+			fixed (byte *bufferPtr = &buffer[0])
+			{
+				InteropPM.ReadRawFile(FileName, (int) EDemosaicingQuality.VeryLow, (int) OutputColorSpace, temperature, 
+					rrbPtr, bufferPtr);
+			}
+			return buffer;
 		}
 
  		public unsafe Bitmap GetPreview(int maxWidth, int maxHeight, int temperature)

@@ -427,9 +427,9 @@ namespace AldeFen
 				{
 					switch (exif[7])
 					{
-						case 0 /* RIMM */: info.IccProfileLength = 1076; break;
-						case 1 /* AdobeRGB */: info.IccProfileLength = 560; break;
-						case 2 /* sRGB */: info.IccProfileLength = 940; break;
+						case (int)EColorProfile.ProPhotoRgb: info.IccProfileLength = 1076; break;
+						case (int)EColorProfile.AdobeRgb: info.IccProfileLength = 560; break;
+						case (int)EColorProfile.sRgb: info.IccProfileLength = 940; break;
 					}
 				}
 
