@@ -63,7 +63,7 @@ namespace Quarevel
 			menuFile = new MenuItem("&File", new MenuItem[] { menuFileOpen, menuFileSaveAs, new MenuItem("-"), menuFileExit });
 
 			menuProcessGenerateHdr = new MenuItem("&Generate HDR");
-			menuProcessToneMapping = new MenuItem("&Tone Mapping");
+			menuProcessToneMapping = new MenuItem("&Tone Mapping", new EventHandler(menuProcessToneMapping_Click));
 			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
 			menuProcessBatch = new MenuItem("&Batch Processing...");
 			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball");
@@ -169,7 +169,7 @@ namespace Quarevel
 			bool hasImage = (currentImage != null);
 			menuFileSaveAs.Enabled = false;
 			menuProcessGenerateHdr.Enabled = false;
-			menuProcessToneMapping.Enabled = false;
+			menuProcessToneMapping.Enabled = hasImage && currentImage.IsHdr;
 			menuProcessExposureFusion.Enabled = false;
 			menuProcessBatch.Enabled = false;
 			menuProcessUnwrap.Enabled = false;

@@ -254,6 +254,14 @@ namespace AldeFen.Processing.Settings
 		}
 
 		/// <summary>
+		/// Keeps these settings as the ones used last time (the sticky file).
+		/// </summary>
+		public void SaveSticky()
+		{
+			SaveXmpParams(SystemFileName(RegistryAccess.XmpSettingsSuffixSticky));
+		}
+
+		/// <summary>
 		/// Back to the factory values, or to the default file of this kind where there is one.
 		/// </summary>
 		public void SetDefault()
