@@ -34,19 +34,18 @@ namespace Quarevel.Tests
 		/// </summary>
 		private string WriteJpeg(string name, int width, int speed, DateTime taken)
 		{
-			PhotoImage photo = new PhotoImage(width, 24, 3, 8);
-			byte[] buffer = new byte[photo.RowStride * 24];
-			for (int i = 0; i < buffer.Length; i++)
-				buffer[i] = (byte)Math.Min(255, (i % 97 + 20) * 400 / speed);
-			photo.ImageBuffer = buffer;
+			byte[] rgb = new byte[width * 24 * 3];
+			for (int i = 0; i < rgb.Length; i++)
+				rgb[i] = (byte)Math.Min(255, (i % 97 + 20) * 400 / speed);
+			int[] infos = new int[41];
+			infos[0] = width; infos[1] = 24; infos[2] = 3; infos[3] = 8; infos[4] = infos[5] = 300;
 			int[] exif = new int[42];
 			exif[0] = 1; exif[1] = speed; exif[2] = 8; exif[3] = 1; exif[5] = 100;
 			byte[] date = Encoding.ASCII.GetBytes(taken.ToString("yyyy:MM:dd HH:mm:ss"));
 			Buffer.BlockCopy(date, 0, exif, ExifInfo.IndexTime * 4, date.Length);
-			photo.ExifBuffer = exif;
-			photo.FileName = Path.Combine(folder, name);
-			Assert.True(photo.Save(EImageFormatType.Jpeg));
-			return photo.FileName;
+			string fileName = Path.Combine(folder, name);
+			Assert.Equal(1, InteropWrapper.WriteJpeg(fileName, 95, infos, width * 3, new byte[1], exif, new int[24], 0, new byte[1], rgb));
+			return fileName;
 		}
 
 		private string[] WriteSet(string prefix, DateTime taken)

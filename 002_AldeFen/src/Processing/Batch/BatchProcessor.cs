@@ -977,7 +977,8 @@ namespace AldeFen.Processing.Batch
 				System.IAsyncResult outTask = rod.BeginInvoke(procQuarevelCL.StandardOutput, null, null);
 
 				procQuarevelCL.WaitForExit();
-				TreatReturnCode(procQuarevelCL.ExitCode);
+				// Unix keeps only the low byte of an exit code: there 1..255 stand for -255..-1
+				TreatReturnCode(Environment.OSVersion.Platform == PlatformID.Unix && procQuarevelCL.ExitCode > 0 ? procQuarevelCL.ExitCode - 256 : procQuarevelCL.ExitCode);
 				// Waits for the reader to finish so that all codes from this set, including output
 				// reports, are handled before the next set changes indexImage.
 				outTask.AsyncWaitHandle.WaitOne();
