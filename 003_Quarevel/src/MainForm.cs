@@ -66,15 +66,15 @@ namespace Quarevel
 			menuProcessToneMapping = new MenuItem("&Tone Mapping");
 			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
 			menuProcessBatch = new MenuItem("&Batch Processing...");
-			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball");
+			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball", new EventHandler(menuProcessUnwrap_Click));
 			menuProcess = new MenuItem("&Process", new MenuItem[] { menuProcessGenerateHdr, menuProcessToneMapping, menuProcessExposureFusion, menuProcessBatch, menuProcessUnwrap });
 
-			menuHelpTopics = new MenuItem("Help &Topics");
-			menuHelpTutorial = new MenuItem("T&utorial");
-			menuHelpManual = new MenuItem("&Manual");
-			menuHelpOnline = new MenuItem("Online &Support");
-			menuHelpFAQ = new MenuItem("&FAQ");
-			menuHelpUpdates = new MenuItem("&Check for Updates");
+			menuHelpTopics = new MenuItem("Help &Topics", new EventHandler(menuHelpLink_Click));
+			menuHelpTutorial = new MenuItem("T&utorial", new EventHandler(menuHelpLink_Click));
+			menuHelpManual = new MenuItem("&Manual", new EventHandler(menuHelpLink_Click));
+			menuHelpOnline = new MenuItem("Online &Support", new EventHandler(menuHelpLink_Click));
+			menuHelpFAQ = new MenuItem("&FAQ", new EventHandler(menuHelpLink_Click));
+			menuHelpUpdates = new MenuItem("&Check for Updates", new EventHandler(menuHelpUpdates_Click));
 			menuHelp = new MenuItem("&Help", new MenuItem[] { menuHelpTopics, menuHelpTutorial, menuHelpManual, menuHelpOnline, menuHelpFAQ, new MenuItem("-"), menuHelpUpdates });
 
 			mainMenu = new MainMenu(new MenuItem[] { menuFile, menuProcess, menuHelp });
@@ -172,9 +172,9 @@ namespace Quarevel
 			menuProcessToneMapping.Enabled = false;
 			menuProcessExposureFusion.Enabled = false;
 			menuProcessBatch.Enabled = false;
-			menuProcessUnwrap.Enabled = false;
-			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = false;
-			menuHelpOnline.Enabled = menuHelpFAQ.Enabled = menuHelpUpdates.Enabled = false;
+			menuProcessUnwrap.Enabled = hasImage;
+			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = true;
+			menuHelpOnline.Enabled = menuHelpFAQ.Enabled = menuHelpUpdates.Enabled = true;
 			btnZoomIn.Enabled = btnZoomOut.Enabled = btnZoomFit.Enabled = hasImage;
 			btnExposureUp.Enabled = btnExposureDown.Enabled = hasImage && currentImage.IsHdr;
 		}
