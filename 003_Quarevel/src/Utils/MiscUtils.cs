@@ -200,7 +200,12 @@ namespace Quarevel.Utils
 
 		public static void OpenUrlInBrowser(string url)
 		{
-			Process.Start(url);
+			// Mono hands no document to the desktop's opener: on Unix the opener is started
+			// itself, with the path written in this platform's separators.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				Process.Start("xdg-open", "\"" + url.Replace('\\', '/') + "\"");
+			else
+				Process.Start(url);
 		}
 
 		public static void ShowHelp(Quarevel.Misc.EHelpLink lnk)
