@@ -92,10 +92,12 @@ namespace ZaltaNix
 			imgGlyphDisabled = ControlImages.GetImage("ComboGlyph", true, 3);
 			imgCheck = ControlImages.GetImage("CheckBox", true, 5);
 
+			// The list style comes first: Mono's ComboBox hands its back colour to its text box,
+			// which refuses Transparent, and a DropDownList has no text box.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			BackColor = Color.Transparent;
 			Font = new Font("Tahoma", 9.0f, GraphicsUnit.Point);
-			DropDownStyle = ComboBoxStyle.DropDownList;
 		}
 
 		//------------------------------------------------------------------------------
