@@ -94,14 +94,14 @@ namespace Quarevel
 			grpSets.Controls.Add(gridSets);
 
 			GroupBox grpProcessing = AddGroup(this, "Processing", 654, 8, 296, 176);
-			chkHdr = AddCheckBox(grpProcessing, "Generate HDR image", 8, 20);
-			chkDetailsEnhancer = AddCheckBox(grpProcessing, "Tone map: Details Enhancer", 24, 44);
-			chkToneCompressor = AddCheckBox(grpProcessing, "Tone map: Tone Compressor", 24, 68);
-			chkXmpFromFolder = AddCheckBox(grpProcessing, "Settings from an XMP file in the folder", 24, 92);
-			chkAverage = AddCheckBox(grpProcessing, "Fusion: Average", 8, 120);
-			chkAuto = AddCheckBox(grpProcessing, "Fusion: Auto", 150, 120);
-			chkAdjust = AddCheckBox(grpProcessing, "Fusion: Adjust", 8, 144);
-			chkIntensive = AddCheckBox(grpProcessing, "Fusion: Intensive", 150, 144);
+			chkHdr = AddCheckBox(grpProcessing, "Generate HDR image", 8, 20, 280);
+			chkDetailsEnhancer = AddCheckBox(grpProcessing, "Tone map: Details Enhancer", 24, 44, 264);
+			chkToneCompressor = AddCheckBox(grpProcessing, "Tone map: Tone Compressor", 24, 68, 264);
+			chkXmpFromFolder = AddCheckBox(grpProcessing, "Settings from an XMP file in the folder", 24, 92, 268);
+			chkAverage = AddCheckBox(grpProcessing, "Fusion: Average", 8, 120, 140);
+			chkAuto = AddCheckBox(grpProcessing, "Fusion: Auto", 150, 120, 140);
+			chkAdjust = AddCheckBox(grpProcessing, "Fusion: Adjust", 8, 144, 140);
+			chkIntensive = AddCheckBox(grpProcessing, "Fusion: Intensive", 150, 144, 140);
 
 			GroupBox grpNaming = AddGroup(this, "Naming", 654, 188, 296, 240);
 			string[] namings = { "Name of the first image", "Set number, then first image", "Number, then first image",
@@ -140,7 +140,7 @@ namespace Quarevel
 			txtLog.ReadOnly = true;
 			txtLog.ScrollBars = ScrollBars.Vertical;
 			txtLog.Location = new Point(8, 538);
-			txtLog.Size = new Size(942, 118);
+			txtLog.Size = new Size(942, 106);
 			this.Controls.AddRange(new Control[] { progressBar, txtLog });
 			this.ResumeLayout(false);
 		}
@@ -184,12 +184,12 @@ namespace Quarevel
 			return button;
 		}
 
-		private KCheckBox AddCheckBox(Control parent, string text, int x, int y)
+		private KCheckBox AddCheckBox(Control parent, string text, int x, int y, int w)
 		{
 			KCheckBox checkBox = new KCheckBox();
 			checkBox.Text = text;
 			checkBox.Location = new Point(x, y);
-			checkBox.Width = 270 - x;
+			checkBox.Width = w;
 			parent.Controls.Add(checkBox);
 			return checkBox;
 		}
