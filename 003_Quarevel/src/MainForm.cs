@@ -64,7 +64,7 @@ namespace Quarevel
 
 			menuProcessGenerateHdr = new MenuItem("&Generate HDR");
 			menuProcessToneMapping = new MenuItem("&Tone Mapping");
-			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
+			menuProcessExposureFusion = new MenuItem("&Exposure Fusion", new EventHandler(menuProcessExposureFusion_Click));
 			menuProcessBatch = new MenuItem("&Batch Processing...");
 			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball");
 			menuProcess = new MenuItem("&Process", new MenuItem[] { menuProcessGenerateHdr, menuProcessToneMapping, menuProcessExposureFusion, menuProcessBatch, menuProcessUnwrap });
@@ -170,7 +170,7 @@ namespace Quarevel
 			menuFileSaveAs.Enabled = false;
 			menuProcessGenerateHdr.Enabled = false;
 			menuProcessToneMapping.Enabled = false;
-			menuProcessExposureFusion.Enabled = false;
+			menuProcessExposureFusion.Enabled = FusionSourceImages.Length >= 2;
 			menuProcessBatch.Enabled = false;
 			menuProcessUnwrap.Enabled = false;
 			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = false;

@@ -532,14 +532,13 @@ namespace AldeFen.Processing
             }
             finally
             {
-                // The callback is queued on the thread pool, so it can run at the same time as
-                // PostProcess and before it.
-                if (callBack != null)
-                    callBack.BeginInvoke(this, state, null, null);
-
                 // PostProcess runs only after a successful full process, never for previews.
                 if (!IsPreview && state == EProcessDoneState.Success)
                     PostProcess();
+
+                // The callback is queued on the thread pool once PostProcess is done.
+                if (callBack != null)
+                    callBack.BeginInvoke(this, state, null, null);
             }
         }
         #endregion ExecuteProcess/OnProcess
