@@ -174,6 +174,8 @@ namespace ZaltaNix
             this.imgPreview.Location = new System.Drawing.Point(8, 28);
             this.imgPreview.Name = "imgPreview";
             this.imgPreview.Size = new System.Drawing.Size(56, 56);
+            // Mono draws nothing of a bitmap larger than the box unless it is scaled into it.
+            this.imgPreview.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
             this.imgPreview.TabIndex = 0;
             this.imgPreview.TabStop = false;
             // 

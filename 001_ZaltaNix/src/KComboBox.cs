@@ -93,9 +93,10 @@ namespace ZaltaNix
 			imgCheck = ControlImages.GetImage("CheckBox", true, 5);
 
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+			// A drop-down list has no text box, which under Mono refuses a transparent back colour.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			BackColor = Color.Transparent;
 			Font = new Font("Tahoma", 9.0f, GraphicsUnit.Point);
-			DropDownStyle = ComboBoxStyle.DropDownList;
 		}
 
 		//------------------------------------------------------------------------------
