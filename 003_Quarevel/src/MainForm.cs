@@ -62,7 +62,7 @@ namespace Quarevel
 			menuFileExit = new MenuItem("E&xit", new EventHandler(menuFileExit_Click));
 			menuFile = new MenuItem("&File", new MenuItem[] { menuFileOpen, menuFileSaveAs, new MenuItem("-"), menuFileExit });
 
-			menuProcessGenerateHdr = new MenuItem("&Generate HDR");
+			menuProcessGenerateHdr = new MenuItem("&Generate HDR", new EventHandler(menuProcessGenerateHdr_Click));
 			menuProcessToneMapping = new MenuItem("&Tone Mapping");
 			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
 			menuProcessBatch = new MenuItem("&Batch Processing...");
@@ -168,7 +168,7 @@ namespace Quarevel
 		{
 			bool hasImage = (currentImage != null);
 			menuFileSaveAs.Enabled = false;
-			menuProcessGenerateHdr.Enabled = false;
+			menuProcessGenerateHdr.Enabled = GetHdrSourceFiles().Length >= 2;
 			menuProcessToneMapping.Enabled = false;
 			menuProcessExposureFusion.Enabled = false;
 			menuProcessBatch.Enabled = false;

@@ -172,6 +172,8 @@ namespace Quarevel.Misc
 		public const string TextMsgErrChannels = "The images differ in number of channels.";
 		public const string TextMsgErrFormat = "The images differ in file format.";
 		public const string TextMsgErrProcessNoImages = "There are no images to process.";
+		public const string TextMsgHdrExposuresMissing = "The exposures of the images are missing: they cannot be merged into an HDR image.";
+		public const string TextMsgHdrExposuresSame = "The images have the same exposure: they cannot be merged into an HDR image.";
 		public const string TextMsgNotEnoughMemory = "Not enough memory.";
 		public const string TextMsgOutOfMemCombine = "Not enough memory to tone map this image.";
 		/// <summary>{0}: the detail below.</summary>
