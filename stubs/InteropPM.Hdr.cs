@@ -10,9 +10,10 @@
 // - Non-batch image buffers (LoadImagesBuffer source, ImageMedian): BGR rows padded to rowStride
 //   samples (QuarevelLib.CalcRowStride).
 // - HDR buffers: RGBE, 4 bytes a pixel, packed rows.
-// - Exposure arrays: QuarevelConstants.ExpositionLength (7) values an image: FNumber numerator and
-//   denominator, ExposureTime numerator and denominator, ISO, ExposureIndex numerator and
-//   denominator. GetEV and GuessEV leave the relative exposure (deltaT) of image i at index i.
+// - Exposure arrays: QuarevelConstants.ExpositionLength (7) values an image, the first ones of the
+//   EXIF layout that ExifInfo reads: ExposureTime numerator and denominator, FNumber numerator
+//   and denominator, unused, ISO, unused. GetEV and GuessEV leave the relative exposure (deltaT)
+//   of image i at index i.
 using System;
 using System.Collections.Generic;
 
@@ -32,9 +33,9 @@ namespace AldeFen
 			for (int i = 0; i < nbImages; i++)
 			{
 				float* e = exif + i * 7;
-				double fNumber = e[0] > 0 && e[1] > 0 ? e[0] / e[1] : 1;
-				double time = e[2] > 0 && e[3] > 0 ? e[2] / e[3] : 1;
-				double iso = e[4] > 0 ? e[4] : e[5] > 0 && e[6] > 0 ? e[5] / e[6] : 100;
+				double time = e[0] > 0 && e[1] > 0 ? e[0] / e[1] : 1;
+				double fNumber = e[2] > 0 && e[3] > 0 ? e[2] / e[3] : 1;
+				double iso = e[5] > 0 ? e[5] : 100;
 				exposure[i] = time * iso / (fNumber * fNumber);
 			}
 			SetRelativeExposures(exposure, exif);
