@@ -421,7 +421,7 @@ namespace AldeFen
 				for (int level = depth; level >= 0 && i != reference; level--)
 				{
 					int w = width >> level, h = height >> level, bestX = 2 * dx[i], bestY = 2 * dy[i];
-					double best = double.MaxValue;
+					double best = Mismatch(bitmaps[reference][level], bitmaps[i][level], w, h, bestX, bestY);
 					for (int sy = -1; sy <= 1; sy++)
 						for (int sx = -1; sx <= 1; sx++)
 						{

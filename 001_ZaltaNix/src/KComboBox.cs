@@ -92,10 +92,12 @@ namespace ZaltaNix
 			imgGlyphDisabled = ControlImages.GetImage("ComboGlyph", true, 3);
 			imgCheck = ControlImages.GetImage("CheckBox", true, 5);
 
+			// The list style first: under Mono the edit box of the other styles takes the back
+			// colour and refuses a transparent one.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			BackColor = Color.Transparent;
 			Font = new Font("Tahoma", 9.0f, GraphicsUnit.Point);
-			DropDownStyle = ComboBoxStyle.DropDownList;
 		}
 
 		//------------------------------------------------------------------------------
