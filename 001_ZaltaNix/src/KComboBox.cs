@@ -96,6 +96,8 @@ namespace ZaltaNix
 			// colour and refuses a transparent one.
 			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+			// A drop-down list has no text box, which under Mono refuses a transparent back colour.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			BackColor = Color.Transparent;
 			Font = new Font("Tahoma", 9.0f, GraphicsUnit.Point);
 		}

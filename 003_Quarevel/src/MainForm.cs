@@ -64,7 +64,7 @@ namespace Quarevel
 
 			menuProcessGenerateHdr = new MenuItem("&Generate HDR", new EventHandler(menuProcessGenerateHdr_Click));
 			menuProcessToneMapping = new MenuItem("&Tone Mapping");
-			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
+			menuProcessExposureFusion = new MenuItem("&Exposure Fusion", new EventHandler(menuProcessExposureFusion_Click));
 			menuProcessBatch = new MenuItem("&Batch Processing...");
 			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball", new EventHandler(menuProcessUnwrap_Click));
 			menuProcess = new MenuItem("&Process", new MenuItem[] { menuProcessGenerateHdr, menuProcessToneMapping, menuProcessExposureFusion, menuProcessBatch, menuProcessUnwrap });
@@ -170,7 +170,7 @@ namespace Quarevel
 			menuFileSaveAs.Enabled = false;
 			menuProcessGenerateHdr.Enabled = GetHdrSourceFiles().Length >= 2;
 			menuProcessToneMapping.Enabled = false;
-			menuProcessExposureFusion.Enabled = false;
+			menuProcessExposureFusion.Enabled = FusionSourceImages.Length >= 2;
 			menuProcessBatch.Enabled = false;
 			menuProcessUnwrap.Enabled = hasImage;
 			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = true;
