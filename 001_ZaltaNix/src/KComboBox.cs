@@ -92,9 +92,6 @@ namespace ZaltaNix
 			imgGlyphDisabled = ControlImages.GetImage("ComboGlyph", true, 3);
 			imgCheck = ControlImages.GetImage("CheckBox", true, 5);
 
-			// The list style first: under Mono the edit box of the other styles takes the back
-			// colour and refuses a transparent one.
-			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 			// A drop-down list has no text box, which under Mono refuses a transparent back colour.
 			DropDownStyle = ComboBoxStyle.DropDownList;
