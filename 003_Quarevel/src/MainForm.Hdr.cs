@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 using AldeFen;
@@ -22,13 +23,14 @@ namespace Quarevel
 		private KButton btnHdrGenerate;
 
 		/// <summary>
-		/// The files of the opened images that can be merged: all but HDR images.
+		/// The files of the opened images that can be merged: those read from files, HDR images
+		/// excepted.
 		/// </summary>
 		private string[] GetHdrSourceFiles()
 		{
 			ArrayList files = new ArrayList();
 			foreach (PhotoImage photo in openedImages)
-				if (!photo.IsPureHdr)
+				if (!photo.IsPureHdr && File.Exists(photo.FileName))
 					files.Add(photo.FileName);
 			return (string[])files.ToArray(typeof(string));
 		}
