@@ -62,9 +62,9 @@ namespace Quarevel
 			menuFileExit = new MenuItem("E&xit", new EventHandler(menuFileExit_Click));
 			menuFile = new MenuItem("&File", new MenuItem[] { menuFileOpen, menuFileSaveAs, new MenuItem("-"), menuFileExit });
 
-			menuProcessGenerateHdr = new MenuItem("&Generate HDR");
+			menuProcessGenerateHdr = new MenuItem("&Generate HDR", new EventHandler(menuProcessGenerateHdr_Click));
 			menuProcessToneMapping = new MenuItem("&Tone Mapping", new EventHandler(menuProcessToneMapping_Click));
-			menuProcessExposureFusion = new MenuItem("&Exposure Fusion");
+			menuProcessExposureFusion = new MenuItem("&Exposure Fusion", new EventHandler(menuProcessExposureFusion_Click));
 			menuProcessBatch = new MenuItem("&Batch Processing...", new EventHandler(menuProcessBatch_Click));
 			menuProcessUnwrap = new MenuItem("&Unwrap Mirror Ball", new EventHandler(menuProcessUnwrap_Click));
 			menuProcess = new MenuItem("&Process", new MenuItem[] { menuProcessGenerateHdr, menuProcessToneMapping, menuProcessExposureFusion, menuProcessBatch, menuProcessUnwrap });
@@ -168,9 +168,9 @@ namespace Quarevel
 		{
 			bool hasImage = (currentImage != null);
 			menuFileSaveAs.Enabled = false;
-			menuProcessGenerateHdr.Enabled = false;
+			menuProcessGenerateHdr.Enabled = GetHdrSourceFiles().Length >= 2;
 			menuProcessToneMapping.Enabled = hasImage && currentImage.IsHdr;
-			menuProcessExposureFusion.Enabled = false;
+			menuProcessExposureFusion.Enabled = FusionSourceImages.Length >= 2;
 			menuProcessBatch.Enabled = true;
 			menuProcessUnwrap.Enabled = hasImage;
 			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = true;
