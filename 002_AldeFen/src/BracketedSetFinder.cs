@@ -108,7 +108,10 @@ namespace AldeFen
 			//go through each file       
 			foreach( FileInfo file in fileInfos )
 			{
-				PhotoImage image = new PhotoImage( file.FullName, false );
+				// a file that cannot be read is skipped like a non-supported one
+				PhotoImage image;
+				try { image = new PhotoImage( file.FullName, false ); }
+				catch ( Quarevel.Misc.Exceptions.QuarevelException ) { continue; }
 
 				//skip over non-supported images and images missing exif
 				if ( image.ImageFormat == Quarevel.Misc.EImageFormatType.Unknown || image.ExifBuffer == null )

@@ -8,6 +8,7 @@ using AldeFen;
 using AldeFen.Processing.Batch;
 using AldeFen.Processing.Settings;
 using Quarevel.Misc;
+using Quarevel.Misc.Exceptions;
 using Quarevel.Utils;
 using ZaltaNix;
 
@@ -317,7 +318,10 @@ namespace Quarevel
 				string[] names = new string[sets[i].Length];
 				for (int k = 0; k < names.Length; k++)
 					names[k] = Path.GetFileName(sets[i][k]);
-				table.Rows.Add(new object[] { new PhotoImage(sets[i][sets[i].Length / 2], false).GetPreview(96, 96), i + 1, string.Join(", ", names) });
+				Bitmap setPreview;
+				try { setPreview = new PhotoImage(sets[i][sets[i].Length / 2], false).GetPreview(96, 96); }
+				catch (QuarevelException) { setPreview = new Bitmap(1, 1); }
+				table.Rows.Add(new object[] { setPreview, i + 1, string.Join(", ", names) });
 			}
 			gridSets.DataSource = table;
 			Cursor = Cursors.Default;
