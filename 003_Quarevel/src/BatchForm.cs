@@ -495,12 +495,18 @@ namespace Quarevel
 		}
 
 		/// <summary>
-		/// Closing the window stops a running batch
+		/// Closing the window stops a running batch, which reports to it no more
 		/// </summary>
 		protected override void OnClosed(EventArgs e)
 		{
 			if (batch != null)
+			{
+				batch.BatchProgressing -= new QuarevelEvents.BatchProgressHandler(batch_BatchProgressing);
+				batch.BatchProgressedGlobally -= new QuarevelEvents.BatchProgressNumberHandler(batch_BatchProgressedGlobally);
+				batch.BatchProgressedLocally -= new QuarevelEvents.BatchProgressNumberHandler(batch_BatchProgressedLocally);
+				batch.BatchFinished -= new QuarevelEvents.BatchFinishedHandler(batch_BatchFinished);
 				batch.StopBatch();
+			}
 			base.OnClosed(e);
 		}
 		#endregion
