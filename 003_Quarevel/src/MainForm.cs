@@ -58,7 +58,7 @@ namespace Quarevel
 
 			// menu
 			menuFileOpen = new MenuItem("&Open...", new EventHandler(menuFileOpen_Click), Shortcut.CtrlO);
-			menuFileSaveAs = new MenuItem("Save &As...");
+			menuFileSaveAs = new MenuItem("Save &As...", new EventHandler(menuFileSaveAs_Click));
 			menuFileExit = new MenuItem("E&xit", new EventHandler(menuFileExit_Click));
 			menuFile = new MenuItem("&File", new MenuItem[] { menuFileOpen, menuFileSaveAs, new MenuItem("-"), menuFileExit });
 
@@ -167,7 +167,7 @@ namespace Quarevel
 		private void UpdateMenus()
 		{
 			bool hasImage = (currentImage != null);
-			menuFileSaveAs.Enabled = false;
+			menuFileSaveAs.Enabled = hasImage;
 			menuProcessGenerateHdr.Enabled = false;
 			menuProcessToneMapping.Enabled = false;
 			menuProcessExposureFusion.Enabled = false;
