@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using AldeFen;
 using Quarevel.Misc;
 using Quarevel.Misc.Exceptions;
+using Quarevel.Utils;
 using ZaltaNix;
 using ZaltaNix.Win32.Dialogs;
 
@@ -79,15 +80,15 @@ namespace Quarevel
 		}
 
 		/// <summary>
-		/// Starts the program on the saved file; the default viewer is the one the system gives
-		/// the file's type.
+		/// Starts the program on the saved file; the default viewer is the desktop's opener of the
+		/// file's type.
 		/// </summary>
 		private void OpenWith(string program, string path)
 		{
 			try
 			{
 				if (program == ExportControl.DefaultViewerKey)
-					Process.Start(path);
+					MiscUtils.OpenUrlInBrowser(path);
 				else
 					Process.Start(program, "\"" + path + "\"");
 			}
