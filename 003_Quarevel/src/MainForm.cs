@@ -173,8 +173,6 @@ namespace Quarevel
 			menuProcessExposureFusion.Enabled = FusionSourceImages.Length >= 2;
 			menuProcessBatch.Enabled = false;
 			menuProcessUnwrap.Enabled = hasImage;
-			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = true;
-			menuHelpOnline.Enabled = menuHelpFAQ.Enabled = menuHelpUpdates.Enabled = true;
 			btnZoomIn.Enabled = btnZoomOut.Enabled = btnZoomFit.Enabled = hasImage;
 			btnExposureUp.Enabled = btnExposureDown.Enabled = hasImage && currentImage.IsHdr;
 		}
