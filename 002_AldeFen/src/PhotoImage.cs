@@ -726,6 +726,10 @@ namespace AldeFen
                 case EImageFormatType.Tif32:
                     ImportFromTif32();
                     break;
+
+                default:
+                    ImportFromUnknown();
+                    break;
             }
         }
 
@@ -1538,8 +1542,8 @@ namespace AldeFen
 				}
 				else
 				{
-					// When the header cannot be read the format becomes Unknown. LoadBuffer has no
-					// case for it and then leaves the buffer empty.
+					// When the header cannot be read the format becomes Unknown, which LoadBuffer
+					// refuses.
 					this.imageFormat = EImageFormatType.Unknown;
 				}
 			}			
