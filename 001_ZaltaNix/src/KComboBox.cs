@@ -92,10 +92,14 @@ namespace ZaltaNix
 			imgGlyphDisabled = ControlImages.GetImage("ComboGlyph", true, 3);
 			imgCheck = ControlImages.GetImage("CheckBox", true, 5);
 
+			// The list style comes first: Mono's ComboBox hands its back colour to its text box,
+			// which refuses Transparent, and a DropDownList has no text box.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+			// A drop-down list has no text box, which under Mono refuses a transparent back colour.
+			DropDownStyle = ComboBoxStyle.DropDownList;
 			BackColor = Color.Transparent;
 			Font = new Font("Tahoma", 9.0f, GraphicsUnit.Point);
-			DropDownStyle = ComboBoxStyle.DropDownList;
 		}
 
 		//------------------------------------------------------------------------------
