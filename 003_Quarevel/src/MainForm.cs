@@ -58,7 +58,7 @@ namespace Quarevel
 
 			// menu
 			menuFileOpen = new MenuItem("&Open...", new EventHandler(menuFileOpen_Click), Shortcut.CtrlO);
-			menuFileSaveAs = new MenuItem("Save &As...");
+			menuFileSaveAs = new MenuItem("Save &As...", new EventHandler(menuFileSaveAs_Click));
 			menuFileExit = new MenuItem("E&xit", new EventHandler(menuFileExit_Click));
 			menuFile = new MenuItem("&File", new MenuItem[] { menuFileOpen, menuFileSaveAs, new MenuItem("-"), menuFileExit });
 
@@ -167,14 +167,12 @@ namespace Quarevel
 		private void UpdateMenus()
 		{
 			bool hasImage = (currentImage != null);
-			menuFileSaveAs.Enabled = false;
+			menuFileSaveAs.Enabled = hasImage;
 			menuProcessGenerateHdr.Enabled = GetHdrSourceFiles().Length >= 2;
 			menuProcessToneMapping.Enabled = hasImage && currentImage.IsHdr;
 			menuProcessExposureFusion.Enabled = FusionSourceImages.Length >= 2;
 			menuProcessBatch.Enabled = true;
 			menuProcessUnwrap.Enabled = hasImage;
-			menuHelpTopics.Enabled = menuHelpTutorial.Enabled = menuHelpManual.Enabled = true;
-			menuHelpOnline.Enabled = menuHelpFAQ.Enabled = menuHelpUpdates.Enabled = true;
 			btnZoomIn.Enabled = btnZoomOut.Enabled = btnZoomFit.Enabled = hasImage;
 			btnExposureUp.Enabled = btnExposureDown.Enabled = hasImage && currentImage.IsHdr;
 		}
