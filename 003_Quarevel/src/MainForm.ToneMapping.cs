@@ -316,6 +316,11 @@ namespace Quarevel
 		private void btnToneMappingProcess_Click(object sender, EventArgs e)
 		{
 			toneMappingSettings.SaveSticky();
+			if (CurrentImage.IsLargeFile)
+			{
+				ToneMapLargeFile(CurrentImage, toneMappingSettings);
+				return;
+			}
 			toneMappingProcessor = CreateToneMapper();
 			toneMappingProcessor.ProgressMeter = ProgressNotifier.Instance;
 			btnToneMappingProcess.Enabled = false;
