@@ -108,10 +108,7 @@ namespace AldeFen
 			//go through each file       
 			foreach( FileInfo file in fileInfos )
 			{
-				// a file that cannot be read is skipped like a non-supported one
-				PhotoImage image;
-				try { image = new PhotoImage( file.FullName, false ); }
-				catch ( Quarevel.Misc.Exceptions.QuarevelException ) { continue; }
+				PhotoImage image = new PhotoImage( file.FullName, false );
 
 				//skip over non-supported images and images missing exif
 				if ( image.ImageFormat == Quarevel.Misc.EImageFormatType.Unknown || image.ExifBuffer == null )

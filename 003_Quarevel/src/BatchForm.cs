@@ -289,7 +289,15 @@ namespace Quarevel
 				BracketedSetFinder finder = new BracketedSetFinder(RegistryAccess.BatchSettings.AutoBracketMaxTimeDiff,
 					RegistryAccess.BatchSettings.AutoBracketMin, RegistryAccess.BatchSettings.AutoBracketMax,
 					RegistryAccess.BatchSettings.AutoBracketAllowEven);
-				PhotoImage[][] found = finder.GetSets(txtSource.Text);
+				PhotoImage[][] found = new PhotoImage[0][];
+				try
+				{
+					found = finder.GetSets(txtSource.Text);
+				}
+				catch (QuarevelException ex)
+				{
+					MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 				sets = new string[found.Length][];
 				for (int i = 0; i < found.Length; i++)
 				{

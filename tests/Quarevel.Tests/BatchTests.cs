@@ -105,7 +105,6 @@ namespace Quarevel.Tests
 			DateTime taken = new DateTime(2020, 5, 1, 10, 0, 0);
 			string[] first = WriteSet("a", taken);
 			WriteJpeg("b.jpg", 32, 100, taken.AddMinutes(1));
-			File.WriteAllText(Path.Combine(folder, "b2.jpg"), "not a photo");
 			string[] second = WriteSet("c", taken.AddMinutes(2));
 
 			PhotoImage[][] sets = new BracketedSetFinder(2, 3, 3, false).GetSets(folder);
