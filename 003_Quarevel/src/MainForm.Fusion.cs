@@ -244,30 +244,7 @@ namespace Quarevel
 			for (int i = 0; i < inputs.Length; i++)
 				inputs[i] = new PhotoImage(fusionSources[i].FileName, false);
 			Blender blender = CreateBlender(inputs);
-			blender.ProgressMeter = ProgressNotifier.Instance;
-			btnFusionProcess.Enabled = false;
-			blender.StartProcess(new ProcessingDoneHandler(fusionBlender_ProcessingDone));
-		}
-
-		/// <summary>
-		/// Comes on the process thread: the result is shown, and made the current image, on the
-		/// window's thread.
-		/// </summary>
-		private void fusionBlender_ProcessingDone(IProcess process, EProcessDoneState state)
-		{
-			if (InvokeRequired)
-			{
-				BeginInvoke(new ProcessingDoneHandler(fusionBlender_ProcessingDone), new object[] { process, state });
-				return;
-			}
-			Blender blender = (Blender)process;
-			ProgressNotifier.Instance.StopProgress();
-			if (state == EProcessDoneState.Success)
-				ShowImage(blender.OutputPhoto, true);
-			else if (state == EProcessDoneState.Error)
-				MessageBox.Show(this, blender.LastException.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-			blender.Dispose();
-			btnFusionProcess.Enabled = true;
+			StartProcessor(blender);
 		}
 
 		private void rbFusionMethod_CheckedChanged(object sender, EventArgs e)

@@ -117,29 +117,7 @@ namespace Quarevel
 			generator.CurrentSettings.ReduceNoise = chkHdrReduceNoise.Checked;
 			generator.CurrentSettings.ReduceChromaticAberrations = chkHdrReduceCA.Checked;
 			generator.CurveType = (ECurveType)cbxHdrCurve.SelectedIndex;
-			generator.ProgressMeter = ProgressNotifier.Instance;
-			btnHdrGenerate.Enabled = false;
-			generator.StartProcess(new ProcessingDoneHandler(HdrGenerator_ProcessingDone));
-		}
-
-		/// <summary>
-		/// Comes on the process thread: shows the HDR image, or the error, on the window's thread.
-		/// </summary>
-		private void HdrGenerator_ProcessingDone(IProcess process, EProcessDoneState state)
-		{
-			if (InvokeRequired)
-			{
-				BeginInvoke(new ProcessingDoneHandler(HdrGenerator_ProcessingDone), new object[] { process, state });
-				return;
-			}
-			HdrGenerator generator = (HdrGenerator)process;
-			ProgressNotifier.Instance.StopProgress();
-			btnHdrGenerate.Enabled = true;
-			if (state == EProcessDoneState.Success)
-				ShowImage(generator.OutputPhoto, true);
-			else if (state == EProcessDoneState.Error)
-				MessageBox.Show(this, generator.LastException.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-			generator.Dispose();
+			StartProcessor(generator);
 		}
 		#endregion
 	}

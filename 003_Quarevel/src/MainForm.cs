@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using AldeFen;
+using AldeFen.Processing;
 using Quarevel.Misc;
 using Quarevel.Misc.Exceptions;
 using Quarevel.Utils;
@@ -279,6 +280,37 @@ namespace Quarevel
 			}
 			histogram.ValuesLimit = 256;
 			histogram.Values = values;
+		}
+
+		/// <summary>
+		/// Runs a job's processor on its own thread, its tool panel disabled meanwhile; the
+		/// result becomes the current image.
+		/// </summary>
+		protected void StartProcessor(PhotoProcessor processor)
+		{
+			processor.ProgressMeter = ProgressNotifier.Instance;
+			toolPanel.Enabled = false;
+			processor.StartProcess(new ProcessingDoneHandler(Processor_ProcessingDone));
+		}
+
+		/// <summary>
+		/// Comes on the process thread: shows the result, or the error, on the window's thread.
+		/// </summary>
+		private void Processor_ProcessingDone(IProcess process, EProcessDoneState state)
+		{
+			if (InvokeRequired)
+			{
+				BeginInvoke(new ProcessingDoneHandler(Processor_ProcessingDone), new object[] { process, state });
+				return;
+			}
+			PhotoProcessor processor = (PhotoProcessor)process;
+			ProgressNotifier.Instance.StopProgress();
+			toolPanel.Enabled = true;
+			if (state == EProcessDoneState.Success)
+				ShowImage(processor.OutputPhoto, true);
+			else if (state == EProcessDoneState.Error)
+				MessageBox.Show(this, processor.LastException.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			processor.Dispose();
 		}
 		#endregion
 
