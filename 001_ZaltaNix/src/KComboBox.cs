@@ -96,8 +96,6 @@ namespace ZaltaNix
 			// which refuses Transparent, and a DropDownList has no text box.
 			DropDownStyle = ComboBoxStyle.DropDownList;
 			SetStyle(ControlStyles.SupportsTransparentBackColor, true);
-			// A drop-down list has no text box, which under Mono refuses a transparent back colour.
-			DropDownStyle = ComboBoxStyle.DropDownList;
 			BackColor = Color.Transparent;
 			Font = new Font("Tahoma", 9.0f, GraphicsUnit.Point);
 		}
