@@ -226,8 +226,9 @@ namespace ZaltaNix
                 // place.
                 PhotoImage p = lbxImages.Items[lbxImages.SelectedIndex] as PhotoImage;
 
+                // GetAsBitmap copies 8- and 16-bit buffers only: an HDR image is rendered.
                 if (p != null)                
-                    imgPreview.Image = p.GetAsBitmap();                
+                    imgPreview.Image = p.IsHdr ? p.GetPreview(imgPreview.Width, imgPreview.Height) : p.GetAsBitmap();                
             }
         }
 

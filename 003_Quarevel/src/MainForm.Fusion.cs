@@ -33,14 +33,14 @@ namespace Quarevel
 
 		#region Exposure Fusion
 		/// <summary>
-		/// The opened images read from files: the exposures that fusion takes.
+		/// The images opened together read from files: the exposures that fusion takes.
 		/// </summary>
 		private PhotoImage[] FusionSourceImages
 		{
 			get
 			{
 				ArrayList sources = new ArrayList();
-				foreach (PhotoImage photo in openedImages)
+				foreach (PhotoImage photo in sourceImages)
 					if (File.Exists(photo.FileName))
 						sources.Add(photo);
 				return (PhotoImage[])sources.ToArray(typeof(PhotoImage));

@@ -23,13 +23,13 @@ namespace Quarevel
 		private KButton btnHdrGenerate;
 
 		/// <summary>
-		/// The files of the opened images that can be merged: those read from files, HDR images
-		/// excepted.
+		/// The files of the images opened together that can be merged: those read from files, HDR
+		/// images excepted.
 		/// </summary>
 		private string[] GetHdrSourceFiles()
 		{
 			ArrayList files = new ArrayList();
-			foreach (PhotoImage photo in openedImages)
+			foreach (PhotoImage photo in sourceImages)
 				if (!photo.IsPureHdr && File.Exists(photo.FileName))
 					files.Add(photo.FileName);
 			return (string[])files.ToArray(typeof(string));

@@ -36,6 +36,7 @@ namespace Quarevel
 		private DisclosureControl toolPanel;
 
 		private ArrayList openedImages = new ArrayList();
+		private ArrayList sourceImages = new ArrayList();
 		private PhotoImage currentImage;
 		#endregion
 
@@ -198,17 +199,20 @@ namespace Quarevel
 
 		/// <summary>
 		/// Opens each file as a PhotoImage and adds it to the opened images; a file that cannot be
-		/// read shows its message and the others go on.
+		/// read shows its message and the others go on. Two or more images opened together are
+		/// the sources that Generate HDR and Exposure Fusion take.
 		/// </summary>
 		public void OpenImages(string[] fileNames)
 		{
 			PhotoImage last = null;
+			ArrayList opened = new ArrayList();
 			foreach (string fileName in fileNames)
 			{
 				try
 				{
 					last = new PhotoImage(fileName);
 					openedImages.Add(last);
+					opened.Add(last);
 				}
 				catch (QuarevelException ex)
 				{
@@ -219,6 +223,8 @@ namespace Quarevel
 					MessageBox.Show(this, string.Format(LocalText.TextMsgErrOpen, fileName) + "\n\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
+			if (opened.Count >= 2)
+				sourceImages = opened;
 			if (last != null)
 				ShowImage(last, true);
 		}
@@ -237,8 +243,10 @@ namespace Quarevel
 				imageList.Images = OpenedImages;
 				imageList.SelectedImage = photo;
 			}
-			imageView.DisplayImage.ExposureLevel = 1.0f;
+			// the view takes the photo before it repaints at the new exposure: a job may have
+			// changed the size of the photo it shows (the mirror ball unwrap works in place)
 			imageView.SetPhotoImage(photo, GetFitFactor());
+			imageView.DisplayImage.ExposureLevel = 1.0f;
 			ShowHistogram(photo);
 			UpdateMenus();
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 
 using Quarevel.Misc;
+using Quarevel.Utils;
 using AldeFen.Processing.Settings;
 
 namespace AldeFen.Processing
@@ -19,6 +20,10 @@ namespace AldeFen.Processing
 		{
 			get	{ return InputPhotos; }
 			set	{ base.OutputPhotos = value;  }
+		}
+		protected override string FileSuffix
+		{
+			get { return "_unwrapped"; }
 		}
         #endregion Public Members
 
@@ -65,6 +70,7 @@ namespace AldeFen.Processing
 				imageToProcess.Size = new Size(imageToProcess.Width * 2,
 					imageToProcess.Height);
 				imageToProcess.ImageBuffer = resultDataBuffer;
+				imageToProcess.FileName = FileUtils.AddSuffixTofile(imageToProcess.FileName, FileSuffix);
 			}
         }
         #endregion Process

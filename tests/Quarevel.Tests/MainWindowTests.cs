@@ -1,0 +1,123 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+using AldeFen;
+using AldeFen.Processing;
+using Quarevel.Misc;
+
+namespace Quarevel.Tests
+{
+	/// <summary>
+	/// The main window's opened images: what it shows of them and what the jobs take.
+	/// </summary>
+	public class MainWindowTests : IDisposable
+	{
+		static readonly string Folder = Path.Combine(Path.GetTempPath(), "quarevel-main-tests");
+		MainForm form;
+
+		public MainWindowTests()
+		{
+			RegistryAccess.MainAssembly = typeof(MainForm).Assembly;
+			Directory.CreateDirectory(Folder);
+			form = new MainForm();
+			form.Show();
+			Application.DoEvents();
+		}
+
+		public void Dispose()
+		{
+			form.Close();
+			form.Dispose();
+			Directory.Delete(Folder, true);
+		}
+
+		static string WriteJpeg(string name, int size, Color color)
+		{
+			string fileName = Path.Combine(Folder, name);
+			using (Bitmap bitmap = new Bitmap(size, size))
+			{
+				using (Graphics g = Graphics.FromImage(bitmap))
+					g.Clear(color);
+				bitmap.Save(fileName, ImageFormat.Jpeg);
+			}
+			return fileName;
+		}
+
+		static Control Find(Control parent, Type type)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				Control found = type.IsInstanceOfType(control) ? control : Find(control, type);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The unwrap doubles the width of the image the view shows, in place: the view repaints
+		/// the panorama (it read past the ball's display buffer before), under a name of its own.
+		/// </summary>
+		[Fact]
+		public void UnwrappedBallIsShownUnderItsOwnName()
+		{
+			form.OpenImages(new string[] { WriteJpeg("ball.jpg", 1000, Color.Teal) });
+			MirrorBallUnwrapper unwrapper = new MirrorBallUnwrapper(EInterpolationMethod.NearestNeighbor);
+			unwrapper.InputPhoto = form.CurrentImage;
+			unwrapper.ExecuteProcess();
+			form.ShowImage(unwrapper.OutputPhoto, true);
+			Application.DoEvents();
+
+			Assert.Equal(new Size(2000, 1000), form.CurrentImage.Size);
+			Assert.Equal("ball_unwrapped.jpg", form.CurrentImage.ShortFileName);
+		}
+
+		/// <summary>
+		/// Generate HDR and Exposure Fusion take the photos of the latest Open of two or more,
+		/// not those opened before nor a result saved to a file.
+		/// </summary>
+		[Fact]
+		public void JobsTakeThePhotosOpenedTogetherLast()
+		{
+			form.OpenImages(new string[] { WriteJpeg("a1.jpg", 32, Color.Gray), WriteJpeg("a2.jpg", 32, Color.White) });
+			string[] setB = { WriteJpeg("b1.jpg", 48, Color.Gray), WriteJpeg("b2.jpg", 48, Color.White) };
+			form.OpenImages(setB);
+			PhotoImage saved = new PhotoImage(setB[0]);
+			saved.FileName = WriteJpeg("b_fused.jpg", 48, Color.Silver);
+			form.ShowImage(saved, true);
+
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			Assert.Equal(setB, (string[])typeof(MainForm).GetMethod("GetHdrSourceFiles", flags).Invoke(form, null));
+			PhotoImage[] fusionSources = (PhotoImage[])typeof(MainForm).GetProperty("FusionSourceImages", flags).GetValue(form, null);
+			Assert.Equal(setB, Array.ConvertAll(fusionSources, delegate(PhotoImage photo) { return photo.FileName; }));
+		}
+
+		/// <summary>
+		/// The Images list renders an HDR image for its preview, as the view does.
+		/// </summary>
+		[Fact]
+		public void HdrImageIsPreviewedInTheImagesList()
+		{
+			PhotoImage hdr = new PhotoImage(40, 30, 3, 32, EImageFormatType.Hdr, EPhotoImageType.Normal);
+			hdr.ImageBuffer = new byte[40 * 30 * 4];
+			for (int i = 0; i < hdr.ImageBuffer.Length; i += 4)
+			{
+				hdr.ImageBuffer[i] = hdr.ImageBuffer[i + 1] = hdr.ImageBuffer[i + 2] = 160;
+				hdr.ImageBuffer[i + 3] = 130;
+			}
+			hdr.FileName = Path.Combine(Folder, "grey.hdr");
+			Assert.True(hdr.Save(EImageFormatType.Hdr));
+			form.OpenImages(new string[] { hdr.FileName });
+			Application.DoEvents();
+
+			PictureBox preview = (PictureBox)Find(Find(form, typeof(ZaltaNix.ImageListBox)), typeof(PictureBox));
+			Color centre = ((Bitmap)preview.Image).GetPixel(preview.Image.Width / 2, preview.Image.Height / 2);
+			Assert.True(centre.R == centre.G && centre.G == centre.B && centre.R > 60 && centre.R < 250, centre.ToString());
+		}
+	}
+}
