@@ -1926,12 +1926,12 @@ namespace AldeFen
 		{
 			if (x < Width && y < Height)
 			{
-				// Three bytes are read in buffer order, so this suits three-channel 8-bit images.
-				// Out-of-range x or y give black.
+				// Three bytes are read as B, G, R, the order of an 8-bit buffer, so this suits
+				// three-channel 8-bit images. Out-of-range x or y give black.
 				int index = y * RowStride + x * SamplesPerPixel;
-				return(Color.FromArgb((int)ImageBuffer[index++], 
-									  (int)ImageBuffer[index++], 
-								      (int)ImageBuffer[index++]));
+				return(Color.FromArgb((int)ImageBuffer[index + 2], 
+									  (int)ImageBuffer[index + 1], 
+								      (int)ImageBuffer[index]));
 			}
 
 			return(Color.Black);

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 using AldeFen;
@@ -96,6 +100,46 @@ namespace Quarevel.Tests
 			finally
 			{
 				File.Delete(feed);
+			}
+		}
+
+		/// <summary>
+		/// A feed served over HTTP, the server closing its side after it (as python's http.server
+		/// does): the reader closes the connection once read, so checks do not run out of them.
+		/// </summary>
+		[Fact]
+		public void FeedServedHereLetsItsConnectionGo()
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			byte[] feed = Encoding.UTF8.GetBytes("<rss version=\"2.0\" xmlns:rallano=\"urn:quarevel\"><channel><title>Quarevel</title>"
+				+ Item("1.1", "01-Jun-2026") + "</channel></rss>");
+			byte[] response = Encoding.ASCII.GetBytes(string.Format("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: {0}\r\n\r\n", feed.Length));
+			int closedByReader = -1;
+			Thread serve = new Thread(delegate()
+			{
+				using (Socket client = server.AcceptSocket())
+				{
+					byte[] request = new byte[4096];
+					client.Receive(request);
+					client.Send(response);
+					client.Send(feed);
+					client.Shutdown(SocketShutdown.Send);
+					client.ReceiveTimeout = 3000;
+					try { closedByReader = client.Receive(request); }
+					catch (SocketException) { }
+				}
+			});
+			serve.Start();
+			try
+			{
+				Assert.True(new VersionRssReader(string.Format("http://127.0.0.1:{0}/versions.rss", ((IPEndPoint)server.LocalEndpoint).Port)).ReadVersion());
+				serve.Join();
+				Assert.Equal(0, closedByReader);
+			}
+			finally
+			{
+				server.Stop();
 			}
 		}
 

@@ -89,6 +89,7 @@ namespace Quarevel.Misc
 
 				XmlDocument xmlDoc= new XmlDocument();
 				xmlDoc.Load(xmlReader);
+				xmlReader.Close();
 				XmlNode parent= xmlDoc.ParentNode;
 
 				versions= new ArrayList();
