@@ -96,6 +96,7 @@ namespace Quarevel
 
 			GroupBox grpProcessing = AddGroup(this, "Processing", 654, 8, 296, 176);
 			chkHdr = AddCheckBox(grpProcessing, "Generate HDR image", 8, 20, 280);
+			chkHdr.CheckedChanged += new EventHandler(chkHdr_CheckedChanged);
 			chkDetailsEnhancer = AddCheckBox(grpProcessing, "Tone map: Details Enhancer", 24, 44, 264);
 			chkToneCompressor = AddCheckBox(grpProcessing, "Tone map: Tone Compressor", 24, 68, 264);
 			chkXmpFromFolder = AddCheckBox(grpProcessing, "Settings from an XMP file in the folder", 24, 92, 268);
@@ -238,6 +239,7 @@ namespace Quarevel
 			rbTiff.Checked = RegistryAccess.BatchSettings.SaveAs == EImageFormatType.Tiff;
 			rbJpeg.Checked = !rbTiff.Checked;
 			numJpegQuality.Value = RegistryAccess.BatchSettings.JpegQuality;
+			chkHdr_CheckedChanged(chkHdr, EventArgs.Empty);
 		}
 
 		private void SaveSettings()
@@ -427,6 +429,16 @@ namespace Quarevel
 		private void btnFindSets_Click(object sender, EventArgs e)
 		{
 			ListFiles();
+		}
+
+		/// <summary>
+		/// Both tone mapping stages work on the HDR result: they are offered with Generate HDR only
+		/// </summary>
+		private void chkHdr_CheckedChanged(object sender, EventArgs e)
+		{
+			chkDetailsEnhancer.Enabled = chkToneCompressor.Enabled = chkHdr.Checked;
+			if (!chkHdr.Checked)
+				chkDetailsEnhancer.Checked = chkToneCompressor.Checked = false;
 		}
 
 		private void lstFiles_SelectedIndexChanged(object sender, EventArgs e)

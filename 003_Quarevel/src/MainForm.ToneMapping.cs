@@ -316,9 +316,9 @@ namespace Quarevel
 		private void btnToneMappingProcess_Click(object sender, EventArgs e)
 		{
 			toneMappingSettings.SaveSticky();
-			if (CurrentImage.IsLargeFile)
+			if (toneMappingImage.IsLargeFile)
 			{
-				ToneMapLargeFile(CurrentImage, toneMappingSettings);
+				ToneMapLargeFile(toneMappingImage, toneMappingSettings);
 				return;
 			}
 			toneMappingProcessor = CreateToneMapper();

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 using AldeFen;
@@ -128,6 +130,24 @@ namespace Quarevel.Tests
 
 			Assert.Contains(LocalText.TextMsgBatchErrCode + " -201", log.ToString());
 			Assert.Contains(LocalText.TextMsgBatchErrsize, log.ToString());
+		}
+
+		/// <summary>
+		/// Both tone mapping stages work on the HDR result: the batch window offers them with
+		/// Generate HDR only.
+		/// </summary>
+		[Fact]
+		public void BatchWindowTonemapsOnlyWithGenerateHdr()
+		{
+			using (BatchForm form = new BatchForm())
+			{
+				BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+				CheckBox hdr = (CheckBox)typeof(BatchForm).GetField("chkHdr", flags).GetValue(form);
+				CheckBox details = (CheckBox)typeof(BatchForm).GetField("chkDetailsEnhancer", flags).GetValue(form);
+				hdr.Checked = details.Checked = true;
+				hdr.Checked = false;
+				Assert.False(details.Enabled || details.Checked);
+			}
 		}
 	}
 }

@@ -59,6 +59,17 @@ namespace Quarevel.Tests
 			return null;
 		}
 
+		static Control FindText(Control parent, string text)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				Control found = control.Text == text ? control : FindText(control, text);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
 		/// <summary>
 		/// The unwrap doubles the width of the image the view shows, in place: the view repaints
 		/// the panorama (it read past the ball's display buffer before), under a name of its own.
@@ -95,6 +106,52 @@ namespace Quarevel.Tests
 			Assert.Equal(setB, (string[])typeof(MainForm).GetMethod("GetHdrSourceFiles", flags).Invoke(form, null));
 			PhotoImage[] fusionSources = (PhotoImage[])typeof(MainForm).GetProperty("FusionSourceImages", flags).GetValue(form, null);
 			Assert.Equal(setB, Array.ConvertAll(fusionSources, delegate(PhotoImage photo) { return photo.FileName; }));
+		}
+
+		/// <summary>
+		/// Process on the Tone Mapping panel of an image too large for previews takes the
+		/// large-file route (it asks where to write) whatever image has become the current one.
+		/// </summary>
+		[Fact]
+		public void ProcessOfALargeImageAsksForItsFileWhateverImageIsCurrent()
+		{
+			int limit = RegistryAccess.LargeFileTriggerMP;
+			RegistryAccess.LargeFileTriggerMP = 0;
+			try
+			{
+				PhotoImage hdr = new PhotoImage(40, 30, 3, 32, EImageFormatType.Hdr, EPhotoImageType.Normal);
+				hdr.ImageBuffer = new byte[40 * 30 * 4];
+				for (int i = 0; i < hdr.ImageBuffer.Length; i++)
+					hdr.ImageBuffer[i] = (byte)(i % 4 == 3 ? 130 : i * 7);
+				hdr.FileName = Path.Combine(Folder, "large.hdr");
+				Assert.True(hdr.Save(EImageFormatType.Hdr));
+				form.OpenImages(new string[] { hdr.FileName });
+				form.Menu.MenuItems[1].MenuItems[1].PerformClick();
+				form.OpenImages(new string[] { WriteJpeg("result.jpg", 32, Color.Gray) });
+
+				bool asked = false;
+				Timer timer = new Timer();
+				timer.Interval = 300;
+				timer.Tick += delegate
+				{
+					foreach (Form window in Application.OpenForms)
+						if (window != form && window.Visible)
+						{
+							timer.Stop();
+							asked = true;
+							window.Close();
+							return;
+						}
+				};
+				timer.Start();
+				((Button)FindText(form, "Process")).PerformClick();
+				timer.Stop();
+				Assert.True(asked);
+			}
+			finally
+			{
+				RegistryAccess.LargeFileTriggerMP = limit;
+			}
 		}
 
 		/// <summary>
