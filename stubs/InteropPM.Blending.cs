@@ -3,11 +3,12 @@
 // their callers in InteropWrapper and Blender.
 //
 // Input layout relied on: the shared images buffer that PhotoProcessor.LoadImages fills for
-// Blender, which loads non-batch. Image k starts at byte k * rowStride * h * (bpsIn / 8); each row
-// holds rowStride samples (QuarevelLib.CalcRowStride(w, spp), the stride Blender passes as
-// outRowStride), of which the first w * spp are used, pixels in BGR order; 16-bit samples are
-// little-endian ushorts. The output has the same row layout at bpsOut bits: BGR when rgb2bgr is
-// 1 (the order of the non-batch PhotoImage buffer Blender builds), RGB when it is 0.
+// Blender, which loads non-batch, laid out as the alignment (InteropPM.Hdr.cs) leaves it. Image k
+// starts at byte k * w * spp * h * (bpsIn / 8); rows are packed (w * spp samples), pixels in BGR
+// order; 16-bit samples are little-endian ushorts. The output rows hold outRowStride samples
+// (QuarevelLib.CalcRowStride(w, spp), the stride Blender passes), of which the first w * spp are
+// used, at bpsOut bits: BGR when rgb2bgr is 1 (the order of the non-batch PhotoImage buffer
+// Blender builds), RGB when it is 0.
 using System;
 
 namespace AldeFen
@@ -31,7 +32,7 @@ namespace AldeFen
 			float[] mean = new float[w * h * spp];
 			for (int k = 0; k < nbImages; k++)
 			{
-				float[] image = ReadExposure(images, k, w, h, outRowStride, spp, bpsIn);
+				float[] image = ReadExposure(images, k, w, h, spp, bpsIn);
 				for (int i = 0; i < mean.Length; i++)
 					mean[i] += image[i] / nbImages;
 			}
@@ -52,7 +53,7 @@ namespace AldeFen
 		/// </summary>
 		public static int HSAuto(int nbImages, int w, int h, int outRowStride, int rgb2bgr, int bpsIn, int bpsOut, int spp, IntPtr images, byte* result)
 		{
-			float[][] exposures = ReadExposures(images, nbImages, w, h, outRowStride, spp, bpsIn);
+			float[][] exposures = ReadExposures(images, nbImages, w, h, spp, bpsIn);
 			float[] fused = FuseExposures(exposures, w, h, spp, 0.5f, 1f, false);
 			FloatsToLdr(fused, w, h, outRowStride, spp, bpsOut, rgb2bgr == 0, result);
 			return 0;
@@ -74,8 +75,8 @@ namespace AldeFen
 			if (indexImage1 < 0 || indexImage2 < 0 || indexImage1 >= nbImages || indexImage2 >= nbImages)
 				return -1;
 			float[][] exposures = new float[][] {
-				ReadExposure(images, indexImage1, w, h, rowOut, spp, bpsIn),
-				ReadExposure(images, indexImage2, w, h, rowOut, spp, bpsIn) };
+				ReadExposure(images, indexImage1, w, h, spp, bpsIn),
+				ReadExposure(images, indexImage2, w, h, spp, bpsIn) };
 			float[] fused = FuseExposures(exposures, w, h, spp, 0.5f, 1f, false);
 			FloatsToLdr(fused, w, h, rowOut, spp, bpsOut, rgb2bgr == 0, result);
 			return 0;
@@ -99,7 +100,7 @@ namespace AldeFen
 		/// </summary>
 		public static int HSAdjust(float* adjustParam, int nbImages, int w, int h, int outRowStride, int rgb2bgr, int spp, int bpsIn, int bpsOut, int is360, IntPtr images, byte* result)
 		{
-			float[][] exposures = ReadExposures(images, nbImages, w, h, outRowStride, spp, bpsIn);
+			float[][] exposures = ReadExposures(images, nbImages, w, h, spp, bpsIn);
 			float[] f = FuseExposures(exposures, w, h, spp, 0.5f + 0.025f * adjustParam[1], 1f + 0.05f * adjustParam[0], is360 != 0);
 
 			// clipping points from a histogram of all samples
@@ -140,7 +141,7 @@ namespace AldeFen
 		public static int HSIntensive(int pas, int rMax, float sldCompression, float sldSat, int nbImages, int w, int h, int outRowStride, int rgb2bgr, int spp, int bpsIn, int bpsOut, IntPtr images, byte* result)
 		{
 			int n = w * h;
-			float[][] exposures = ReadExposures(images, nbImages, w, h, outRowStride, spp, bpsIn);
+			float[][] exposures = ReadExposures(images, nbImages, w, h, spp, bpsIn);
 			float[][] weights = new float[nbImages][];
 			for (int k = 0; k < nbImages; k++)
 			{
@@ -171,16 +172,16 @@ namespace AldeFen
 		#endregion
 
 		#region Blending helpers
-		private static float[] ReadExposure(IntPtr images, int k, int w, int h, int rowStride, int spp, int bps)
+		private static float[] ReadExposure(IntPtr images, int k, int w, int h, int spp, int bps)
 		{
-			return LdrToFloats((byte*)images + (long)k * rowStride * h * (bps / 8), w, h, rowStride, spp, bps);
+			return LdrToFloats((byte*)images + (long)k * w * spp * h * (bps / 8), w, h, w * spp, spp, bps);
 		}
 
-		private static float[][] ReadExposures(IntPtr images, int nbImages, int w, int h, int rowStride, int spp, int bps)
+		private static float[][] ReadExposures(IntPtr images, int nbImages, int w, int h, int spp, int bps)
 		{
 			float[][] exposures = new float[nbImages][];
 			for (int k = 0; k < nbImages; k++)
-				exposures[k] = ReadExposure(images, k, w, h, rowStride, spp, bps);
+				exposures[k] = ReadExposure(images, k, w, h, spp, bps);
 			return exposures;
 		}
 

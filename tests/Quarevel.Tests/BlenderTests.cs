@@ -23,7 +23,7 @@ namespace Quarevel.Tests
 		{
 			RegistryAccess.MainAssembly = typeof(MainForm).Assembly;
 			Directory.CreateDirectory(folder);
-			files = new string[] { WriteExposure("a1", 0.35), WriteExposure("a2", 1), WriteExposure("a3", 2.8) };
+			files = new string[] { WriteExposure("a1", 0.35, 0), WriteExposure("a2", 1, 0), WriteExposure("a3", 2.8, 0) };
 		}
 
 		public void Dispose()
@@ -32,9 +32,10 @@ namespace Quarevel.Tests
 		}
 
 		/// <summary>
-		/// A scene of a colour gradient with a bright patch, at the given exposure.
+		/// A scene of a colour gradient on 4-pixel checks with a bright patch, at the given
+		/// exposure, moved right by move pixels.
 		/// </summary>
-		private string WriteExposure(string name, double exposure)
+		private string WriteExposure(string name, double exposure, int move)
 		{
 			string fileName = Path.Combine(folder, name + ".jpg");
 			using (Bitmap bitmap = new Bitmap(48, 32))
@@ -42,7 +43,7 @@ namespace Quarevel.Tests
 				for (int y = 0; y < 32; y++)
 					for (int x = 0; x < 48; x++)
 					{
-						double light = (x > 30 && y < 12 ? 200 : 20 + 2 * x + y) * exposure;
+						double light = (x - move > 30 && y < 12 ? 200 : 20 + 2 * (x - move) + y + ((x - move) / 4 + y / 4) % 2 * 40) * exposure;
 						bitmap.SetPixel(x, y, Color.FromArgb(Math.Min(255, (int)light), Math.Min(255, (int)(light * 0.8)), Math.Min(255, (int)(light * 0.5))));
 					}
 				bitmap.Save(fileName, ImageFormat.Jpeg);
@@ -137,8 +138,30 @@ namespace Quarevel.Tests
 			AssertDiffersFromEachInput(result);
 			Blender otherMiddle = new Blender(EBlendingType.TwoImages);
 			otherMiddle.CurrentSettings.TwoImagesIndexImage2 = 2;
-			Assert.Equal(result.ImageBuffer, Fuse(otherMiddle, new string[] { files[0], WriteExposure("b2", 1.6), files[2] }).ImageBuffer);
+			Assert.Equal(result.ImageBuffer, Fuse(otherMiddle, new string[] { files[0], WriteExposure("b2", 1.6, 0), files[2] }).ImageBuffer);
 			Assert.True(Difference(result, Fuse(new Blender(EBlendingType.TwoImages), files)) > 2);
+		}
+
+		/// <summary>
+		/// The scene moved by 2, 0 and -1 pixels: alignment trims the set to 45 pixels (rows no
+		/// longer in whole fours), and the Average is then the middle image's part that all cover.
+		/// </summary>
+		[Fact]
+		public void AverageOfASetTrimmedByAlignmentIsTheScene()
+		{
+			Blender blender = new Blender(EBlendingType.Average);
+			blender.AlignImages = true;
+			blender.AlignmentCrop = true;
+			blender.InputPhotos = new PhotoImage[] { new PhotoImage(WriteExposure("m1", 1, 2), false),
+				new PhotoImage(WriteExposure("m2", 1, 0), false), new PhotoImage(WriteExposure("m3", 1, -1), false) };
+			blender.ExecuteProcess();
+			PhotoImage result = blender.OutputPhoto, middle = new PhotoImage(Path.Combine(folder, "m2.jpg"));
+			Assert.Equal(45, result.Width);
+			float sum = 0;
+			for (int y = 0; y < 32; y++)
+				for (int x = 0; x < 45 * 3; x++)
+					sum += Math.Abs(Sample(result, x / 3, y, x % 3) - Sample(middle, x / 3 + 1, y, x % 3));
+			Assert.True(sum / (45 * 32 * 3) < 3, "mean difference " + sum / (45 * 32 * 3));
 		}
 	}
 }

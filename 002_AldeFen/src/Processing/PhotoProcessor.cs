@@ -964,9 +964,10 @@ namespace AldeFen.Processing
                 MiscUtils.TraceMemory(string.Format("({0})pp.image.loading.b", Name));
 
                 // The inner if/else is the body of this if, so neither copy runs when images load
-                // straight into the global buffer.
+                // straight into the global buffer. Padded rows are packed, as alignment and the
+                // blending read the slots.
                 if (!useGlobalBuffer)
-                if ((bytesUnAligned && !loadImage) || (bytesUnAligned && this is PreLoader))
+                if (bytesUnAligned)
                     InteropWrapper.LoadImagesBuffer(i, w, h, stride, spp, bpsIn, img.ImageBuffer, imagesBuffer);
                 else
                     InteropWrapper.LoadImagesBufferFlat(i, size, img.ImageBuffer, imagesBuffer);
@@ -1047,6 +1048,8 @@ namespace AldeFen.Processing
                 w = dimRes[0];
                 h = dimRes[1];
             }
+            // The row stride of the results follows the width alignment leaves.
+            stride = QuarevelLib.CalcRowStride(w, spp);
 		}
         #endregion
 
