@@ -37,6 +37,7 @@ namespace Quarevel
 
 		private ArrayList openedImages = new ArrayList();
 		private ArrayList sourceImages = new ArrayList();
+		private bool resultShown;
 		private PhotoImage currentImage;
 		#endregion
 
@@ -199,8 +200,9 @@ namespace Quarevel
 
 		/// <summary>
 		/// Opens each file as a PhotoImage and adds it to the opened images; a file that cannot be
-		/// read shows its message and the others go on. Two or more images opened together are
-		/// the sources that Generate HDR and Exposure Fusion take.
+		/// read shows its message and the others go on. The images are added to the sources that
+		/// Generate HDR and Exposure Fusion take; two or more opened together after a job's result
+		/// start new sources.
 		/// </summary>
 		public void OpenImages(string[] fileNames)
 		{
@@ -223,8 +225,12 @@ namespace Quarevel
 					MessageBox.Show(this, string.Format(LocalText.TextMsgErrOpen, fileName) + "\n\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
-			if (opened.Count >= 2)
-				sourceImages = opened;
+			if (resultShown && opened.Count >= 2)
+			{
+				sourceImages = new ArrayList();
+				resultShown = false;
+			}
+			sourceImages.AddRange(opened);
 			if (last != null)
 				ShowImage(last, true);
 		}
@@ -236,7 +242,10 @@ namespace Quarevel
 		public void ShowImage(PhotoImage photo, bool select)
 		{
 			if (!openedImages.Contains(photo))
+			{
 				openedImages.Add(photo);
+				resultShown = true;
+			}
 			currentImage = photo;
 			if (select)
 			{

@@ -89,18 +89,22 @@ namespace Quarevel.Tests
 		}
 
 		/// <summary>
-		/// Generate HDR and Exposure Fusion take the photos of the latest Open of two or more,
-		/// not those opened before nor a result saved to a file.
+		/// Generate HDR and Exposure Fusion take the opened photos: two or more opened together
+		/// after a job's result start anew, one opened alone joins them, and a result saved to a
+		/// file is none of them.
 		/// </summary>
 		[Fact]
-		public void JobsTakeThePhotosOpenedTogetherLast()
+		public void JobsTakeThePhotosOpenedSinceAResult()
 		{
-			form.OpenImages(new string[] { WriteJpeg("a1.jpg", 32, Color.Gray), WriteJpeg("a2.jpg", 32, Color.White) });
-			string[] setB = { WriteJpeg("b1.jpg", 48, Color.Gray), WriteJpeg("b2.jpg", 48, Color.White) };
-			form.OpenImages(setB);
+			string[] setA = { WriteJpeg("a1.jpg", 32, Color.Gray), WriteJpeg("a2.jpg", 32, Color.White) };
+			form.OpenImages(setA);
+			form.ShowImage(new PhotoImage(setA[0]), true);
+			string[] setB = { WriteJpeg("b1.jpg", 48, Color.Gray), WriteJpeg("b2.jpg", 48, Color.White), WriteJpeg("b3.jpg", 48, Color.Black) };
+			form.OpenImages(new string[] { setB[0], setB[1] });
 			PhotoImage saved = new PhotoImage(setB[0]);
 			saved.FileName = WriteJpeg("b_fused.jpg", 48, Color.Silver);
 			form.ShowImage(saved, true);
+			form.OpenImages(new string[] { setB[2] });
 
 			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
 			Assert.Equal(setB, (string[])typeof(MainForm).GetMethod("GetHdrSourceFiles", flags).Invoke(form, null));
