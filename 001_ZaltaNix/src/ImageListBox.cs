@@ -226,8 +226,10 @@ namespace ZaltaNix
                 // place.
                 PhotoImage p = lbxImages.Items[lbxImages.SelectedIndex] as PhotoImage;
 
+                // Reduced to the box: once Mono has drawn a bitmap of some 140 megapixels scaled
+                // down, it draws nothing more in the program's windows.
                 if (p != null)                
-                    imgPreview.Image = p.GetAsBitmap();                
+                    imgPreview.Image = p.GetPreview(imgPreview.Width, imgPreview.Height);                
             }
         }
 
