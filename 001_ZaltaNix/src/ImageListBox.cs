@@ -226,9 +226,11 @@ namespace ZaltaNix
                 // place.
                 PhotoImage p = lbxImages.Items[lbxImages.SelectedIndex] as PhotoImage;
 
-                // GetAsBitmap copies 8- and 16-bit buffers only: an HDR image is rendered.
+                // Rendered and reduced to the box: GetAsBitmap copies 8- and 16-bit buffers only,
+                // at full size, and once Mono has drawn a bitmap of some 140 megapixels scaled
+                // down, it draws nothing more in the program's windows.
                 if (p != null)                
-                    imgPreview.Image = p.IsHdr ? p.GetPreview(imgPreview.Width, imgPreview.Height) : p.GetAsBitmap();                
+                    imgPreview.Image = p.GetPreview(imgPreview.Width, imgPreview.Height);                
             }
         }
 

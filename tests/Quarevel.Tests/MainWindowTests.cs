@@ -159,11 +159,17 @@ namespace Quarevel.Tests
 		}
 
 		/// <summary>
-		/// The Images list renders an HDR image for its preview, as the view does.
+		/// The Images list renders its preview reduced to the box: no bitmap of the whole photo
+		/// (under Mono one of a large image stops all drawing), and an HDR image as the view does.
 		/// </summary>
 		[Fact]
-		public void HdrImageIsPreviewedInTheImagesList()
+		public void ImagesListPreviewIsRenderedInItsBox()
 		{
+			form.OpenImages(new string[] { WriteJpeg("photo.jpg", 640, Color.Gray) });
+			Application.DoEvents();
+			PictureBox preview = (PictureBox)Find(Find(form, typeof(ZaltaNix.ImageListBox)), typeof(PictureBox));
+			Assert.Equal(new Size(56, 56), preview.Image.Size);
+
 			PhotoImage hdr = new PhotoImage(40, 30, 3, 32, EImageFormatType.Hdr, EPhotoImageType.Normal);
 			hdr.ImageBuffer = new byte[40 * 30 * 4];
 			for (int i = 0; i < hdr.ImageBuffer.Length; i += 4)
@@ -175,8 +181,6 @@ namespace Quarevel.Tests
 			Assert.True(hdr.Save(EImageFormatType.Hdr));
 			form.OpenImages(new string[] { hdr.FileName });
 			Application.DoEvents();
-
-			PictureBox preview = (PictureBox)Find(Find(form, typeof(ZaltaNix.ImageListBox)), typeof(PictureBox));
 			Color centre = ((Bitmap)preview.Image).GetPixel(preview.Image.Width / 2, preview.Image.Height / 2);
 			Assert.True(centre.R == centre.G && centre.G == centre.B && centre.R > 60 && centre.R < 250, centre.ToString());
 		}
