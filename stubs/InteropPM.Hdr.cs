@@ -380,26 +380,40 @@ namespace AldeFen
 		#region Alignment
 		/// <summary>
 		/// Aligns the images of the shared buffer on the middle one by translation, within a tenth
-		/// of each side (see rt_align).
+		/// of each side (see Align).
 		/// </summary>
 		public static void AlignImages(int nbImages, int width, int height, int spp, int bps, int* shifts, byte* imagesBuffer)
 		{
-			rt_align(width / 10, height / 10, nbImages, width, height, spp, bps, shifts, imagesBuffer);
+			Align(false, width / 10, height / 10, nbImages, width, height, spp, bps, shifts, imagesBuffer);
 		}
 
 		public static void AlignImages(int nbImages, int width, int height, int spp, int bps, int* shifts, IntPtr imagesBuffer)
 		{
-			rt_align(width / 10, height / 10, nbImages, width, height, spp, bps, shifts, (byte*)imagesBuffer);
+			Align(false, width / 10, height / 10, nbImages, width, height, spp, bps, shifts, (byte*)imagesBuffer);
 		}
 
 		/// <summary>
-		/// Finds for each image the translation (at most shiftMaxX, shiftMaxY; no rotation) that best
-		/// matches it to the middle image, comparing median-threshold bitmaps over a pyramid, and
-		/// shifts the images in the buffer. shifts[0] in is the noCrop flag: 0 crops to the part all
-		/// images cover and repacks the slots at that size, else edges are repeated. shifts out are
-		/// the width and height that remain.
+		/// Aligns the images of the shared buffer on the middle one by translation (at most
+		/// shiftMaxX, shiftMaxY) and rotation (see Align).
 		/// </summary>
 		public static void rt_align(int shiftMaxX, int shiftMaxY, int nbImages, int width, int height, int spp, int bps, int* shifts, byte* imagesBuffer)
+		{
+			Align(true, shiftMaxX, shiftMaxY, nbImages, width, height, spp, bps, shifts, imagesBuffer);
+		}
+
+		public static void rt_align(int shiftMaxX, int shiftMaxY, int nbImages, int width, int height, int spp, int bps, int* shifts, IntPtr imagesBuffer)
+		{
+			Align(true, shiftMaxX, shiftMaxY, nbImages, width, height, spp, bps, shifts, (byte*)imagesBuffer);
+		}
+
+		/// <summary>
+		/// Finds for each image the translation (at most shiftMaxX, shiftMaxY) and, with rotate, the
+		/// turn about the centre that best match it to the middle image, comparing median-threshold
+		/// bitmaps over a pyramid, and resamples the images in the buffer. shifts[0] in is the noCrop
+		/// flag: 0 crops to the part all images cover and repacks the slots at that size, else edges
+		/// are repeated. shifts out are the width and height that remain.
+		/// </summary>
+		static void Align(bool rotate, int shiftMaxX, int shiftMaxY, int nbImages, int width, int height, int spp, int bps, int* shifts, byte* imagesBuffer)
 		{
 			int bytes = bps / 8, pixelBytes = spp * bytes, reference = nbImages / 2, depth = 0;
 			long slot = (long)width * height * pixelBytes;
@@ -417,32 +431,42 @@ namespace AldeFen
 				bitmaps[i] = ThresholdPyramid(grey, width, height, depth);
 			}
 			int[] dx = new int[nbImages], dy = new int[nbImages];
+			double[] angle = new double[nbImages];
 			for (int i = 0; i < nbImages; i++)
 				for (int level = depth; level >= 0 && i != reference; level--)
 				{
-					int w = width >> level, h = height >> level, bestX = 2 * dx[i], bestY = 2 * dy[i];
-					double best = Mismatch(bitmaps[reference][level], bitmaps[i][level], w, h, bestX, bestY);
-					for (int sy = -1; sy <= 1; sy++)
-						for (int sx = -1; sx <= 1; sx++)
-						{
-							double error = Mismatch(bitmaps[reference][level], bitmaps[i][level], w, h, 2 * dx[i] + sx, 2 * dy[i] + sy);
-							if (error < best)
+					int w = width >> level, h = height >> level, bestX = 2 * dx[i], bestY = 2 * dy[i], turns = rotate ? 2 : 0;
+					// a turn of one step moves the far edges by about one pixel at this level
+					double step = 2.0 / Math.Max(w, h), bestAngle = angle[i];
+					double best = Mismatch(bitmaps[reference][level], bitmaps[i][level], w, h, bestX, bestY, bestAngle);
+					for (int turn = -turns; turn <= turns; turn++)
+						for (int sy = -1; sy <= 1; sy++)
+							for (int sx = -1; sx <= 1; sx++)
 							{
-								best = error;
-								bestX = 2 * dx[i] + sx;
-								bestY = 2 * dy[i] + sy;
+								double error = Mismatch(bitmaps[reference][level], bitmaps[i][level], w, h, 2 * dx[i] + sx, 2 * dy[i] + sy, angle[i] + turn * step);
+								if (error < best)
+								{
+									best = error;
+									bestX = 2 * dx[i] + sx;
+									bestY = 2 * dy[i] + sy;
+									bestAngle = angle[i] + turn * step;
+								}
 							}
-						}
 					dx[i] = Math.Max(-shiftMaxX, Math.Min(shiftMaxX, bestX));
 					dy[i] = Math.Max(-shiftMaxY, Math.Min(shiftMaxY, bestY));
+					angle[i] = bestAngle;
 				}
+			double centreX = (width - 1) / 2.0, centreY = (height - 1) / 2.0;
 			int left = 0, right = 0, top = 0, bottom = 0;
 			for (int i = 0; i < nbImages && shifts[0] == 0; i++)
 			{
-				left = Math.Max(left, -dx[i]);
-				right = Math.Max(right, dx[i]);
-				top = Math.Max(top, -dy[i]);
-				bottom = Math.Max(bottom, dy[i]);
+				// the turn about the centre leaves up to marginX, marginY uncovered on each side
+				double cos = Math.Cos(angle[i]), sin = Math.Abs(Math.Sin(angle[i]));
+				double marginX = centreX * (1 - cos) + centreY * sin, marginY = centreY * (1 - cos) + centreX * sin;
+				left = Math.Max(left, (int)Math.Ceiling(marginX - dx[i]));
+				right = Math.Max(right, (int)Math.Ceiling(marginX + dx[i]));
+				top = Math.Max(top, (int)Math.Ceiling(marginY - dy[i]));
+				bottom = Math.Max(bottom, (int)Math.Ceiling(marginY + dy[i]));
 			}
 			int newWidth = width - left - right, newHeight = height - top - bottom;
 			long newSlot = (long)newWidth * newHeight * pixelBytes;
@@ -451,22 +475,42 @@ namespace AldeFen
 				fixed (byte* source = copy)
 				{
 					Buffer.MemoryCopy(imagesBuffer + i * slot, source, slot, slot);
+					double cos = Math.Cos(angle[i]), sin = Math.Sin(angle[i]);
 					for (int y = 0; y < newHeight; y++)
 						for (int x = 0; x < newWidth; x++)
 						{
-							int sourceX = Math.Max(0, Math.Min(width - 1, x + left + dx[i]));
-							int sourceY = Math.Max(0, Math.Min(height - 1, y + top + dy[i]));
-							Buffer.MemoryCopy(source + ((long)sourceY * width + sourceX) * pixelBytes,
-								imagesBuffer + i * newSlot + ((long)y * newWidth + x) * pixelBytes, pixelBytes, pixelBytes);
+							double u = x + left - centreX, v = y + top - centreY;
+							Interpolate(source, width, height, spp, bytes, centreX + u * cos - v * sin + dx[i], centreY + u * sin + v * cos + dy[i],
+								imagesBuffer + i * newSlot + ((long)y * newWidth + x) * pixelBytes);
 						}
 				}
 			shifts[0] = newWidth;
 			shifts[1] = newHeight;
 		}
 
-		public static void rt_align(int shiftMaxX, int shiftMaxY, int nbImages, int width, int height, int spp, int bps, int* shifts, IntPtr imagesBuffer)
+		/// <summary>
+		/// Writes to target the pixel at (x, y) of an image of packed rows, bilinear; edges are
+		/// repeated.
+		/// </summary>
+		static void Interpolate(byte* image, int width, int height, int spp, int bytes, double x, double y, byte* target)
 		{
-			rt_align(shiftMaxX, shiftMaxY, nbImages, width, height, spp, bps, shifts, (byte*)imagesBuffer);
+			x = Math.Max(0, Math.Min(width - 1, x));
+			y = Math.Max(0, Math.Min(height - 1, y));
+			int x0 = Math.Min((int)x, width - 2), y0 = Math.Min((int)y, height - 2), pixelBytes = spp * bytes;
+			double fx = x - x0, fy = y - y0;
+			byte* p = image + ((long)y0 * width + x0) * pixelBytes, below = p + (long)width * pixelBytes;
+			if (fx == 0 && fy == 0)
+				Buffer.MemoryCopy(p, target, pixelBytes, pixelBytes);	// on a pixel (no turn)
+			else
+				for (int c = 0; c < pixelBytes; c += bytes)
+				{
+					double upper = Sample(p + c, bytes) + (Sample(p + pixelBytes + c, bytes) - Sample(p + c, bytes)) * fx;
+					double lower = Sample(below + c, bytes) + (Sample(below + pixelBytes + c, bytes) - Sample(below + c, bytes)) * fx;
+					int value = (int)(upper + (lower - upper) * fy + 0.5);
+					target[c] = (byte)value;
+					if (bytes == 2)
+						target[c + 1] = (byte)(value >> 8);
+				}
 		}
 
 		/// <summary>
@@ -501,22 +545,31 @@ namespace AldeFen
 		}
 
 		/// <summary>
-		/// Share of the compared pixels whose bits differ when pixel (x + dx, y + dy) of the image
-		/// is set against pixel (x, y) of the reference.
+		/// Share of the compared pixels whose bits differ when pixel (x, y) of the reference, turned
+		/// by angle about the centre and moved by (dx, dy), is set against the image.
 		/// </summary>
-		static double Mismatch(byte[] reference, byte[] image, int w, int h, int dx, int dy)
+		static double Mismatch(byte[] reference, byte[] image, int w, int h, int dx, int dy, double angle)
 		{
+			double cos = Math.Cos(angle), sin = Math.Sin(angle), centreX = (w - 1) / 2.0, centreY = (h - 1) / 2.0;
 			long differ = 0, compared = 0;
-			for (int y = Math.Max(0, -dy); y < Math.Min(h, h - dy); y++)
-				for (int x = Math.Max(0, -dx); x < Math.Min(w, w - dx); x++)
+			for (int y = 0; y < h; y++)
+			{
+				// where pixel 0 of the row falls in the image, plus a half so that truncating rounds
+				// (adding w or h keeps it above 0)
+				double rowX = centreX - centreX * cos - (y - centreY) * sin + dx + 0.5, rowY = centreY - centreX * sin + (y - centreY) * cos + dy + 0.5;
+				for (int x = 0; x < w; x++)
 				{
-					int a = reference[y * w + x], b = image[(y + dy) * w + x + dx];
+					int imageX = (int)(rowX + x * cos + w) - w, imageY = (int)(rowY + x * sin + h) - h;
+					if (imageX < 0 || imageX >= w || imageY < 0 || imageY >= h)
+						continue;
+					int a = reference[y * w + x], b = image[imageY * w + imageX];
 					if ((a & b & 2) != 0)
 					{
 						compared++;
 						differ += (a ^ b) & 1;
 					}
 				}
+			}
 			return compared > 0 ? (double)differ / compared : 1;
 		}
 		#endregion

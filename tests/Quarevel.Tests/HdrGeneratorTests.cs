@@ -19,24 +19,30 @@ namespace Quarevel.Tests
 		}
 
 		/// <summary>
-		/// Scene radiance: 16-pixel blocks of 1, 4, 16 or 64.
+		/// Scene radiance: 16-pixel blocks of 1, 4, 16 or 64, in that order along each row, the rows
+		/// starting at different places so that no shift under 64 pixels repeats the pattern.
 		/// </summary>
-		static double Scene(int x, int y)
+		static double Scene(double x, double y)
 		{
-			return Math.Pow(4, ((x >> 4) + (y >> 4)) & 3);
+			int blockX = (int)Math.Floor(x / 16), blockY = (int)Math.Floor(y / 16);
+			return Math.Pow(4, (blockX + blockY * (blockY + 1) / 2) & 3);
 		}
 
 		/// <summary>
-		/// Writes the scene, moved by (shiftX, shiftY), as a grey sRGB JPEG exposed 1/denominator s
-		/// at f/8 and ISO 100 (1/100 s shows radiance 16 at mid level).
+		/// Writes the scene, turned by angle (radians) about the centre and moved by (shiftX, shiftY),
+		/// as a grey sRGB JPEG exposed 1/denominator s at f/8 and ISO 100 (1/100 s shows radiance 16
+		/// at mid level).
 		/// </summary>
-		static string WriteExposure(string name, int width, int height, int denominator, int shiftX, int shiftY)
+		static string WriteExposure(string name, int width, int height, int denominator, int shiftX, int shiftY, double angle = 0)
 		{
 			byte[] rgb = new byte[width * height * 3];
+			double cos = Math.Cos(angle), sin = Math.Sin(angle);
 			for (int y = 0; y < height; y++)
 				for (int x = 0; x < width; x++)
 				{
-					double v = Math.Min(1, Scene(x + shiftX, y + shiftY) * 3.125 / denominator);
+					// the scene at the pixel's centre
+					double rx = x + 0.5 - width / 2.0, ry = y + 0.5 - height / 2.0;
+					double v = Math.Min(1, Scene(width / 2.0 + rx * cos - ry * sin + shiftX, height / 2.0 + rx * sin + ry * cos + shiftY) * 3.125 / denominator);
 					v = v <= 0.0031308 ? v * 12.92 : 1.055 * Math.Pow(v, 1 / 2.4) - 0.055;
 					rgb[(y * width + x) * 3] = rgb[(y * width + x) * 3 + 1] = rgb[(y * width + x) * 3 + 2] = (byte)Math.Round(v * 255);
 				}
@@ -58,10 +64,11 @@ namespace Quarevel.Tests
 			return fileName;
 		}
 
-		static PhotoImage Merge(bool align, params string[] fileNames)
+		static PhotoImage Merge(bool align, EAlignmentType alignment, params string[] fileNames)
 		{
 			HdrGenerator generator = new HdrGenerator();
 			generator.AlignImages = align;
+			generator.AlignmentType = alignment;
 			generator.AlignmentCrop = true;
 			generator.LoadInputPhotos(fileNames);
 			Assert.Equal(EExposureInfo.Standard, generator.ExifMissing());
@@ -83,7 +90,7 @@ namespace Quarevel.Tests
 		[Fact]
 		public void MergedRadianceFollowsTheScene()
 		{
-			PhotoImage hdr = Merge(false, WriteExposure("a400", 64, 64, 400, 0, 0),
+			PhotoImage hdr = Merge(false, EAlignmentType.Translation, WriteExposure("a400", 64, 64, 400, 0, 0),
 				WriteExposure("a100", 64, 64, 100, 0, 0), WriteExposure("a25", 64, 64, 25, 0, 0));
 			Assert.True(hdr.IsHdr);
 			Assert.Equal(64, hdr.Width);
@@ -98,9 +105,9 @@ namespace Quarevel.Tests
 		[Fact]
 		public void ShiftedExposureIsAlignedOnTheOthers()
 		{
-			PhotoImage still = Merge(false, WriteExposure("b400", 64, 64, 400, 0, 0),
+			PhotoImage still = Merge(false, EAlignmentType.Translation, WriteExposure("b400", 64, 64, 400, 0, 0),
 				WriteExposure("b100", 64, 64, 100, 0, 0), WriteExposure("b25", 64, 64, 25, 0, 0));
-			PhotoImage aligned = Merge(true, WriteExposure("c400", 64, 64, 400, 3, 2),
+			PhotoImage aligned = Merge(true, EAlignmentType.Translation, WriteExposure("c400", 64, 64, 400, 3, 2),
 				WriteExposure("c100", 64, 64, 100, 0, 0), WriteExposure("c25", 64, 64, 25, 0, 0));
 			// cropped to the part all images cover, which matches the unshifted merge
 			Assert.Equal(61, aligned.Width);
@@ -110,6 +117,38 @@ namespace Quarevel.Tests
 				for (int x = 0; x < 61; x++)
 					error += Math.Abs(Math.Log(Radiance(aligned, x, y) / Radiance(still, x + 3, y + 2)));
 			Assert.True(error / (61 * 62) < 0.05, "mean log difference " + error / (61 * 62));
+		}
+
+		/// <summary>
+		/// Share of the pixels whose radiance lies between the scene's levels (powers of 4 from the
+		/// darkest), as along doubled edges.
+		/// </summary>
+		static double Blended(PhotoImage hdr)
+		{
+			double darkest = double.MaxValue;
+			int blended = 0;
+			for (int y = 0; y < hdr.Height; y++)
+				for (int x = 0; x < hdr.Width; x++)
+					darkest = Math.Min(darkest, Radiance(hdr, x, y));
+			for (int y = 0; y < hdr.Height; y++)
+				for (int x = 0; x < hdr.Width; x++)
+				{
+					double level = Math.Log(Radiance(hdr, x, y) / darkest, 4);
+					if (Math.Abs(level - Math.Round(level)) > 0.25)
+						blended++;
+				}
+			return (double)blended / (hdr.Width * hdr.Height);
+		}
+
+		[Fact]
+		public void TurnedExposuresAreAlignedWhenRotationIsChosen()
+		{
+			string[] fileNames = { WriteExposure("turned400", 512, 512, 400, 3, 2, 0.026),
+				WriteExposure("turned100", 512, 512, 100, 0, 0), WriteExposure("turned25", 512, 512, 25, -2, 3, -0.026) };
+			// turned by about 1.5 degrees either way: shifts alone leave edges doubled up to 6 pixels apart
+			double rotated = Blended(Merge(true, EAlignmentType.Rotation, fileNames));
+			double shifted = Blended(Merge(true, EAlignmentType.Translation, fileNames));
+			Assert.True(rotated < 0.5 * shifted, "blended share " + rotated + " with rotation, " + shifted + " with shifts only");
 		}
 
 		[Fact]
