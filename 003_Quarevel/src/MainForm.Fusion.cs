@@ -33,7 +33,7 @@ namespace Quarevel
 
 		#region Exposure Fusion
 		/// <summary>
-		/// The images opened together read from files: the exposures that fusion takes.
+		/// The sources (see OpenImages) read from files: the exposures that fusion takes.
 		/// </summary>
 		private PhotoImage[] FusionSourceImages
 		{
@@ -62,8 +62,7 @@ namespace Quarevel
 				PhotoImage preview = new PhotoImage(source);
 				preview.FileName = source.FileName;
 				preview.ImageBuffer = source.ImageBuffer;
-				// A width in whole fours keeps the rows unpadded, so the blender copies them as they are.
-				preview.ResizeQuickly(new Size(Math.Max(4, (int)(source.Width * ratio) / 4 * 4), Math.Max(1, (int)(source.Height * ratio))));
+				preview.ResizeQuickly(new Size(Math.Max(1, (int)(source.Width * ratio)), Math.Max(1, (int)(source.Height * ratio))));
 				fusionPreviews[i] = preview;
 			}
 			ShowFusionPanel();

@@ -23,7 +23,7 @@ namespace Quarevel
 		private KButton btnHdrGenerate;
 
 		/// <summary>
-		/// The files of the images opened together that can be merged: those read from files, HDR
+		/// The files of the sources (see OpenImages) that can be merged: those read from files, HDR
 		/// images excepted.
 		/// </summary>
 		private string[] GetHdrSourceFiles()
