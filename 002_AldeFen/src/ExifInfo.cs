@@ -107,8 +107,9 @@ namespace AldeFen
 				try
 				{                    
                     // A malformed date returns MissingDateTime rather than throwing, so callers
-                    // must compare against that sentinel.
-                    return DateTime.ParseExact(t, "yyyy:MM:dd HH:mm:ss", DateTimeFormatInfo.CurrentInfo, DateTimeStyles.AllowWhiteSpaces);
+                    // must compare against that sentinel. EXIF dates are Gregorian with colons,
+                    // whatever the user's culture.
+                    return DateTime.ParseExact(t, "yyyy:MM:dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AllowWhiteSpaces);
 				}
 				catch(FormatException)
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -117,6 +118,50 @@ namespace Quarevel.Tests
 				Assert.Equal(first[i], sets[0][i].FileName);
 				Assert.Equal(second[i], sets[1][i].FileName);
 			}
+		}
+
+		/// <summary>
+		/// EXIF times are Gregorian whatever the culture's calendar (Saudi Arabia's: Um al-Qura).
+		/// </summary>
+		[Fact]
+		public void PhotoTimeIsReadUnderACultureWithAnotherCalendar()
+		{
+			DateTime taken = new DateTime(2020, 5, 1, 10, 0, 0);
+			string fileName = WriteJpeg("a.jpg", 32, 100, taken);
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("ar-SA");
+			try
+			{
+				Assert.Equal(taken, new PhotoImage(fileName, false).Info.ExifInfo.Timestamp);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		/// <summary>
+		/// Stands for a user who stops the batch while the arguments of a set are built, before
+		/// its process starts.
+		/// </summary>
+		private class StoppedWhileStarting : BatchProcessor
+		{
+			protected override string BuildArguments()
+			{
+				StopBatch();
+				return base.BuildArguments();
+			}
+		}
+
+		[Fact]
+		public void StopBeforeTheSetsProcessStartsStopsTheBatch()
+		{
+			BatchProcessor batch = new StoppedWhileStarting();
+			batch.BlendAverage = true;
+			DateTime taken = new DateTime(2020, 5, 1, 10, 0, 0);
+			RunBatch(batch, new string[] { WriteJpeg("a1.jpg", 32, 400, taken), WriteJpeg("a2.jpg", 32, 100, taken) }, new int[] { 2 });
+
+			Assert.Contains(LocalText.TextMsgBatchStop, log.ToString());
 		}
 
 		[Fact]

@@ -899,8 +899,18 @@ namespace AldeFen.Processing.Batch
 			// The flag stops the set loop before the next set. Kill only ends the set that is
 			// currently running.
 			cancelled = true;
-			if (procQuarevelCL != null && !procQuarevelCL.HasExited)
-				procQuarevelCL.Kill();
+			// The field is read once: the batch thread replaces, disposes and clears it between
+			// sets. A process not started yet or already disposed has no state to read; the flag
+			// then stops the batch after the set.
+			Process proc = procQuarevelCL;
+			try
+			{
+				if (proc != null && !proc.HasExited)
+					proc.Kill();
+			}
+			catch (InvalidOperationException)
+			{
+			}
 		}
 		private void TreatReturnCode(int code)
 		{
@@ -924,7 +934,7 @@ namespace AldeFen.Processing.Batch
 				// already in strip mode, only the plain message is shown. Otherwise the hint to
 				// use strip mode differs by whether the inputs are already TIFF.
 				case -4: if (!GenerateHdr)  msg = LocalText.TextMsgOutOfMemoryBatch;
-						else if (HdrGenerationSettings.StripByStrip)
+						else if (HdrGenerationSettings != null && HdrGenerationSettings.StripByStrip)
 							     msg = LocalText.TextMsgOutOfMemoryBatch; 
 						else if(CurrentFilesAreTIFF) 
 							     msg = LocalText.TextMsgOutOfMemoryBatchUseStrip; 
