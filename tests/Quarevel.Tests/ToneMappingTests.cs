@@ -74,6 +74,24 @@ namespace Quarevel.Tests
 		}
 
 		/// <summary>
+		/// A call that fails on a worker (an image with no pixels) does not fail the threader's
+		/// next call.
+		/// </summary>
+		[Fact]
+		public void ThreaderReportsOnlyTheFailuresOfItsLastCall()
+		{
+			ProcessThreader threader = new ProcessThreader(1);
+			byte[] input = CreateHdrImage().ImageBuffer;
+			Action<int, int> toneMap = delegate(int w, int h)
+			{
+				threader.ToneMapSimple(0, w, h, 3, Width * 3, 0.5f, 0f, 0.6f, 0.01f, 0.01f, 0, 0, 8,
+					new float[3], AldeFen.Utils.PreCalculated.Instance.ExpLut, input, new int[256], new byte[Width * Height * 3]);
+			};
+			Assert.Throws<QuarevelException>(delegate { toneMap(0, 0); });
+			toneMap(Width, Height);
+		}
+
+		/// <summary>
 		/// The final Details Enhancer result (through PostProcess) is the same tone mapping
 		/// with part of its pixels inverted: the unregistered mark.
 		/// </summary>

@@ -180,6 +180,8 @@ namespace AldeFen.Processing
                     errors.Append( string.Format("Got Tone Mapping exception on thread {0}:\n{1}", i, ex) );
                 }
             }
+            // Cleared so that a later call on this instance reports only its own failures.
+            Array.Clear( this.processExceptions, 0, this.nbProc );
             if ( errors.Length > 0 )
                 throw new Quarevel.Misc.Exceptions.QuarevelException( errors.ToString(), ex );
         }
