@@ -72,6 +72,16 @@ namespace AldeFen
 			}
 
 			/// <summary>
+			/// Lets go of what a known handle holds; its number is not given again.
+			/// </summary>
+			private static int ReleaseHandle(int handle)
+			{
+				lock (handles)
+					handles[handle - 1] = null;
+				return 1;
+			}
+
+			/// <summary>
 			/// Opens a device context for a display: there is none on this platform, so 0.
 			/// </summary>
 			public static int CreateDC(string driver, string device, int output, int initData)
@@ -210,6 +220,23 @@ namespace AldeFen
 					}
 				}
 				return curve;
+			}
+
+			/// <summary>
+			/// Closes a profile opened by OpenProfileFromMem or OpenProfileFromFile; returns 1, or 0
+			/// for an unknown profile.
+			/// </summary>
+			public static int CloseProfile(int profile)
+			{
+				return GetHandle(profile) is Profile ? ReleaseHandle(profile) : 0;
+			}
+
+			/// <summary>
+			/// Deletes a transform made by CreateTransform; returns 1, or 0 for an unknown transform.
+			/// </summary>
+			public static int DeleteTransform(int transform)
+			{
+				return GetHandle(transform) is Transform ? ReleaseHandle(transform) : 0;
 			}
 
 			/// <summary>

@@ -205,7 +205,8 @@ namespace AldeFen
 		/// </summary>
 		private static void ReleaseMethodIndex (int index)
 		{
-			methodsUsed[index] = false;
+			lock (methodsUsed)
+				methodsUsed[index] = false;
 		}
 
 		public static unsafe int RawConvert (string fileName,
@@ -1855,6 +1856,7 @@ namespace AldeFen
 					result = InteropPM.CopyMem (pTemp, bpr*h, pImage);
 				else
 				{
+					MemoryManager.FreeMem (pTemp);
 					if (result == -4)
 						throw new OutOfMemoryHdrGenerationReduceCA ();
 
@@ -1904,6 +1906,7 @@ namespace AldeFen
 					result = InteropPM.CopyMem (pTemp, w * h * 4, pImage);
 				else
 				{
+					MemoryManager.FreeMem (pTemp);
 					if (result == -4)
 					throw new OutOfMemoryHdrGenerationReduceNoise ();
 

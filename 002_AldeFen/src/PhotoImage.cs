@@ -970,7 +970,7 @@ namespace AldeFen
 			else
 			{
 				// the buffer size is not known in advance -- allocate extra
-				int index = info.XResolution * info.YResolution * 4 * 2;
+				int index = info.Width * info.Height * 4 * 2;
 				ret = new byte[index];
 				fixed (byte *dummy = &ret[0])
 				{
@@ -1555,9 +1555,17 @@ namespace AldeFen
 		{
 			PixelFormat pf = PixelFormat.Format24bppRgb;
 			if (SamplesPerPixel == 1)
-				pf = PixelFormat.Format16bppGrayScale;
+				pf = PixelFormat.Format8bppIndexed;
 
 			Bitmap bmap = new Bitmap(Width, Height, pf);	
+			// One byte per pixel through a grey palette, as the copies below write one byte a sample
+			if (SamplesPerPixel == 1)
+			{
+				ColorPalette palette = bmap.Palette;
+				for (int i = 0; i < 256; i++)
+					palette.Entries[i] = Color.FromArgb(i, i, i);
+				bmap.Palette = palette;
+			}
 
 			Rectangle imageBounds = new Rectangle(0, 0, Width, Height);
 			BitmapData bmData = bmap.LockBits(imageBounds, ImageLockMode.WriteOnly, pf);
@@ -1854,6 +1862,7 @@ namespace AldeFen
 			int destHandler = InteropPM.Cms.OpenProfileFromFile(profileName, "r");
 			if (destHandler <= 0)
 			{
+				InteropPM.Cms.CloseProfile(srcHandler);
 				return(destBuffer);
 			}
 
@@ -1862,6 +1871,8 @@ namespace AldeFen
 				destHandler, 263193, 0, 0);
 			if (cmsHandler <= 0)
 			{
+				InteropPM.Cms.CloseProfile(srcHandler);
+				InteropPM.Cms.CloseProfile(destHandler);
 				return(destBuffer);
 			}
 
@@ -1883,6 +1894,9 @@ namespace AldeFen
 				}
 
 			}
+			InteropPM.Cms.DeleteTransform(cmsHandler);
+			InteropPM.Cms.CloseProfile(srcHandler);
+			InteropPM.Cms.CloseProfile(destHandler);
 			return(destBuffer);
 		}
 
@@ -2076,23 +2090,33 @@ namespace AldeFen
 			int globIndexInBytes = this.GlobalIndex*this.GetImageBufferSize(isBatch)/2;
 			int i, j, srcIndex, destIndex=0;
 
-			byte* destPtr = (byte *) this.GlobalImageBuffer + globIndexInBytes;
-			ushort *srcPtr = (ushort*) ((short*) this.GlobalImageBuffer + (globIndexInBytes >> 1));
-				
-			// The reduction runs in place. The destination moves one byte per sample while the
-			// source moves two, so a write never overtakes a sample not yet read. For example,
-			// with w=4000 and spp=3, each row holds 12000 samples: 24000 bytes read and 12000
-			// written.
-			for (i = 0; i < this.h; i++)
+			// Without a global slot the image's own buffer is reduced; a one-byte dummy array
+			// gives the fixed statement something to pin otherwise.
+			fixed (byte* imgPtr = &((GlobalIndex >= 0) ? new byte[1] : bufImage)[0])
 			{
-				srcIndex = i * destSize;
-				for (j = 0; j < this.w * spp; j++)
+				byte* destPtr = imgPtr;
+				ushort *srcPtr = (ushort*) imgPtr;
+				if (GlobalIndex >= 0)
 				{
-					// Only the high byte survives, so 0xABCD becomes 0xAB and the low 8 bits are
-					// dropped.
-					destPtr[destIndex] = (byte) (srcPtr[srcIndex] >> 8); // extract MSByte
-					srcIndex++;
-					destIndex++;
+					destPtr = (byte *) this.GlobalImageBuffer + globIndexInBytes;
+					srcPtr = (ushort*) ((short*) this.GlobalImageBuffer + (globIndexInBytes >> 1));
+				}
+				
+				// The reduction runs in place. The destination moves one byte per sample while the
+				// source moves two, so a write never overtakes a sample not yet read. For example,
+				// with w=4000 and spp=3, each row holds 12000 samples: 24000 bytes read and 12000
+				// written.
+				for (i = 0; i < this.h; i++)
+				{
+					srcIndex = i * destSize;
+					for (j = 0; j < this.w * spp; j++)
+					{
+						// Only the high byte survives, so 0xABCD becomes 0xAB and the low 8 bits are
+						// dropped.
+						destPtr[destIndex] = (byte) (srcPtr[srcIndex] >> 8); // extract MSByte
+						srcIndex++;
+						destIndex++;
+					}
 				}
 			}
 			

@@ -28,6 +28,16 @@ namespace AldeFen
 				get { return callBack; }
 			}
 
+			public int Width
+			{
+				get { return w; }
+			}
+
+			public int Height
+			{
+				get { return h; }
+			}
+
 			internal PreviewQueueItem(PhotoImage photo, PreviewLoadedHandler callBack, int w, int h)
 			{
 				this.photo = photo;
@@ -49,6 +59,9 @@ namespace AldeFen
 		{
 			photoQueue = new Queue();
 			mainThread = new Thread(new ThreadStart(ImageListener));
+			// The listener runs until Dispose; as a background thread it does not keep the
+			// process alive when the previewer is never disposed.
+			mainThread.IsBackground = true;
 			mainThread.Start();
 		}
 
@@ -71,7 +84,7 @@ namespace AldeFen
 		public void AddPhoto(string photoFileName, PreviewLoadedHandler callBack, int w, int h)
 		{
 			PhotoImage photo = new PhotoImage(photoFileName, false);
-			AddPhoto(photo, callBack);
+			AddPhoto(photo, callBack, w, h);
 		}
 
 		private void ImageLoader()
@@ -85,7 +98,7 @@ namespace AldeFen
 					pqi = (PreviewQueueItem) photoQueue.Dequeue();
 				}
 				PhotoImage photo = pqi.Photo;
-				if (photo != null) preview = photo.GetPreview(120, 120);
+				if (photo != null) preview = photo.GetPreview(pqi.Width, pqi.Height);
 			}
 			catch (Exception e)
 			{

@@ -99,15 +99,16 @@ namespace AldeFen
 			int wxh = w * h;
 			for (x = 0; x < hi.Length; x++) sum += (long)hi[x] * x;
 			int count = 0;
+			median = 0;
 			// iterate array until we reach half the pixel count
 			while( median < 256 )
 			{
 				count += hi[ median ];
-				++median;
 				if ( count >= (wxh / 2) )
 				{
 					break;
 				}
+				++median;
 			}
 
 			mean = (int)(sum / (w * h));
@@ -226,12 +227,23 @@ namespace AldeFen
 			{
 				for (int x = 0; x < w; x++)
 				{
-					tmp = *data16;
-					*data16 = *(data16 + 2);
-					*(data16 + 2) = tmp;
-					data16 += spp;
+					if (nBytes == 2)
+					{
+						tmp = *data16;
+						*data16 = *(data16 + 2);
+						*(data16 + 2) = tmp;
+						data16 += spp;
+					}
+					else
+					{
+						tmp = *data;
+						*data = *(data + 2);
+						*(data + 2) = (byte) tmp;
+						data += spp;
+					}
 				}
-				data16 += offset;
+				if (nBytes == 2) data16 += offset;
+				else data += offset;
 			}
 		}
 

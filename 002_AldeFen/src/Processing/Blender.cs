@@ -75,15 +75,15 @@ namespace AldeFen.Processing
             if ( IsPreview && !isLoupe)
             {
                 //Scale radius to preview (smaller)
-                radius = (int) (radius * previewToSourceRatio);
+                float val = radius * previewToSourceRatio;
+                radius = (int) val;
                 // Rounds up when the scaled value's fraction exceeds .5 after truncation; for
                 // example radius 20 at ratio 0.33 gives 6.6, truncated to 6, then raised to 7.
-                float val = radius * previewToSourceRatio;
                 if (val - radius > .5)
                     radius ++;
                 
-                sigma = (int)(sigma * previewToSourceRatio);
                 val = sigma * previewToSourceRatio;
+                sigma = (int)val;
                 if (val - sigma > .5)
                     sigma ++;
                 // Sigma gets one extra after scaling and never drops below 2, so tiny previews

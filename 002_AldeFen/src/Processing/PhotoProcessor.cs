@@ -713,6 +713,8 @@ namespace AldeFen.Processing
                 res = strFile0;
                 foreach (string inputFileName in inputFileNames)
                 {
+                    if (inputFileName == null)
+                        continue;
                     // Each later name adds only its part after the common prefix, joined with "_".
                     if (cnt > 0) res += "_" + inputFileName.Substring(comp.Length);
                     cnt++;
@@ -887,8 +889,8 @@ namespace AldeFen.Processing
 		protected int LoadImages(bool keepIndividualBuffers)
 		{
             MiscUtils.TraceMemory(string.Format("({0})pp.image.loads.a", Name));
-            if (clearImagesBufferOnLoad)
-                imagesBuffer = IntPtr.Zero;
+            if (clearImagesBufferOnLoad && imagesBuffer != IntPtr.Zero)
+                DisposeImagesBuffer();
             MiscUtils.TraceMemory(string.Format("({0})pp.image.loads.b", Name));
             int previousSize = size;
 			for (int i=0; i<NbImages; i++) 
@@ -937,11 +939,11 @@ namespace AldeFen.Processing
                         ImageInfo info = rawInfo != null ? rawInfo : InputPhoto.Info;
 
                         // A RAW can decode larger than the first image reports, so the buffer
-                        // grows by the gap between the resolution-based size at 4 samples of 2
-                        // bytes and the reported Width * Height at 3 samples of 2 bytes. Example:
-                        // 4000x3000 resolution against 3900x2900 reported gives 96,000,000 -
-                        // 67,860,000 = 28,140,000 extra bytes.
-                        globalBufferSize += info.XResolution * info.YResolution * 4 * 2 - info.Width * info.Height * 3 * 2;
+                        // grows by the gap between the reported Width * Height at 4 samples of 2
+                        // bytes, as PhotoImage.GetRawBuffer allows, and at 3 samples of 2 bytes.
+                        // Example: 4000x3000 gives 96,000,000 - 72,000,000 = 24,000,000 extra
+                        // bytes.
+                        globalBufferSize += info.Width * info.Height * 4 * 2 - info.Width * info.Height * 3 * 2;
 					}
 
                     MiscUtils.TraceMsg("({0})bblen={1}", Name, globalBufferSize);
@@ -965,9 +967,11 @@ namespace AldeFen.Processing
 
                 // The inner if/else is the body of this if, so neither copy runs when images load
                 // straight into the global buffer. Padded rows are packed, as alignment and the
-                // blending read the slots.
+                // blending read the slots; images loaded as 8 bits hold packed rows already.
                 if (!useGlobalBuffer)
-                if (bytesUnAligned)
+                if (Downsize16To8)
+                    InteropWrapper.LoadImagesBufferFlat(i, w * h * spp, img.ImageBuffer, imagesBuffer);
+                else if (bytesUnAligned)
                     InteropWrapper.LoadImagesBuffer(i, w, h, stride, spp, bpsIn, img.ImageBuffer, imagesBuffer);
                 else
                     InteropWrapper.LoadImagesBufferFlat(i, size, img.ImageBuffer, imagesBuffer);
