@@ -485,10 +485,11 @@ namespace ZaltaNix
         protected override bool IsInputKey(Keys keyData)
         {
             bool baseKey = base.IsInputKey(keyData); 
-            // Left, Right and Shift are returned as input keys only when the base class would not
-            // treat them so, which keeps them from moving focus.
-            if(((keyData == Keys.Right) || 
-                (keyData == Keys.Left) ||
+            // Left and Right, with or without Shift, and Shift are returned as input keys only
+            // when the base class would not treat them so, which keeps them from moving focus.
+            Keys key = keyData & ~Keys.Shift;
+            if(((key == Keys.Right) || 
+                (key == Keys.Left) ||
                 (keyData == Keys.Shift)))
                 return !baseKey;
             else return baseKey;
@@ -644,11 +645,13 @@ namespace ZaltaNix
             {
                 Brush disabledBrush = new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.BackwardDiagonal, Color.LightGray, Color.FromArgb(186, 186, 186));
                 g.FillRectangle(disabledBrush, brushRect.X + 1, brushRect.Y + 1, brushRect.Width - 2, brushRect.Height - 2);
+                disabledBrush.Dispose();
             }
 
             g.DrawImage(this.ImageCursor, this.rectCursor);
 
             g.Dispose();
+            trailPen1.Dispose();
             return res;
         }
         
@@ -666,7 +669,8 @@ namespace ZaltaNix
             // The end caps follow the text band, so hit-testing in DetermineRegion matches what
             // was drawn.
             rectLeft.Y = rectRight.Y = startPos;
-            g.DrawImage(GetSliderImage(), 0, startPos);
+            using(Bitmap slider = GetSliderImage())
+                g.DrawImage(slider, 0, startPos);
              
             base.OnPaint(pe);
         }

@@ -45,7 +45,8 @@ namespace ZaltaNix
                                 inDragMode	= false,
                                 inKeyPress	= false;
 
-        private float           keyPressValue;
+        private float           keyPressValue,
+                                dragStartValue;
 
         private int trailWidth      =       0,
                     valueRange		=		0,
@@ -239,7 +240,10 @@ namespace ZaltaNix
             clickRegion = DetermineRegion(e.X, e.Y);
 
             if (clickRegion == EClickRegion.Cursor)
+            {
                 inDragMode = true;
+                dragStartValue = curValue;
+            }
         }
 
         protected override void OnMouseUp (MouseEventArgs e)
@@ -305,6 +309,9 @@ namespace ZaltaNix
 						RaiseValueChanged();
 					}
 				}
+				// A drag raises Changed once on release, when it moved the value.
+				if (this.inDragMode && dragStartValue != curValue)
+					RaiseValueChanged();
 			}
 			finally
 			{
@@ -326,14 +333,12 @@ namespace ZaltaNix
                 if (x < 0) x = 0;
                 if (x > trailWidth) x = trailWidth;
 
-                // This yields a 0..1 fraction, not a value between MinValue and MaxValue; for
-                // example x = 50 with trailWidth = 100 gives 0.5. trailWidth is 0 unless set
-                // elsewhere, which would make this divide by zero.
-                curValue = (float)x / (float)trailWidth;
+                // The offset along the trail gives the value in proportion; for example x = 50
+                // with trailWidth = 100 on a range of 0 to 100 gives 50.
+                curValue = minValue + (maxValue - minValue) * x / trailWidth;
 
                 base.Invalidate();
-                // Dragging raises only Changing; no Changed follows on release, because OnMouseUp
-                // ignores the Cursor region.
+                // Dragging raises Changing; OnMouseUp raises Changed once on release.
                 RaiseValueChanging();
             }
         }
@@ -341,9 +346,10 @@ namespace ZaltaNix
         {
             bool isKey = base.IsInputKey (keyData);
             
-			// Arrow keys and Shift normally go to dialog navigation; inverting the base answer
-			// sends them to OnKeyDown instead.
-			if ((keyData == Keys.Right) || (keyData == Keys.Left) || (keyData == Keys.Shift))
+			// Arrow keys, with or without Shift, and Shift normally go to dialog navigation;
+			// inverting the base answer sends them to OnKeyDown instead.
+			Keys key = keyData & ~Keys.Shift;
+			if ((key == Keys.Right) || (key == Keys.Left) || (keyData == Keys.Shift))
                 return !isKey;
             else
                 return isKey;
@@ -371,11 +377,11 @@ namespace ZaltaNix
 
                     float v = curValue + t;
 
-                    // A step that would reach or pass MaxValue is dropped entirely rather than
-                    // clamped, so the keyboard never lands exactly on the limit; mouse clicks do
-                    // clamp.
+                    // A step that would reach or pass MaxValue stops at it, as mouse clicks do.
                     if (v < maxValue) 
 						curValue = v;
+					else
+						curValue = maxValue;
 
                     // Refresh paints at once so each auto-repeated key-down shows the new position
                     // before the next one arrives.
@@ -391,10 +397,11 @@ namespace ZaltaNix
 
                     float v = curValue - t;
 
-                    // A step that would reach or pass MinValue is dropped entirely, unlike the
-                    // clamping done for mouse clicks.
+                    // A step that would reach or pass MinValue stops at it, as mouse clicks do.
                     if (v > minValue) 
 						curValue = v;
+					else
+						curValue = minValue;
 
                     base.Refresh();
                     RaiseValueChanging();
@@ -502,6 +509,9 @@ namespace ZaltaNix
 			pe.Graphics.DrawImage(bmp, 0, 0);
 
 			g.Dispose();
+			bmp.Dispose();
+			bgBrush.Dispose();
+			originalImage.Dispose();
 
             base.OnPaint(pe);
         }
