@@ -139,7 +139,9 @@ namespace ZaltaNix
 			this.maxHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 
 			this.SetStyle(ControlStyles.ResizeRedraw, true);
-			this.boxPen = new Pen(new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.WideUpwardDiagonal, Color.Gray, Color.Transparent), 1);
+			// The pen keeps its own copy of the hatch brush.
+			using (System.Drawing.Drawing2D.HatchBrush hatch = new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.WideUpwardDiagonal, Color.Gray, Color.Transparent))
+				this.boxPen = new Pen(hatch, 1);
 		}
 
 		private Rectangle prevDrawRect = Rectangle.Empty;
@@ -214,8 +216,9 @@ namespace ZaltaNix
 			this.photoImage = photoImage;
 			this.tBuffer = null;
 
-			// A new bitmap is allocated on every photo change without disposing the previous one
-			// here.
+			// A new bitmap is allocated on every photo change; the previous one is released.
+			if (this.image != null)
+				this.image.Dispose();
 			this.image = new Bitmap(this.maxWidth, this.maxHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
 			forceRefresh = true;
@@ -272,9 +275,7 @@ namespace ZaltaNix
 
 		public void ZoomTo(float factor)
 		{
-			// The new zoom is the current zoom divided by the argument, not the argument itself,
-			// e.g. 2 with argument 4 gives 0.5.
-			this.ZoomFactor = this.factor/factor;
+			this.ZoomFactor = factor;
 		}
 		#endregion Set Zoom methods
 
@@ -310,9 +311,9 @@ namespace ZaltaNix
 
 		public void SetNewImagePosition(int x, int y, bool force)
 		{
-			// An unchanged position is ignored entirely, including its force flag; the
-			// parameterless overload therefore does nothing.
-			if (this.x != x || this.y != y)
+			// An unchanged position is ignored unless forced, as the parameterless overload does
+			// to redraw at the current position.
+			if (force || this.x != x || this.y != y)
 			{
 				if (this.InvokeRequired)
 				{
@@ -593,6 +594,7 @@ namespace ZaltaNix
 					image.Dispose();
 					image = null;
 				}
+				boxPen.Dispose();
 				// The control disposes the photo it holds, so callers must not reuse it after the
 				// control is disposed.
 				if (photoImage != null)

@@ -216,7 +216,8 @@ namespace ZaltaNix
 
             Graphics g = e.Graphics;
 			// FILL BACKGROUND
-			g.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
+			using(SolidBrush backBrush = new SolidBrush(this.BackColor))
+				g.FillRectangle(backBrush, this.ClientRectangle);
 
 			float width = Width;
 			float height = Height;
@@ -237,9 +238,9 @@ namespace ZaltaNix
 				float wcnt   = width / values.Length;
 
 				// CREATE IMAGE TO PAINT
-				Bitmap image = new Bitmap((int)(limit * wcnt), (int)height);
+				Bitmap image = new Bitmap((int)(values.Length * wcnt), (int)height);
 				Graphics imageg = Graphics.FromImage(image);
-				for(int i=0; i < limit; i++)
+				for(int i=0; i < values.Length; i++)
 				{
 
 					// Draw a single pixel if the value is zero
@@ -252,6 +253,7 @@ namespace ZaltaNix
 
 				Rectangle myRect = new Rectangle(0,0, image.Width, (int)height);
 				g.DrawImage(image, myRect, 0, 0, image.Width, height, GraphicsUnit.Pixel);
+				image.Dispose();
 				
 				// NOW WE NEED TO PAINT THE INTENSITY BITS
 				// DIVIDE WIDTH BY NUMBER OF BITS
@@ -275,9 +277,10 @@ namespace ZaltaNix
 
 						g.DrawLine(System.Drawing.Pens.Black, middle, ypos, middle, ypos + 10);
 										// STRING TO DRAW,	FONT, BRUSH,													X,	Y
-						g.DrawString(imageValues[i].ToString("F2"), this.Font, new SolidBrush(System.Drawing.Color.Black), middle, ypos + 10, format);
+						g.DrawString(imageValues[i].ToString("F2"), this.Font, System.Drawing.Brushes.Black, middle, ypos + 10, format);
 						middle += bitwidth;
 					}
+					format.Dispose();
 				}
 
 				// DEALING WITH BORDER
@@ -287,7 +290,8 @@ namespace ZaltaNix
 					// Insets the rectangle by border minus one so a thick pen stays within the
 					// control; a border of 1 draws on the outer edge.
 					r.Inflate(new Size(1-this.border, 1-this.border));
-					g.DrawRectangle(new Pen(this.borderColor, this.border), r);
+					using(Pen borderPen = new Pen(this.borderColor, this.border))
+						g.DrawRectangle(borderPen, r);
 				}
 			}
 		}

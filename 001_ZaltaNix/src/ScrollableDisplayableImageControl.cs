@@ -123,7 +123,7 @@ namespace ZaltaNix
 
 		public void ZoomTo(float factor)
 		{
-			ZoomFactor = this.factor/factor;
+			ZoomFactor = factor;
 		}
 
 		public DisplayableImageControl DisplayImage

@@ -184,5 +184,44 @@ namespace Quarevel.Tests
 			Color centre = ((Bitmap)preview.Image).GetPixel(preview.Image.Width / 2, preview.Image.Height / 2);
 			Assert.True(centre.R == centre.G && centre.G == centre.B && centre.R > 60 && centre.R < 250, centre.ToString());
 		}
+
+		/// <summary>
+		/// The view zooms to the factor asked for (it took the current zoom over it), and a redraw
+		/// forced where the image stands tells the position's listeners (it was dropped).
+		/// </summary>
+		[Fact]
+		public void ViewZoomsToTheFactorAskedAndRedrawsWhereItStands()
+		{
+			form.OpenImages(new string[] { WriteJpeg("view.jpg", 64, Color.Gray) });
+			ZaltaNix.ScrollableDisplayableImageControl view = (ZaltaNix.ScrollableDisplayableImageControl)Find(form, typeof(ZaltaNix.ScrollableDisplayableImageControl));
+			view.ZoomFactor = 1;
+			view.ZoomTo(2);
+			Assert.Equal(2f, view.ZoomFactor);
+
+			int told = 0;
+			view.ImagePositionChanged += delegate { told++; };
+			view.DisplayImage.SetNewImagePosition();
+			Assert.Equal(1, told);
+		}
+
+		/// <summary>
+		/// The histogram paints its bars when its limit is raised over values already set (it
+		/// read past their end).
+		/// </summary>
+		[Fact]
+		public void HistogramPaintsWhenItsLimitIsRaisedOverItsValues()
+		{
+			using (ZaltaNix.HistogramControl histogram = new ZaltaNix.HistogramControl())
+			using (Bitmap bitmap = new Bitmap(256, 60))
+			{
+				histogram.Size = bitmap.Size;
+				int[] values = new int[256];
+				values[0] = 10;
+				histogram.Values = values;
+				histogram.ValuesLimit = 513;
+				histogram.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+				Assert.Equal(histogram.ForeColor.ToArgb(), bitmap.GetPixel(0, 59).ToArgb());
+			}
+		}
 	}
 }
