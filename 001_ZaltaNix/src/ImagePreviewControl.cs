@@ -108,7 +108,8 @@ namespace ZaltaNix
                 e.Graphics.DrawImage(previewBitmap, new Point(0, 0));
             }
             else
-                e.Graphics.FillRectangle(new SolidBrush(this.BackColor), 0, 0, Width, Height);       
+                using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+                    e.Graphics.FillRectangle(backBrush, 0, 0, Width, Height);
         }
 
         protected override void Dispose(bool disposing)

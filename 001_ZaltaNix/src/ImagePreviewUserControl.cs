@@ -121,6 +121,8 @@ namespace ZaltaNix
                     {
                         imgPreview.SizeMode = PictureBoxSizeMode.StretchImage;
                         imgPreview.Size = preview.GetPreviewSize(PreviewWidth, PreviewHeight);
+                        if (imgPreview.Image != null)
+                            imgPreview.Image.Dispose();
                         imgPreview.Image = preview.GetAsBitmap();
                         imgPreview.Visible = chkShowPreview.Checked;                        
                     }
@@ -143,6 +145,7 @@ namespace ZaltaNix
             else
             {                                
                 this.imgPreview.Visible = false; 
+                SetLabels(null);
             }
         }
 
