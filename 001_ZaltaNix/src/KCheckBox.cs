@@ -51,7 +51,7 @@ namespace ZaltaNix
 			}
 			else
 			{
-				rc = Rectangle.FromLTRB(rc.Right - w - 1, (rc.Height - w) / 2, rc.Right, (rc.Height + w) / 2);
+				rc = Rectangle.FromLTRB(rc.Right - w - 1, (rc.Height - w) / 2, rc.Right - 1, (rc.Height + w) / 2);
 			}
 
 			g.DrawImage(imgGlyph, rc, rcSrc, GraphicsUnit.Pixel);

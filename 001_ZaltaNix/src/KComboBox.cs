@@ -232,7 +232,8 @@ namespace ZaltaNix
 			}
 
 
-			g.DrawString(text, e.Font, new SolidBrush(fontColor), rec, sf);
+			using (Brush fontBrush = new SolidBrush(fontColor))
+				g.DrawString(text, e.Font, fontBrush, rec, sf);
 
 			if (sf != null)
 				sf.Dispose();

@@ -131,9 +131,10 @@ namespace ZaltaNix
 			}
 
 			if (e.Index >= 0) {
-				g.DrawString (this.Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor), 
-					new Rectangle(e.Bounds.X + iconOffset, e.Bounds.Y, 
-					e.Bounds.Width - iconOffset, e.Bounds.Height));
+				using (Brush brush = new SolidBrush(e.ForeColor))
+					g.DrawString (this.Items[e.Index].ToString(), e.Font, brush, 
+						new Rectangle(e.Bounds.X + iconOffset, e.Bounds.Y, 
+						e.Bounds.Width - iconOffset, e.Bounds.Height));
 			}
 		}		
 	}

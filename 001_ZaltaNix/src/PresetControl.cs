@@ -654,17 +654,22 @@ namespace ZaltaNix
 		}
 		#endregion
 		#region Settings load and save #1
-		private void LoadXmpSettings(string xmpFileName)
+		/// <summary>
+		/// False when the settings could not be loaded, which the user has been told.
+		/// </summary>
+		private bool LoadXmpSettings(string xmpFileName)
 		{
 			try
 			{
 				// Only XmpSettingsException is shown to the user. Any other exception propagates
 				// to the caller.
 				settings.LoadSettings(xmpFileName);
+				return true;
 			}
 			catch (Quarevel.Misc.Exceptions.XmpSettingsException xmpEx)
 			{
 				MessageBox.Show(xmpEx.Message);
+				return false;
 			}
 		}
 		private void SaveXmpSettings(string xmpFileName)
@@ -821,7 +826,8 @@ namespace ZaltaNix
 			if (this.openXmpDialog.ShowDialog() == DialogResult.OK)
 			{
 				string fileName = openXmpDialog.FileName;
-				LoadXmpSettings(fileName);
+				if (!LoadXmpSettings(fileName))
+					return;
 				CheckFileMenuItem(fileName);
 				FireSettingsChangedEvent();
 			}
@@ -905,7 +911,12 @@ namespace ZaltaNix
 				mnu.IsBuiltin ? RegistryAccess.BuiltinSettingsPath : RegistryAccess.XmpSettingsPath,
 				mnu.FileName,
 				Quarevel.Misc.QuarevelConstants.XmpDefaultExtension);
-			LoadXmpSettings(xmpFileName);
+			// A preset that fails to load leaves the checked item, and the combo goes back to it.
+			if (!LoadXmpSettings(xmpFileName))
+			{
+				this.cbxPreset.UpdateSelectedMenuIndex();
+				return;
+			}
 			CheckOnly(mnu);
 			FireSettingsChangedEvent();
 		}

@@ -31,11 +31,13 @@ namespace ZaltaNix
 		/// <summary>
 		/// The children are built only once the handle exists, because they depend on the panel's
 		/// final Width and Height. The order matters: the label uses sysStart from BuildButtons,
-		/// and SetHooks needs glassPanel from BuildLabel.
+		/// and SetHooks needs glassPanel from BuildLabel. A handle made again keeps them.
 		/// </summary>
 		protected override void OnHandleCreated(EventArgs e) {
 			base.OnHandleCreated (e);
 
+			if (btnClose != null)
+				return;
 			BuildButtons();
 			BuildLabel();
 			SetHooks();

@@ -95,7 +95,9 @@ namespace ZaltaNix.Blending {
         }
 
         void SetToolTips() {
-            ToolTip tip = new ToolTip();
+            // Held in components, which Dispose disposes.
+            components = new System.ComponentModel.Container();
+            ToolTip tip = new ToolTip(components);
             tip.SetToolTip(sldAccentuation, LocalText.TextToolTipAdjustAccentuation);
             tip.SetToolTip(sldBlendingPoint, LocalText.TextToolTipAdjustBlendingPoint);
             tip.SetToolTip(sldShadows, LocalText.TextToolTipAdjustShadows);

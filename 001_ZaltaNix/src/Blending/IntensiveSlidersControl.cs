@@ -67,7 +67,9 @@ namespace ZaltaNix.Blending
 
 		private void SetToolTips()
 		{
-			ToolTip tt = new ToolTip();
+			// Held in components, which Dispose disposes.
+			components = new System.ComponentModel.Container();
+			ToolTip tt = new ToolTip(components);
 			tt.SetToolTip(sldRadius, LocalText.TooltipIntensiveRadius);
 			tt.SetToolTip(sldStrength, LocalText.TooltipBlendingStrength);
 		}
