@@ -20,6 +20,7 @@ namespace ZaltaNix.Win32.Dialogs
         private const ushort WM_INITDIALOG = 0x0110;
         private const int OFN_OVERWRITEPROMPT = 0x0002;
         private const int OFN_ENABLEHOOK = 0x0020;
+        private const uint SWP_NOMOVE = 0x0002;
 
         #region Common dialog
 
@@ -165,15 +166,18 @@ namespace ZaltaNix.Win32.Dialogs
         }
 
         /// <summary>
-        /// Moves and sizes the window (outer size). The callers pass SWP_NOZORDER only, so the
-        /// insert-after window and the flags are not used.
+        /// Moves and sizes the window (outer size), or only sizes it with SWP_NOMOVE. The callers
+        /// pass SWP_NOZORDER, so the insert-after window is not used.
         /// </summary>
         public static bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags)
         {
             Control control = Control.FromHandle(hWnd);
             if (control == null)
                 return false;
-            control.SetBounds(X, Y, cx, cy);
+            if ((uFlags & SWP_NOMOVE) != 0)
+                control.Size = new Size(cx, cy);
+            else
+                control.SetBounds(X, Y, cx, cy);
             return true;
         }
 

@@ -190,6 +190,22 @@ namespace Quarevel.Tests
 			dialog.Dispose();
 		}
 
+		/// <summary>
+		/// A path set before the dialog shows is the name it offers; the path read back is the
+		/// one chosen in it.
+		/// </summary>
+		[Fact]
+		public void PathSetBeforeShowIsOfferedAndTheChoiceReadBack()
+		{
+			SavePhotoDialog dialog = new SavePhotoDialog("jpg", Path.Combine(Folder, "photo.jpg"),
+				QuarevelConstants.FileFilterSave8bit.Replace('|', '\0') + "\0\0", true);
+			dialog.SelectedPath = Path.Combine(Folder, "other.jpg");
+			ClickInSaveWindow(1, 3);
+			Assert.True(dialog.Show());
+			Assert.Equal(Path.Combine(Folder, "other.bmp"), dialog.SelectedPath);
+			dialog.Dispose();
+		}
+
 		[Fact]
 		public void SaveAsWritesTheChosenFormatAndCancelWritesNothing()
 		{

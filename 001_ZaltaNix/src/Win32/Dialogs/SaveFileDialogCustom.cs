@@ -21,8 +21,8 @@ namespace ZaltaNix.Win32.Dialogs
 
         private const int MAX_PATH = 256;
         /// <summary>
-        /// Size in bytes of the unmanaged file name buffer; it is also passed as nMaxFile, so it
-        /// holds several names separated by nulls and ending in a double null.
+        /// Size in bytes of the unmanaged file name buffer, which holds several names separated by
+        /// nulls and ending in a double null. nMaxFile counts characters: half as many in Unicode.
         /// </summary>
         private const int MAX_FILENAME_BUF = 8448;
         private const int MAX_FILETITLE_BUF = 336;
@@ -31,6 +31,7 @@ namespace ZaltaNix.Win32.Dialogs
         private const ushort WM_SIZE = 0x0005;
         private const ushort WM_NOTIFY = 0x004E;
         private const uint SWP_NOZORDER = 0x0004;
+        private const uint SWP_NOMOVE = 0x0002;
 
         private IntPtr _fileNameBuffer;
         private IntPtr _fileTitleBuffer;
@@ -94,7 +95,7 @@ namespace ZaltaNix.Win32.Dialogs
             // reads only the older, shorter layout.
             _ofn.lStructSize = isW98 ? 76 : Marshal.SizeOf(_ofn);
             _ofn.lpstrFile = _fileNameBuffer;
-            _ofn.nMaxFile = MAX_FILENAME_BUF;
+            _ofn.nMaxFile = isW98 ? MAX_FILENAME_BUF : MAX_FILENAME_BUF / 2;
             _ofn.lpstrDefExt = Marshal.StringToCoTaskMemUni(defaultExtension);
             _ofn.lpstrFileTitle = _fileTitleBuffer;
             _ofn.nMaxFileTitle = MAX_FILETITLE_BUF;
@@ -125,7 +126,8 @@ namespace ZaltaNix.Win32.Dialogs
         }
         
         /// <summary>
-        /// The finalizer also frees unmanaged buffers and disposes the user control.
+        /// The finalizer also frees unmanaged buffers; the user control is left to its own
+        /// finalizer.
         /// </summary>
         ~SaveFileDialogCustom()
         {
@@ -330,12 +332,13 @@ namespace ZaltaNix.Win32.Dialogs
             int panelHeight = (ctrl != null && ctrl.IsBig) ? 80 : 54;
             panelHeight = (int)(panelHeight * GraphicsUtils.DpiRatioY);
 
-            // The client rectangle is used as the new window size, so the outer frame ends up
-            // ControlSpacing pixels larger in each direction plus the panel height.
+            // The dialog keeps its place on the screen. The client rectangle is used as the new
+            // window size, so the outer frame ends up ControlSpacing pixels larger in each
+            // direction plus the panel height.
             NativeMethods.SetWindowPos(hWndParent, IntPtr.Zero, parentRect.left, parentRect.top, 
                 parentRect.right - parentRect.left + ControlSpacing,
                 parentRect.bottom - parentRect.top + panelHeight + ControlSpacing,
-                 SWP_NOZORDER);
+                 SWP_NOZORDER | SWP_NOMOVE);
             
         }
         #endregion
@@ -356,7 +359,7 @@ namespace ZaltaNix.Win32.Dialogs
                     int offset = 0;
                     char* fileCharPtr = (char*)_fileNameBuffer.ToPointer();
                     sbyte* fileSbytePtr = (sbyte*)_fileNameBuffer.ToPointer();
-                    for (; count < MAX_FILENAME_BUF; count++)
+                    for (; count < _ofn.nMaxFile; count++)
                     {
                         // The buffer is read bytewise in ANSI mode and charwise in Unicode mode,
                         // indexed by count in both cases.
@@ -369,8 +372,8 @@ namespace ZaltaNix.Win32.Dialogs
                                 files.Add(new string(fileCharPtr, offset, count - offset));
                             offset = count + 1;
 
-                            if (offset < MAX_FILENAME_BUF && fileSbytePtr[offset] == '\0' && isW98
-                                || offset < MAX_FILENAME_BUF && fileCharPtr[offset] == '\0' && !isW98)
+                            if (offset < _ofn.nMaxFile && fileSbytePtr[offset] == '\0' && isW98
+                                || offset < _ofn.nMaxFile && fileCharPtr[offset] == '\0' && !isW98)
                             {
                                 break;
                             }
@@ -393,8 +396,10 @@ namespace ZaltaNix.Win32.Dialogs
             }
             set
             {
-                // The setter replaces the buffer pointer but leaves _ofn.lpstrFile unchanged.
-                _fileNameBuffer = isW98?Marshal.StringToCoTaskMemAnsi(value) : Marshal.StringToCoTaskMemUni(value);
+                // Written into the dialog's own buffer, ended by a double null, in the encoding of
+                // the constructor; like the initial name, it must be shorter than the buffer.
+                byte[] bytes = (isW98 ? (Encoding)new ASCIIEncoding() : new UnicodeEncoding()).GetBytes(value + "\0\0");
+                Marshal.Copy(bytes, 0, _fileNameBuffer, bytes.Length);
             }
         }
 
@@ -444,8 +449,9 @@ namespace ZaltaNix.Win32.Dialogs
         }
 
         /// <summary>
-        /// Frees the native buffers and disposes the user control on both the Dispose and the
-        /// finalizer paths.
+        /// Frees the native buffers on both the Dispose and the finalizer paths, and disposes the
+        /// user control on the Dispose path only: a finalizer runs on its own thread, where the
+        /// control may already be finalized.
         /// </summary>
         public void Dispose(bool disposing)
         {
@@ -457,7 +463,8 @@ namespace ZaltaNix.Win32.Dialogs
             Marshal.FreeCoTaskMem(_fileNameBuffer);
             Marshal.FreeCoTaskMem(_fileTitleBuffer);
             Marshal.FreeCoTaskMem(_ipTemplate);
-            _userControl.Dispose();
+            if (disposing)
+                _userControl.Dispose();
         }
 
         #endregion
