@@ -184,8 +184,8 @@ namespace ZaltaNix
         #region Image slice / pattern building
 		#region Slicing methods
         /// <summary>
-        /// The cache is keyed by bitmap instance, then item size, then index; margin and
-        /// orientation are not part of the key.
+        /// The cache is keyed by bitmap instance, then item size, then index, margin and
+        /// orientation.
         /// </summary>
         private static Hashtable slicedImages = new Hashtable();
 
@@ -208,17 +208,18 @@ namespace ZaltaNix
 			// Check caching:
             Hashtable referenceTable = null;
             Hashtable cacheTable = null;
-            // A repeated call with the same image, size and index returns the same cached array,
-            // even when the margin differs.
+            string sliceKey = imgIdx + "/" + margin + "/" + vertical;
+            // A repeated call with the same image, size, index, margin and orientation returns
+            // the same cached array.
             if (slicedImages.ContainsKey(srcImage))
             {
                 referenceTable = (slicedImages[srcImage] as Hashtable);
                 if (referenceTable.ContainsKey(itemSize))
                 {
                     cacheTable = (referenceTable[itemSize] as Hashtable);
-                    if (cacheTable.ContainsKey(imgIdx))
+                    if (cacheTable.ContainsKey(sliceKey))
                     {
-                        return (Bitmap[])cacheTable[imgIdx];
+                        return (Bitmap[])cacheTable[sliceKey];
                     }
                 }
                 else
@@ -279,7 +280,7 @@ namespace ZaltaNix
                 yOffset+=h;
             }
 
-            cacheTable[imgIdx] = bmps;
+            cacheTable[sliceKey] = bmps;
 
             return bmps;
 		}
@@ -437,11 +438,11 @@ namespace ZaltaNix
                     // their own size.
                     if ( doTile
                          && ( row%3 == 1 || col%3 == 1 ) )
-                        // This is a repeated pattern:
+                        // This is a repeated pattern, already of the destination's size, drawn whole:
                         g.DrawImage( TilePattern( images[ctrlIdx],
 							destRectTile.Size), 
 							destPoints,
-							cutRect,
+							new Rectangle(new Point(0,0), destRectTile.Size),
 							GraphicsUnit.Pixel, stretchAttributes);
                     else
                         g.DrawImage( images[ctrlIdx],

@@ -105,9 +105,14 @@ namespace ZaltaNix
 			Brush foreBrush, 
 			bool alignToRight)
         {
-            // The cell value must be a non-null Bitmap; any other value makes the cast or the size
-            // access throw.
-            Bitmap img = (Bitmap)this.GetColumnValueAtRow(source, rowNum);
+            // A cell without a Bitmap, such as a null or a database null in a new row, is drawn
+            // empty.
+            Bitmap img = this.GetColumnValueAtRow(source, rowNum) as Bitmap;
+            if (img == null)
+            {
+                g.FillRectangle(Brushes.White, bounds);
+                return;
+            }
             
             Rectangle imgRect = new Rectangle(bounds.Location, img.Size);
             // The image is centered when it is smaller than the cell. When it is larger, it is

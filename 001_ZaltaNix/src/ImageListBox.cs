@@ -42,8 +42,8 @@ namespace ZaltaNix
                 inUpdateList = true;
                 images = value; 
                 lbxImages.Items.Clear(); 
-                // A null array throws here before inUpdateList is reset and before the handler is
-                // attached again.
+                // A null array leaves the list empty.
+                if (images != null)
                 foreach(PhotoImage p in images)
                 {
                     lbxImages.Items.Add(p);                    
@@ -55,7 +55,8 @@ namespace ZaltaNix
 
         public int SelectedImageIndex 
         {
-            get { return imgIdx; }
+            // The list box's selection, which the user may have changed since the last set.
+            get { return lbxImages.SelectedIndex; }
             set 
             {
                 if (value != imgIdx)
@@ -79,6 +80,7 @@ namespace ZaltaNix
                 // is refreshed explicitly instead.
                 UnRegisterSelectedIndexChanged();
                 int i = 0;
+                if (images != null)
                 foreach (PhotoImage p in images)
                 {
                     // Matches by reference identity, not by equality. If no element matches, the

@@ -162,8 +162,10 @@ namespace ZaltaNix
 
 			BuildNonClient();
 
-			// Escape triggers the close button. This assignment runs while btnClose is still unset
-			// by anything shown, so it is null at this point.
+			// Escape triggers the close button, which closes a dialog with Cancel. It sits under
+			// the title bar, which shows its own close button.
+			BuildCloseButton();
+			Controls.Add(btnClose);
 			this.CancelButton = btnClose;
 
 			// mainPanel is created after the border panels. Until it exists, OnControlAdded leaves
@@ -203,18 +205,18 @@ namespace ZaltaNix
 		}
 
 		/// <summary>
-		/// Losing focus disables the title bar, so RoundedPanel draws its disabled image set to
-		/// show the inactive state.
+		/// A window made inactive disables the title bar, so RoundedPanel draws its disabled image
+		/// set to show the inactive state. Focus moving to the form's own controls leaves it.
 		/// </summary>
-		protected override void OnLostFocus(EventArgs e)
+		protected override void OnDeactivate(EventArgs e)
 		{
-			base.OnLostFocus (e);
+			base.OnDeactivate (e);
 			titlePanel.Enabled = false;
 		}
 
-		protected override void OnGotFocus(EventArgs e)
+		protected override void OnActivated(EventArgs e)
 		{
-			base.OnGotFocus (e);
+			base.OnActivated (e);
 			titlePanel.Enabled = true;
 		}
 		#endregion

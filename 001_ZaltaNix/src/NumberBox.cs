@@ -15,7 +15,8 @@ namespace ZaltaNix
     }
 
     /// <summary>
-    /// The last accepted number. Text that fails parsing or the limits is reset to it.
+    /// The last accepted number. Text that fails parsing or the limits is reset to it; a number
+    /// still being typed is reset to it when the box is left.
     /// </summary>
     private int prevVal;
       
@@ -94,9 +95,16 @@ namespace ZaltaNix
             return;
 
           }
+          // A number still below MinValue, which more digits can raise to it, is being typed:
+          // it stays as it is, not yet accepted, until the box is left.
+          if (val>=0 && val<MinValue)
+            return;
         }
         catch (FormatException)
         {
+          // So does the minus sign that starts a negative number.
+          if (AllowNegative && Text=="-")
+            return;
         }
         catch (OverflowException)
         {
@@ -106,6 +114,17 @@ namespace ZaltaNix
         // the checks, so the loop stops.
         Text = prevVal.ToString();
       }
+
+    /// <summary>
+    /// A number left unfinished, a lone minus sign or one still below MinValue, is reset to the
+    /// last accepted number.
+    /// </summary>
+    protected override void OnLeave(EventArgs e)
+    {
+      base.OnLeave (e);
+      if (Text=="-" || Value<MinValue)
+        Text = prevVal.ToString();
+    }
 
 }
 }

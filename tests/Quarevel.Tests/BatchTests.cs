@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -10,6 +12,7 @@ using AldeFen;
 using AldeFen.Processing.Batch;
 using AldeFen.Processing.Settings;
 using Quarevel.Misc;
+using ZaltaNix;
 
 namespace Quarevel.Tests
 {
@@ -148,6 +151,79 @@ namespace Quarevel.Tests
 				hdr.Checked = false;
 				Assert.False(details.Enabled || details.Checked);
 			}
+		}
+
+		/// <summary>
+		/// The sets grid draws a row that holds no preview, such as a new one, as an empty cell.
+		/// </summary>
+		[Fact]
+		public void SetsGridDrawsARowWithoutPreview()
+		{
+			DataTable table = new DataTable("Sets");
+			table.Columns.Add("Preview", typeof(Bitmap));
+			table.Rows.Add(new object[] { DBNull.Value });
+			CurrencyManager source = (CurrencyManager)new BindingContext()[table];
+			DataGridPreviewImageColumn column = new DataGridPreviewImageColumn();
+			column.PropertyDescriptor = source.GetItemProperties()["Preview"];
+			using (Bitmap cell = new Bitmap(100, 100))
+			using (Graphics g = Graphics.FromImage(cell))
+			{
+				typeof(DataGridPreviewImageColumn).GetMethod("Paint", BindingFlags.NonPublic | BindingFlags.Instance, null,
+					new Type[] { typeof(Graphics), typeof(Rectangle), typeof(CurrencyManager), typeof(int) }, null)
+					.Invoke(column, new object[] { g, new Rectangle(0, 0, 100, 100), source, 0 });
+				Assert.Equal(Color.White.ToArgb(), cell.GetPixel(50, 50).ToArgb());
+			}
+		}
+
+		/// <summary>
+		/// Escape closes the batch window, a dialog in the program's own frame.
+		/// </summary>
+		[Fact]
+		public void EscapeClosesTheBatchWindow()
+		{
+			using (BatchForm form = new BatchForm())
+			{
+				bool stillOpen = false;
+				int ticks = 0;
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+				timer.Interval = 300;
+				timer.Tick += delegate
+				{
+					if (++ticks == 1)
+						typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { Keys.Escape });
+					else
+					{
+						timer.Stop();
+						stillOpen = form.Visible;
+						form.Close();
+					}
+				};
+				timer.Start();
+				form.ShowDialog();
+				timer.Stop();
+				Assert.False(stillOpen);
+			}
+		}
+
+		/// <summary>
+		/// Numbers typed a character at a time: one that passes the minimum only with its second
+		/// digit, and a negative one, sign first.
+		/// </summary>
+		[Fact]
+		public void NumberBoxTakesNumbersTypedACharacterAtATime()
+		{
+			NumberBox quality = new NumberBox(90);
+			quality.MinValue = 10;
+			quality.MaxValue = 100;
+			quality.Text = "1";
+			quality.Text += "5";
+			Assert.Equal(15, quality.Value);
+
+			NumberBox offset = new NumberBox(0);
+			offset.AllowNegative = true;
+			offset.Text = "-";
+			offset.Text += "5";
+			Assert.Equal(-5, offset.Value);
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 using AldeFen;
@@ -140,6 +141,30 @@ namespace Quarevel.Tests
 			otherMiddle.CurrentSettings.TwoImagesIndexImage2 = 2;
 			Assert.Equal(result.ImageBuffer, Fuse(otherMiddle, new string[] { files[0], WriteExposure("b2", 1.6, 0), files[2] }).ImageBuffer);
 			Assert.True(Difference(result, Fuse(new Blender(EBlendingType.TwoImages), files)) > 2);
+		}
+
+		/// <summary>
+		/// The Two Images lists start on images 0 and 1; a list cleared with null takes images
+		/// again and reports the image the user picks.
+		/// </summary>
+		[Fact]
+		public void TwoImagesListsStartOnTwoImagesAndFollowThePick()
+		{
+			PhotoImage[] photos = { new PhotoImage(files[0]), new PhotoImage(files[1]), new PhotoImage(files[2]) };
+			ZaltaNix.Blending.TwoImagesControl twoImages = new ZaltaNix.Blending.TwoImagesControl(photos);
+			Assert.Equal(0, twoImages.GetIndexImage1());
+			Assert.Equal(1, twoImages.GetIndexImage2());
+
+			ZaltaNix.ImageListBox list = new ZaltaNix.ImageListBox();
+			int changes = 0;
+			list.SelectionChanged += delegate { changes++; };
+			list.Images = null;
+			list.Images = photos;
+			foreach (Control control in list.Controls)
+				if (control is ListBox)
+					((ListBox)control).SelectedIndex = 2;
+			Assert.Equal(2, list.SelectedImageIndex);
+			Assert.Equal(1, changes);
 		}
 
 		/// <summary>

@@ -159,6 +159,19 @@ namespace Quarevel.Tests
 		}
 
 		/// <summary>
+		/// The title bar (drag, close) stays usable when the focus goes from the window to one of
+		/// its controls.
+		/// </summary>
+		[Fact]
+		public void TitleBarStaysEnabledWhenAControlTakesTheFocus()
+		{
+			form.Focus();
+			Find(form, typeof(ListBox)).Focus();
+			Application.DoEvents();
+			Assert.True(Find(form, typeof(ZaltaNix.TitleBar)).Enabled);
+		}
+
+		/// <summary>
 		/// The Images list renders its preview reduced to the box: no bitmap of the whole photo
 		/// (under Mono one of a large image stops all drawing), and an HDR image as the view does.
 		/// </summary>

@@ -140,6 +140,8 @@ namespace ZaltaNix.Blending
 		public TwoImagesControl(PhotoImage[] images) : this()
 		{
 			this.images = images;
+			// Like Images, the lists start on images 0 and 1.
+			secondSelected = 1;
 			
 			ctrlFirst = new ImageListBox();
 			ctrlFirst.Location = new Point(0, 0);
