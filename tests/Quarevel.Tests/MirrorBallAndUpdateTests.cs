@@ -143,6 +143,46 @@ namespace Quarevel.Tests
 			}
 		}
 
+		/// <summary>
+		/// The download served here is saved whole, though the feed gives its length as 10 bytes.
+		/// </summary>
+		[Fact]
+		public void DownloadIsSavedWholeWhateverTheFeedsLength()
+		{
+			string feed = Path.GetTempFileName();
+			File.WriteAllText(feed, "<rss version=\"2.0\" xmlns:rallano=\"urn:quarevel\"><channel><title>Quarevel</title>"
+				+ Item("1.1", "01-Jun-2026") + "</channel></rss>");
+			byte[] download = new byte[3000];
+			new Random(1).NextBytes(download);
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			Thread serve = new Thread(delegate()
+			{
+				using (Socket client = server.AcceptSocket())
+				{
+					client.Receive(new byte[4096]);
+					client.Send(Encoding.ASCII.GetBytes(string.Format("HTTP/1.0 200 OK\r\nContent-Length: {0}\r\n\r\n", download.Length)));
+					client.Send(download);
+				}
+			});
+			serve.Start();
+			string saved = RegistryAccess.AppDataDirectory + "quarevel-1.1.exe";
+			try
+			{
+				VersionRssReader reader = new VersionRssReader(feed);
+				Assert.True(reader.ReadVersion());
+				reader.DownloadUrl(string.Format("http://127.0.0.1:{0}/quarevel-1.1.exe", ((IPEndPoint)server.LocalEndpoint).Port));
+				serve.Join();
+				Assert.Equal(download, File.ReadAllBytes(saved));
+			}
+			finally
+			{
+				server.Stop();
+				File.Delete(feed);
+				File.Delete(saved);
+			}
+		}
+
 		private static string Item(string version, string date)
 		{
 			return string.Format("<item><title>Quarevel {0}</title><rallano:releaseNotesLink>http://127.0.0.1/notes-{0}.html</rallano:releaseNotesLink>"

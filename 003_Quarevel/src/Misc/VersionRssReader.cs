@@ -53,16 +53,17 @@ namespace Quarevel.Misc
 			string fileName = Quarevel.Utils.FileUtils.GetFileOnly(url, "/");
 
 			HttpWebRequest webRequest= (HttpWebRequest)WebRequest.Create(url);
-			HttpWebResponse webResponse= (HttpWebResponse)webRequest.GetResponse();
-
-			BinaryReader reader= new BinaryReader(webResponse.GetResponseStream());
-			BinaryWriter writer= new BinaryWriter(new FileStream(RegistryAccess.AppDataDirectory + fileName, FileMode.Create, FileAccess.Write));
-			int length= LatestVersion.Length;
-			byte[] outbytes= reader.ReadBytes(length);
-			reader.PeekChar();
-			writer.Write(outbytes);
-			writer.Close();
-			reader.Close();
+			using(HttpWebResponse webResponse= (HttpWebResponse)webRequest.GetResponse())
+			using(BinaryReader reader= new BinaryReader(webResponse.GetResponseStream()))
+			using(BinaryWriter writer= new BinaryWriter(new FileStream(RegistryAccess.AppDataDirectory + fileName, FileMode.Create, FileAccess.Write)))
+			{
+				// Reads to the end of the response: the feed's length attribute need not be the file's size.
+				byte[] outbytes;
+				while((outbytes= reader.ReadBytes(64 * 1024)).Length > 0)
+					writer.Write(outbytes);
+				writer.Close();
+				reader.Close();
+			}
 		}
 
 		public void DownloadUrl()
@@ -88,8 +89,8 @@ namespace Quarevel.Misc
 				}
 
 				XmlDocument xmlDoc= new XmlDocument();
-				xmlDoc.Load(xmlReader);
-				xmlReader.Close();
+				using(xmlReader)
+					xmlDoc.Load(xmlReader);
 				XmlNode parent= xmlDoc.ParentNode;
 
 				versions= new ArrayList();
