@@ -2106,8 +2106,10 @@ namespace Quarevel.Misc
         {
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(FullQuarevelKey + "\\" + section, false);
-                return key.GetValue(variable, def);
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(FullQuarevelKey + "\\" + section, false))
+                {
+                    return key.GetValue(variable, def);
+                }
 
             }
             catch (System.SystemException)
@@ -2169,7 +2171,7 @@ namespace Quarevel.Misc
 
         /// <summary>
         /// Creates the section key on first write. Every setter in this class goes through here, so
-        /// the key tree appears lazily. The handle is not disposed here.
+        /// the key tree appears lazily. The handle is closed once the value is set.
         /// </summary>
         public static void SetQuarevelKey(string section, string variable, object val)
         {
@@ -2181,7 +2183,10 @@ namespace Quarevel.Misc
             {
                 k = rootKey.CreateSubKey(fullSection);
             }
-            k.SetValue(variable, val);
+            using (k)
+            {
+                k.SetValue(variable, val);
+            }
         }
 
         /// <summary>
