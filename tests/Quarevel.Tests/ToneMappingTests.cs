@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using Xunit;
 
@@ -124,6 +125,27 @@ namespace Quarevel.Tests
 			File.Delete(fileName);
 			Assert.Equal(saved.GetParams(), ((ToneMappingSettings)list.CurrentSetting).GetParams());
 			Assert.True(list.CanUndo);
+		}
+
+		/// <summary>
+		/// A copy of a preset's parser gives the same properties as the parser it was made from.
+		/// </summary>
+		[Fact]
+		public void CopiedPresetParserGivesTheSameProperties()
+		{
+			RegistryAccess.MainAssembly = typeof(MainForm).Assembly;
+			string fileName = Path.Combine(Path.GetTempPath(), "QuarevelPresetCopy.xmp");
+			new ToneMappingSettings(EToneMappingMethod.ToneCompressor).SaveXmpParams(fileName);
+			XmpParser parser;
+			using (StreamReader reader = new StreamReader(fileName))
+				parser = new XmpParser(reader);
+			File.Delete(fileName);
+
+			Hashtable properties = parser.GetObjectProperties(), copied = new XmpParser(parser).GetObjectProperties();
+			Assert.NotEmpty(properties);
+			Assert.Equal(properties.Count, copied.Count);
+			foreach (DictionaryEntry property in properties)
+				Assert.Equal(property.Value, copied[property.Key]);
 		}
 
 		/// <summary>

@@ -64,6 +64,8 @@ namespace Quarevel.Misc
 		public XmpParser(XmpParser fromParser)
 		{
 			this.xNode= fromParser.xNode.Clone();
+			this.sb= new StringBuilder(fromParser.Text);
+			this.textProperties= (Hashtable)fromParser.textProperties.Clone();
 		}
 		
 		#endregion Ctor
