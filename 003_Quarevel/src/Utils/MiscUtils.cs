@@ -185,17 +185,20 @@ namespace Quarevel.Utils
 				return float.Parse(txtEV);
 
 			// "1 1/3" gives 1 + 1/3 = 1.333; "-2/3" gives -0.667. A negative mixed form such as
-			// "-1 1/3" gives -1 + 0.333 = -0.667. Parsing uses the current culture.
+			// "-1 1/3" takes its sign for the fraction too: -1 - 0.333 = -1.333. Parsing uses the
+			// current culture.
 			string[]	parts = txtEV.Split(" ".ToCharArray());
 			string		numPart = parts[0];
 			int			intPart = 0;
+			int			sign = 1;
 			if (parts.Length > 1)
 			{
 				numPart = parts[1];
 				intPart = Int32.Parse(parts[0]);
+				sign = parts[0].StartsWith("-") ? -1 : 1;
 			}
 			string[] 	components = numPart.Split("/".ToCharArray());
-			return intPart + float.Parse(components[0])/float.Parse(components[1]);
+			return intPart + sign * float.Parse(components[0])/float.Parse(components[1]);
 		}
 
 		public static void OpenUrlInBrowser(string url)

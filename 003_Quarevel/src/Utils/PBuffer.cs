@@ -213,10 +213,9 @@ namespace Quarevel.Utils
 				return Instance.Allocate(type, toAlloc);
 			else
 			{
-				// In this branch the buffer's Length is the byte count rather than the element
-				// count, unlike the managed branch.
+				// As in the managed branch, the buffer's Length is the element count.
 				int length = Marshal.SizeOf(type) * toAlloc;
-				return new PBuffer(type, Marshal.AllocHGlobal(length), length);
+				return new PBuffer(type, Marshal.AllocHGlobal(length), toAlloc);
 			}
 		}
 
