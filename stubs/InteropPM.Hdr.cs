@@ -1,6 +1,6 @@
 // Stand-in for the HDR merge part of InteropPM, the native imaging core of the program: exposure
 // values, camera response curves, the merge of a bracketed set into RGBE, alignment, noise and
-// chromatic aberration reduction. Written from the callers in 002_AldeFen.
+// chromatic aberration reduction. Written from the callers in src/AldeFen.
 //
 // Layouts relied on:
 // - Shared images buffer (merge, curve, alignment): one slot an image, laid end to end, slot i at

@@ -1,7 +1,7 @@
 // Stand-in for InteropPM, the native imaging core of the program (file readers and writers with
 // their metadata, HDR merge, alignment, tone mapping, exposure blending, resampling, colour
 // management and the registration check), which cannot be had here. Each member does its work
-// plainly on the buffers its callers in 002_AldeFen pass and returns the codes they test for.
+// plainly on the buffers its callers in src/AldeFen pass and returns the codes they test for.
 // The members are grouped by job in the files InteropPM.*.cs beside this one.
 using System;
 
