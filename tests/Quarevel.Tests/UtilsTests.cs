@@ -5,7 +5,7 @@ using Quarevel.Utils;
 namespace Quarevel.Tests
 {
 	/// <summary>
-	/// The utilities of 003_Quarevel/src/Utils that no job's test reaches.
+	/// The utilities of src/Quarevel/Utils that no job's test reaches.
 	/// </summary>
 	public class UtilsTests
 	{
