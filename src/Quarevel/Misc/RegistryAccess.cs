@@ -512,7 +512,7 @@ namespace Quarevel.Misc
             {
                 get
                 {
-                    if ((OutputFormatBits & 0x1) > 0)
+                    if ((OutputFormatBits & BitSaveLdrFormat) > 0)
                     {
                         return EImageFormatType.Tiff;
                     }
@@ -521,7 +521,7 @@ namespace Quarevel.Misc
                 }
                 set
                 {
-                    OutputFormatBits = RegistryAccess.SetVariableBit(OutputFormatBits, 0x1, (EImageFormatType.Tiff == value));
+                    OutputFormatBits = RegistryAccess.SetVariableBit(OutputFormatBits, BitSaveLdrFormat, (EImageFormatType.Tiff == value));
                 }
             }
 
@@ -560,7 +560,7 @@ namespace Quarevel.Misc
             {
                 get
                 {
-                    if  ((OutputFormatBits & 0x2) > 0)
+                    if  ((OutputFormatBits & BitSaveHdrFormat) > 0)
                     {
                         return EImageFormatType.Exr;
                     }
@@ -569,7 +569,7 @@ namespace Quarevel.Misc
                 }
                 set
                 {
-                    OutputFormatBits = RegistryAccess.SetVariableBit(OutputFormatBits, 0x2, (EImageFormatType.Exr == value));
+                    OutputFormatBits = RegistryAccess.SetVariableBit(OutputFormatBits, BitSaveHdrFormat, (EImageFormatType.Exr == value));
                 }
             }
 
@@ -1417,25 +1417,25 @@ namespace Quarevel.Misc
 
         public static int MainTop
         {
-            get { return GetQuarevelIntKey(GeneralSection, KeyMainTop, 15); }
+            get { return GetQuarevelIntKey(GeneralSection, KeyMainTop, QuarevelConstants.DefaultMainTop); }
             set { SetQuarevelKey(GeneralSection, KeyMainTop, value); }
         }
 
         public static int MainLeft
         {
-            get { return GetQuarevelIntKey(GeneralSection, KeyMainLeft, 15); }
+            get { return GetQuarevelIntKey(GeneralSection, KeyMainLeft, QuarevelConstants.DefaultMainLeft); }
             set { SetQuarevelKey(GeneralSection, KeyMainLeft, value); }
         }
 
         public static int MainWidth
         {
-            get { return GetQuarevelIntKey(GeneralSection, KeyMainWidth, 1000); }
+            get { return GetQuarevelIntKey(GeneralSection, KeyMainWidth, QuarevelConstants.DefaultMainWidth); }
             set { SetQuarevelKey(GeneralSection, KeyMainWidth, value); }
         }
 
         public static int MainHeight
         {
-            get { return GetQuarevelIntKey(GeneralSection, KeyMainHeight, 720); }
+            get { return GetQuarevelIntKey(GeneralSection, KeyMainHeight, QuarevelConstants.DefaultMainHeight); }
             set { SetQuarevelKey(GeneralSection, KeyMainHeight, value); }
         }
         public static int MainWindowState
