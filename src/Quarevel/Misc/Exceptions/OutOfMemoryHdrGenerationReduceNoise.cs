@@ -8,7 +8,7 @@ namespace Quarevel.Misc.Exceptions
 		/// <summary>
 		/// Code -4 is given to the base, but Message is replaced by fixed advice text.
 		/// </summary>
-		public OutOfMemoryHdrGenerationReduceNoise() : base(-4)
+		public OutOfMemoryHdrGenerationReduceNoise() : base((int)EReturnCode.OutOfMemory)
 		{
 		}
 		public override string Message 
