@@ -1142,14 +1142,8 @@ namespace Quarevel.Misc
         {
             get 
             { 
-                Assembly assembly = mainsAssembly;
-                string directory;
-                {
-                    string fullPath = assembly.Location;
-                    directory = fullPath.Substring(0, fullPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                }
-
-                return directory;
+                string fullPath = mainsAssembly.Location;
+                return fullPath.Substring(0, fullPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             }
         }
 
@@ -1239,7 +1233,7 @@ namespace Quarevel.Misc
         {
             get
             {
-                return (int)IntPtr.Size * 8;
+                return IntPtr.Size * 8;
             }
         }
 
@@ -1345,9 +1339,7 @@ namespace Quarevel.Misc
                 }
             }
 
-            ApplicationItem[] appItem = appItems.ToArray(typeof(ApplicationItem)) as ApplicationItem[];
-
-            return appItem;
+            return appItems.ToArray(typeof(ApplicationItem)) as ApplicationItem[];
         }
 
         #endregion MISC
@@ -1780,8 +1772,7 @@ namespace Quarevel.Misc
         {
             get
             {
-                EBlendingType value = EBlendingType.Adjust;
-                return value;
+                return EBlendingType.Adjust;
             }
             set { SetQuarevelKey(BlendingSection, KeyBlendingType, (int)value); }
         }
