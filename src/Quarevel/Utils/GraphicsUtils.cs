@@ -98,7 +98,7 @@ namespace Quarevel.Utils
 			float scaleHeightVal = scaleHeight ? DpiRatioY : 1;
 
 			// The parent is always resized, even when it is in the exceptions list.
-			parentControl.Size = new SizeF((float)parentControl.Width * scaleWidthVal, (float)parentControl.Height * scaleHeightVal).ToSize();
+			parentControl.Size = new SizeF(parentControl.Width * scaleWidthVal, parentControl.Height * scaleHeightVal).ToSize();
 			foreach (Control ctrl in parentControl.Controls) 
 			{
 				if (exceptions != null && Array.IndexOf(exceptions, ctrl) >= 0) 
@@ -112,7 +112,7 @@ namespace Quarevel.Utils
 				} 
 				else 
 				{
-					ctrl.Size = new SizeF((float)ctrl.Width * scaleWidthVal, (float)ctrl.Height * scaleHeightVal).ToSize();
+					ctrl.Size = new SizeF(ctrl.Width * scaleWidthVal, ctrl.Height * scaleHeightVal).ToSize();
 				}
 			}		
 		}

@@ -13,8 +13,7 @@ namespace Quarevel.Utils
 		/// </summary>
 		public static byte[] GetBiggestManagedByteArray()
 		{
-			byte[]	arr = null;
-			return arr;
+			return null;
 		}
 
 		/// <summary>
@@ -43,8 +42,7 @@ namespace Quarevel.Utils
 		/// </summary>
 		public static IntPtr GetBiggestHeapByteArray(ref int ptrSize) 
 		{
-			IntPtr	allocPtr = IntPtr.Zero;
-			return allocPtr;
+			return IntPtr.Zero;
 		}
 
 		/// <summary>
