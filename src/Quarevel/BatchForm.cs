@@ -225,7 +225,7 @@ namespace Quarevel
 			numImagesPerSet.Value = RegistryAccess.BatchSettings.FrameCount;
 			chkHdr.Checked = RegistryAccess.BatchSettings.DoGenerateHdr;
 			chkDetailsEnhancer.Checked = RegistryAccess.BatchSettings.DoDetailsEnhancer;
-			chkToneCompressor.Checked = RegistryAccess.BatchSettings.DoBitToneCompressor;
+			chkToneCompressor.Checked = RegistryAccess.BatchSettings.DoToneCompressor;
 			chkAverage.Checked = RegistryAccess.BatchSettings.DoBlendAverage;
 			chkAuto.Checked = RegistryAccess.BatchSettings.DoBlendAuto;
 			chkAdjust.Checked = RegistryAccess.BatchSettings.DoBlendAdjust;
@@ -249,7 +249,7 @@ namespace Quarevel
 			RegistryAccess.BatchSettings.FrameCount = numImagesPerSet.Value;
 			RegistryAccess.BatchSettings.DoGenerateHdr = chkHdr.Checked;
 			RegistryAccess.BatchSettings.DoDetailsEnhancer = chkDetailsEnhancer.Checked;
-			RegistryAccess.BatchSettings.DoBitToneCompressor = chkToneCompressor.Checked;
+			RegistryAccess.BatchSettings.DoToneCompressor = chkToneCompressor.Checked;
 			RegistryAccess.BatchSettings.DoBlendAverage = chkAverage.Checked;
 			RegistryAccess.BatchSettings.DoBlendAuto = chkAuto.Checked;
 			RegistryAccess.BatchSettings.DoBlendAdjust = chkAdjust.Checked;

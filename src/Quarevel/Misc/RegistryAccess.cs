@@ -241,7 +241,7 @@ namespace Quarevel.Misc
                 }
             }
 
-            public static bool DoBitToneCompressor
+            public static bool DoToneCompressor
             {
                 get
                 {
