@@ -221,7 +221,7 @@ namespace Quarevel.Misc
         // Property / Tab Names
         public const string PropertyAlign = "Align";
         /// <summary>
-        /// Prefix length plus ten more characters; the prefix is 25 characters, so this gives 35.
+        /// Prefix length plus ten more characters; the prefix is 23 characters, so this gives 33.
         /// </summary>
         public static readonly int ImportTempFolderLength = ImportTempFolderPrefix.Length + 10;
         public const string PropertyAlignmentType = "AlignmentType";
