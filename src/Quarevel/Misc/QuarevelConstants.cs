@@ -32,7 +32,7 @@ namespace Quarevel.Misc
         /// <summary>
         /// GPS record size is the 20-entry Gps0 block with 2 extra slots on each side, 24 in all.
         /// </summary>
-        public const int GpsLength = 2 + 20 + 2;
+        public const int GpsLength = 2 + Gps0Length + 2;
         // ImageInfo
         public const int ImageInfoLength = 41;
 
