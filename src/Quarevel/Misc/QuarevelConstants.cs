@@ -32,7 +32,7 @@ namespace Quarevel.Misc
         /// <summary>
         /// GPS record size is the 20-entry Gps0 block with 2 extra slots on each side, 24 in all.
         /// </summary>
-        public const int GpsLength = 2 + 20 + 2;
+        public const int GpsLength = 2 + Gps0Length + 2;
         // ImageInfo
         public const int ImageInfoLength = 41;
 
@@ -221,7 +221,7 @@ namespace Quarevel.Misc
         // Property / Tab Names
         public const string PropertyAlign = "Align";
         /// <summary>
-        /// Prefix length plus ten more characters; the prefix is 25 characters, so this gives 35.
+        /// Prefix length plus ten more characters; the prefix is 23 characters, so this gives 33.
         /// </summary>
         public static readonly int ImportTempFolderLength = ImportTempFolderPrefix.Length + 10;
         public const string PropertyAlignmentType = "AlignmentType";
