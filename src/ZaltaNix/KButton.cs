@@ -52,7 +52,7 @@ namespace ZaltaNix
         private bool selectePushButton = false;
         private Font curFont = new Font("Tahoma", 12, FontStyle.Bold, GraphicsUnit.Pixel);
         private Size textSize;
-        private ButtonPushedHandler r = null;
+        private ButtonPushedHandler buttonPushedHandler = null;
 		private Bitmap icon;
 
         #endregion //Data
@@ -105,9 +105,9 @@ namespace ZaltaNix
                 selectePushButton = true;
 
 
-                if (r != null)
+                if (buttonPushedHandler != null)
                 {
-                    r(this);
+                    buttonPushedHandler(this);
                 }
 
             }
@@ -124,11 +124,11 @@ namespace ZaltaNix
             // Synchronized makes adding and removing handlers lock on the instance, so concurrent
             // subscriptions do not lose handlers.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { r += value; }
+            add { buttonPushedHandler += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
 
 
-            remove { r -= value; }
+            remove { buttonPushedHandler -= value; }
         }
 
         #endregion //Event
@@ -323,7 +323,7 @@ namespace ZaltaNix
             }
             Graphics g = e.Graphics;
 
-			bool icony = (icon != null);
+			bool hasIcon = (icon != null);
 
 			
             Bitmap[] imgs = images;
@@ -347,7 +347,7 @@ namespace ZaltaNix
                 // Example: text 60x14 with 8x8 corners gives a width of 60+10+16=86 and a height
                 // of 16+14=30.
                 Size newSize = new Size(textSize.Width + 10 + cWidth * 2, cHeight * 2 + textSize.Height);
-				if (icony == true)
+				if (hasIcon == true)
 					Size = new Size(newSize.Width + icon.Width, Math.Max(cHeight * 2 + icon.Height, newSize.Height));
 				else
 					Size = newSize;
@@ -377,7 +377,7 @@ namespace ZaltaNix
 				if (IsSunken == true)
 					rec.Offset(2, 2);
 
-                if (icony == true)
+                if (hasIcon == true)
 					g.DrawImage(icon, rec.X, rec.Y);
 
 				// The text is centred on the whole client area, not on the inner rectangle that
