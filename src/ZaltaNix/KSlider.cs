@@ -634,7 +634,7 @@ namespace ZaltaNix
             shadowTone = 204;
             backTone = 102;
             
-            Brush trailPen1 = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(backTone, backTone, backTone), Color.FromArgb(shadowTone, shadowTone, shadowTone), System.Drawing.Drawing2D.LinearGradientMode.Horizontal);
+            Brush trailBrush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(backTone, backTone, backTone), Color.FromArgb(shadowTone, shadowTone, shadowTone), System.Drawing.Drawing2D.LinearGradientMode.Horizontal);
             brushRect.Height = 8;
             imageTrail = ControlImages.BuildJoinedControl(
                 this.trailImages,
@@ -651,7 +651,7 @@ namespace ZaltaNix
             g.DrawImage(this.ImageCursor, this.rectCursor);
 
             g.Dispose();
-            trailPen1.Dispose();
+            trailBrush.Dispose();
             return res;
         }
         
