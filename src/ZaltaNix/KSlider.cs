@@ -625,9 +625,8 @@ namespace ZaltaNix
             // Divides by maxValue, not by the range. This gives a 0..1 ratio only when minValue is
             // 0.
             float ratio = (float)(curValue - minValue) / maxValue;
-            int w = SliderHeight/2;
             
-            Rectangle rect = new Rectangle(imageLeft.Width - 4, w - 2, Size.Width - imageLeft.Width - imageRight.Width + 8, 4  + imageLeft.Height%2);
+            Rectangle rect = new Rectangle(imageLeft.Width - TrailDeltaWidth, SliderHeight/2 - TrailDeltaHeight, Size.Width - imageLeft.Width - imageRight.Width + 8, 4  + imageLeft.Height%2);
             Rectangle brushRect = new Rectangle(rect.Location, rect.Size);
             brushRect.Inflate(1, 1);
             int shadowTone, backTone;

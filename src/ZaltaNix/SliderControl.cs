@@ -446,8 +446,8 @@ namespace ZaltaNix
             // draw background trail
             int y = (imageLeft.Height - imageLeft.Height % 2) / 2;
             Rectangle bgTrailRect = new Rectangle(
-                imageLeft.Width - 4,
-                y - 3,
+                imageLeft.Width - TrailDeltaWidth,
+                y - TrailDeltaHeight,
                 Size.Width - imageLeft.Width - imageRight.Width + 8, 
                 6 + imageLeft.Height % 2);
             Rectangle bgTrailRect1 = new Rectangle(
