@@ -275,9 +275,9 @@ namespace ZaltaNix
 							middle--;
 						}
 
-						g.DrawLine(System.Drawing.Pens.Black, middle, ypos, middle, ypos + 10);
+						g.DrawLine(System.Drawing.Pens.Black, middle, ypos, middle, ypos + LineBitsLength);
 										// STRING TO DRAW,	FONT, BRUSH,													X,	Y
-						g.DrawString(imageValues[i].ToString("F2"), this.Font, System.Drawing.Brushes.Black, middle, ypos + 10, format);
+						g.DrawString(imageValues[i].ToString("F2"), this.Font, System.Drawing.Brushes.Black, middle, ypos + LineBitsLength, format);
 						middle += bitwidth;
 					}
 					format.Dispose();
