@@ -32,9 +32,9 @@ namespace ZaltaNix
 
         public ImagePreviewControl()
         {                        
-            this.Width = 120; this.Height = 90;
+            this.Width = QuarevelConstants.DefaultPreviewWidth; this.Height = QuarevelConstants.DefaultPreviewHeight;
             // A fixed 120 by 120 buffer; previews larger than that are clipped when drawn into it.
-            previewBitmap = new Bitmap(120, 120);
+            previewBitmap = new Bitmap(QuarevelConstants.DefaultPreviewSize, QuarevelConstants.DefaultPreviewSize);
         }
 
         public void LoadImage(string fileName)
@@ -52,7 +52,7 @@ namespace ZaltaNix
 
                 // The control is resized to the photo's proportions with 120 as the bound before
                 // the preview arrives.
-                Size = QuarevelLib.GetProportionalSize(photo.Size, 120);
+                Size = QuarevelLib.GetProportionalSize(photo.Size, QuarevelConstants.DefaultPreviewSize);
 
                 Invoke(new MethodInvoker(Refresh));            
 

@@ -24,8 +24,8 @@ namespace ZaltaNix
 
         private string lastImageName;		
 
-        int pw = 120;
-        int ph = 90;
+        int pw = QuarevelConstants.DefaultPreviewWidth;
+        int ph = QuarevelConstants.DefaultPreviewHeight;
 
         public int PreviewWidth
         {
@@ -80,7 +80,7 @@ namespace ZaltaNix
             this.components = null;
             // These values repeat the field defaults, which undoes any change made during base
             // construction.
-            pw = 120; ph = 90;
+            pw = QuarevelConstants.DefaultPreviewWidth; ph = QuarevelConstants.DefaultPreviewHeight;
 
             if (isBatch)
             {                
