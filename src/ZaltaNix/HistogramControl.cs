@@ -132,7 +132,7 @@ namespace ZaltaNix
 				// THEN MULTIPLY BY THE CORRESPONDING RATIO
 				// RATIO == LIMIT / WIDTH
 
-				int x = (int)(((float)e.X / (float)Width) * 256.0f);
+				int x = (int)(((float)e.X / Width) * 256.0f);
 
 				MouseEventArgs eNew = new MouseEventArgs(
 					e.Button, e.Clicks, x, e.Y, e.Delta);
@@ -161,7 +161,7 @@ namespace ZaltaNix
 				foreach(int n in this.values)
 				{
 					// CALCULATE PERCENT
-					percent = (float)n / (float)total;
+					percent = (float)n / total;
 					if(n > this.maxValue && percent < .02)
 						this.maxValue = n;
 				}

@@ -85,7 +85,7 @@ namespace ZaltaNix
                 {
                     // Matches by reference identity, not by equality. If no element matches, the
                     // list selection stays as it was.
-                    if ((System.Object) p == (System.Object) value)
+                    if (p == value)
                     {
                         lbxImages.SelectedIndex = i; break;
 

@@ -382,7 +382,7 @@ namespace ZaltaNix
 
 				// The text is centred on the whole client area, not on the inner rectangle that
 				// holds the icon, so the text can overlap a wide icon.
-				rec = (RectangleF)ClientRectangle;
+				rec = ClientRectangle;
                 if (IsSunken)
                 {
                     rec.Offset(1, 1);

@@ -217,7 +217,7 @@ namespace ZaltaNix
 				MenuItem mItem = item as MenuItem;
 				if (mItem.Checked == true)
 				{
-					g.DrawImage(imgCheck, new Rectangle(new Point((15 - imgCheck.Width) / 2, bounds.Y + (int)((bounds.Height - imgCheck.Height) / 2)), imgCheck.Size));
+					g.DrawImage(imgCheck, new Rectangle(new Point((15 - imgCheck.Width) / 2, bounds.Y + (bounds.Height - imgCheck.Height) / 2), imgCheck.Size));
 				}
 
 				// A MenuItem whose text is "-" is drawn as a separator line, and its text is still

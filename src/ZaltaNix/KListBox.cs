@@ -54,7 +54,7 @@ namespace ZaltaNix
 		private Bitmap GetFittingIcon(Bitmap icon) {
 			Size s = icon.Size;
 			int h = base.GetItemHeight(0);
-			float f = (float)h / (float)(s.Height);
+			float f = (float)h / s.Height;
 			int w = (int)(s.Width * f);
 
 			Bitmap b = new Bitmap(w, h);

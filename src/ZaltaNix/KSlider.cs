@@ -225,7 +225,7 @@ namespace ZaltaNix
             valueRange = (int)(Math.Round((maxValue - minValue)/smallValue));
             // Pixels the cursor moves per step, for example a 188 pixel trail over 200 steps gives
             // 0.94.
-            cursorPixInc = ((float)trailWidth)/((float)valueRange);
+            cursorPixInc = ((float)trailWidth)/valueRange;
             CalcCursorRectangle();
 
             // GetSliderImage calls this on every paint; the text box is built and added only once.
@@ -624,7 +624,7 @@ namespace ZaltaNix
             this.InitSlider();
             // Divides by maxValue, not by the range. This gives a 0..1 ratio only when minValue is
             // 0.
-            float ratio = (float)(curValue - minValue) / maxValue;
+            float ratio = (curValue - minValue) / maxValue;
             
             Rectangle rect = new Rectangle(imageLeft.Width - TrailDeltaWidth, SliderHeight/2 - TrailDeltaHeight, Size.Width - imageLeft.Width - imageRight.Width + 8, 4  + imageLeft.Height%2);
             Rectangle brushRect = new Rectangle(rect.Location, rect.Size);

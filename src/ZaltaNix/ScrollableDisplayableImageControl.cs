@@ -509,15 +509,15 @@ namespace ZaltaNix
                 // those values hold, so Value 300 gives offset 300.
                 return (int)(scrollHorizontal.Value
                              * (float)(ImageWidth - ClientImageWidth)
-                             / (float)(scrollHorizontal.Maximum - scrollHorizontal.LargeChange));
+                             / (scrollHorizontal.Maximum - scrollHorizontal.LargeChange));
 			}
 			set
 			{
 				// This is the inverse of the getter, turning an image offset back into a bar
 				// position.
 				scrollHorizontal.Value = (int)(((float)value)
-					                           /(float)(ImageWidth - ClientImageWidth)
-                                               * (float)(scrollHorizontal.Maximum - scrollHorizontal.LargeChange));
+					                           /(ImageWidth - ClientImageWidth)
+                                               * (scrollHorizontal.Maximum - scrollHorizontal.LargeChange));
 			}
 		}
 
@@ -542,7 +542,7 @@ namespace ZaltaNix
 			set
 			{
 				scrollVertical.Value = (int)((((float)value)
-					                           /(float)(ImageHeight - ClientImageHeight))
+					                           /(ImageHeight - ClientImageHeight))
 					                           * (double)(scrollVertical.Maximum - scrollVertical.LargeChange));
 			}
 		}

@@ -137,7 +137,7 @@ namespace ZaltaNix
 			
 			// Pixels moved per small step; trailWidth 200 over 20 steps gives 10. A valueRange of
 			// 0 produces an infinite increment.
-			cursorPixInc = (float)trailWidth / (float)valueRange;
+			cursorPixInc = (float)trailWidth / valueRange;
 			
             CalcCursorRectangle();
 		}
