@@ -56,9 +56,7 @@ namespace ZaltaNix
 				// The list height is capped at MaxDropDownItems rows; for example 8 items, a
 				// maximum of 5 and a height of 15 give 75.
 				int height = Math.Min(MaxDropDownItems, Items.Count) * ItemHeight;
-				int width = DropDownWidth;
-				Rectangle rect = new Rectangle(0, 0, width, height);
-				return rect;
+				return new Rectangle(0, 0, DropDownWidth, height);
 			}
 		}
 

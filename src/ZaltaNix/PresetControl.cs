@@ -785,8 +785,7 @@ namespace ZaltaNix
 		{
 			int beginIdx = mnuSep2.Index;
 			int endIdx = mnuSep1.Index;
-			ArrayList arrlst = null;
-			arrlst = new ArrayList();
+			ArrayList arrlst = new ArrayList();
 			foreach (MenuItem mnu in mnuPreset.MenuItems)
 			{
 				arrlst.Add(mnu.Text);

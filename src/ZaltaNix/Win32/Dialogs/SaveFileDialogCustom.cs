@@ -203,9 +203,8 @@ namespace ZaltaNix.Win32.Dialogs
                     {
                         // The notification header is read, but no notification code is acted on
                         // yet.
-                        IntPtr lParm = lParam;
                         OfNotify ofn =
-                        (OfNotify)Marshal.PtrToStructure(lParm, typeof(OfNotify));
+                        (OfNotify)Marshal.PtrToStructure(lParam, typeof(OfNotify));
                         ushort notifyCode = (ushort)ofn.hdr.code;
                     }
                     break;                
