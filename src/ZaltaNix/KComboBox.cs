@@ -56,9 +56,7 @@ namespace ZaltaNix
 				// The list height is capped at MaxDropDownItems rows; for example 8 items, a
 				// maximum of 5 and a height of 15 give 75.
 				int height = Math.Min(MaxDropDownItems, Items.Count) * ItemHeight;
-				int width = DropDownWidth;
-				Rectangle rect = new Rectangle(0, 0, width, height);
-				return rect;
+				return new Rectangle(0, 0, DropDownWidth, height);
 			}
 		}
 
@@ -217,7 +215,7 @@ namespace ZaltaNix
 				MenuItem mItem = item as MenuItem;
 				if (mItem.Checked == true)
 				{
-					g.DrawImage(imgCheck, new Rectangle(new Point((15 - imgCheck.Width) / 2, bounds.Y + (int)((bounds.Height - imgCheck.Height) / 2)), imgCheck.Size));
+					g.DrawImage(imgCheck, new Rectangle(new Point((15 - imgCheck.Width) / 2, bounds.Y + (bounds.Height - imgCheck.Height) / 2), imgCheck.Size));
 				}
 
 				// A MenuItem whose text is "-" is drawn as a separator line, and its text is still

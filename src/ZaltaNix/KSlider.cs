@@ -225,7 +225,7 @@ namespace ZaltaNix
             valueRange = (int)(Math.Round((maxValue - minValue)/smallValue));
             // Pixels the cursor moves per step, for example a 188 pixel trail over 200 steps gives
             // 0.94.
-            cursorPixInc = ((float)trailWidth)/((float)valueRange);
+            cursorPixInc = ((float)trailWidth)/valueRange;
             CalcCursorRectangle();
 
             // GetSliderImage calls this on every paint; the text box is built and added only once.
@@ -624,17 +624,16 @@ namespace ZaltaNix
             this.InitSlider();
             // Divides by maxValue, not by the range. This gives a 0..1 ratio only when minValue is
             // 0.
-            float ratio = (float)(curValue - minValue) / maxValue;
-            int w = SliderHeight/2;
+            float ratio = (curValue - minValue) / maxValue;
             
-            Rectangle rect = new Rectangle(imageLeft.Width - 4, w - 2, Size.Width - imageLeft.Width - imageRight.Width + 8, 4  + imageLeft.Height%2);
+            Rectangle rect = new Rectangle(imageLeft.Width - TrailDeltaWidth, SliderHeight/2 - TrailDeltaHeight, Size.Width - imageLeft.Width - imageRight.Width + 8, 4  + imageLeft.Height%2);
             Rectangle brushRect = new Rectangle(rect.Location, rect.Size);
             brushRect.Inflate(1, 1);
             int shadowTone, backTone;
             shadowTone = 204;
             backTone = 102;
             
-            Brush trailPen1 = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(backTone, backTone, backTone), Color.FromArgb(shadowTone, shadowTone, shadowTone), System.Drawing.Drawing2D.LinearGradientMode.Horizontal);
+            Brush trailBrush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(backTone, backTone, backTone), Color.FromArgb(shadowTone, shadowTone, shadowTone), System.Drawing.Drawing2D.LinearGradientMode.Horizontal);
             brushRect.Height = 8;
             imageTrail = ControlImages.BuildJoinedControl(
                 this.trailImages,
@@ -651,7 +650,7 @@ namespace ZaltaNix
             g.DrawImage(this.ImageCursor, this.rectCursor);
 
             g.Dispose();
-            trailPen1.Dispose();
+            trailBrush.Dispose();
             return res;
         }
         

@@ -137,7 +137,7 @@ namespace ZaltaNix
 			
 			// Pixels moved per small step; trailWidth 200 over 20 steps gives 10. A valueRange of
 			// 0 produces an infinite increment.
-			cursorPixInc = (float)trailWidth / (float)valueRange;
+			cursorPixInc = (float)trailWidth / valueRange;
 			
             CalcCursorRectangle();
 		}
@@ -446,8 +446,8 @@ namespace ZaltaNix
             // draw background trail
             int y = (imageLeft.Height - imageLeft.Height % 2) / 2;
             Rectangle bgTrailRect = new Rectangle(
-                imageLeft.Width - 4,
-                y - 3,
+                imageLeft.Width - TrailDeltaWidth,
+                y - TrailDeltaHeight,
                 Size.Width - imageLeft.Width - imageRight.Width + 8, 
                 6 + imageLeft.Height % 2);
             Rectangle bgTrailRect1 = new Rectangle(
