@@ -159,9 +159,9 @@ namespace AldeFen
 			byte[] imgBuf = new byte [wImage*hImage*4];
 
 			fixed (byte* imgBufPtr = & imgBuf [0])
-			fixed (float* pImage = & pixDim [0])
+			fixed (float* pixDimPtr = & pixDim [0])
 			{
-				retCode = InteropPM.FloatingPointTiff2Rgbe (fileName, wImage, hImage, pImage, imgBufPtr);
+				retCode = InteropPM.FloatingPointTiff2Rgbe (fileName, wImage, hImage, pixDimPtr, imgBufPtr);
 				if (retCode < 0)
 					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 			}
@@ -490,7 +490,7 @@ namespace AldeFen
 		{
 			// hdrBuff is the output; it is pinned and passed as the destination pointer.
 			// imagesBuffer is pinned by the overload being called.
-			fixed (byte* imagesBufferPointer = & hdrBuff [0])
+			fixed (byte* hdrBufferPointer = & hdrBuff [0])
 			{
 				return GenerateHdr (isBatch,
 									nbImages,
@@ -504,7 +504,7 @@ namespace AldeFen
 									deltaT,
 									imagesBuffer,
 									pixDim,
-									imagesBufferPointer);
+									hdrBufferPointer);
 			}
 		}
 
@@ -522,7 +522,7 @@ namespace AldeFen
 											  	float[] pixDim,
 											  	byte[] hdrBuff)
 		{
-			fixed (byte* imagesBufferPointer = & hdrBuff [0])
+			fixed (byte* hdrBufferPointer = & hdrBuff [0])
 			{
 				return GenerateHdr (isBatch,
 									nbImages,
@@ -536,7 +536,7 @@ namespace AldeFen
 									deltaT,
 									imagesBuffer,
 									pixDim,
-									imagesBufferPointer);
+									hdrBufferPointer);
 			}
 		}
 
@@ -557,7 +557,7 @@ namespace AldeFen
 			// because failures throw.
 			byte[] bufImage = new byte [width*height*4];
 
-			fixed (byte* imagesBufferPointer = & bufImage [0])
+			fixed (byte* hdrBufferPointer = & bufImage [0])
 			{
 				GenerateHdr (isBatch,
 						nbImages,
@@ -571,7 +571,7 @@ namespace AldeFen
 						deltaT,
 						imagesBuffer,
 						pixDim,
-						imagesBufferPointer);
+						hdrBufferPointer);
 			}
 
 			return bufImage;

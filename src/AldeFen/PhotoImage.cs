@@ -970,12 +970,12 @@ namespace AldeFen
 			else
 			{
 				// the buffer size is not known in advance -- allocate extra
-				int index = info.Width * info.Height * 4 * 2;
-				ret = new byte[index];
-				fixed (byte *dummy = &ret[0])
+				int bufLen = info.Width * info.Height * 4 * 2;
+				ret = new byte[bufLen];
+				fixed (byte *retPtr = &ret[0])
 				{
 					InteropWrapper.RawConvert(FileName, conversionType, 
-						outColorSpace, colorTemperature, info.InfoBuffer, 0, false, dummy);
+						outColorSpace, colorTemperature, info.InfoBuffer, 0, false, retPtr);
 				}
 				
 			}
