@@ -1,5 +1,5 @@
 using System.Drawing;
-using General = System.Windows.Forms;
+using System.Windows.Forms;
 
 namespace AldeFen
 {
@@ -8,7 +8,7 @@ namespace AldeFen
 	/// </summary>
 	public interface IDisplayableImage
 	{
-		event General.MouseEventHandler ImageMouseMove;
+		event MouseEventHandler ImageMouseMove;
 		Point GetImagePoint(Point mousePoint);
 		float ZoomFactor { get; set; }
 		PhotoImage Photo { get; }
