@@ -100,7 +100,7 @@ namespace AldeFen
 			/// <summary>
 			/// The profile file name of a device context; 0 as no context exists.
 			/// </summary>
-			public static int GetProfileForDC(int hdc, int* nameLength, byte* name)
+			public static int GetICMProfile(int hdc, int* nameLength, byte* name)
 			{
 				return 0;
 			}

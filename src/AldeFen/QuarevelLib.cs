@@ -346,7 +346,7 @@ namespace AldeFen
 						{
 							fixed (byte* p2 = &profileName[0])
 							{
-								ok = InteropPM.Cms.GetProfileForDC(hdc, p1, p2);
+								ok = InteropPM.Cms.GetICMProfile(hdc, p1, p2);
 							}
 						}
 						if (ok != 0)
