@@ -21,8 +21,8 @@ namespace AldeFen
 		{
 			get
 			{
-				double num = (double) buffer[0];
-				double den = (double) buffer[1];
+				double num = buffer[0];
+				double den = buffer[1];
 				return (num/den);
 			}
 		}
@@ -54,8 +54,8 @@ namespace AldeFen
 		{
 			get
 			{
-				double num = (double) buffer[2];
-				double den = (double) buffer[3];
+				double num = buffer[2];
+				double den = buffer[3];
 				return (num / den);
 			}
 		}
@@ -71,8 +71,8 @@ namespace AldeFen
 		{
 			get
 			{
-				double num = (double) buffer[ 10 ];
-				double den = (double) buffer[ 11 ];
+				double num = buffer[ 10 ];
+				double den = buffer[ 11 ];
 				return (num / den);
 			}
 		}
@@ -134,12 +134,11 @@ namespace AldeFen
 					System.Array.Copy( BitConverter.GetBytes( buffer[ i ] ), 0, buff, (i-IndexModel)*4, 4 );
 				
 				//get the string, based on null terminated char
-				string model = Encoding.ASCII.GetString(
+				return Encoding.ASCII.GetString(
 					buff,
 					0,
 					System.Array.IndexOf( buff, (byte) 0 )
 					);
-				return model;
 			}
 		}
 

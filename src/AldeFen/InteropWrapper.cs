@@ -1048,7 +1048,7 @@ namespace AldeFen
 												h,
 												isBatch ?  w*spp : rowStride,
 												spp,
-												(int) dataOffset,
+												dataOffset,
 												pImage);
 		}
 

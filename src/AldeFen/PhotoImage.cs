@@ -595,8 +595,7 @@ namespace AldeFen
 		{
 			get
 			{
-				byte[] image = this.ImageBuffer;
-				return((int) InteropWrapper.GetImageMedian(1, w, h, RowStride, spp, bps, image)[0]);
+				return(InteropWrapper.GetImageMedian(1, w, h, RowStride, spp, bps, this.ImageBuffer)[0]);
 			}
 		}
 
@@ -1117,9 +1116,7 @@ namespace AldeFen
 			{
 				// Native failures surface as SystemException and are rethrown with the
 				// raw-conversion cause attached.
-				CantOpenImageException ex2 = 
-					new CantOpenImageException(CantOpenImageException.ELoadingImageError.RawConversionFailed, ex);
-				throw ex2;
+				throw new CantOpenImageException(CantOpenImageException.ELoadingImageError.RawConversionFailed, ex);
 			}
 		}
 
@@ -1180,8 +1177,7 @@ namespace AldeFen
 			if (ToneMappingSettings != null)
 				return(ToneMappingSettings);
 			
-			float[] ret = new float[19];
-			return(ret);
+			return(new float[19]);
 		}
 
 		public void From16To8()
@@ -1943,9 +1939,9 @@ namespace AldeFen
 				// Three bytes are read as B, G, R, the order of an 8-bit buffer, so this suits
 				// three-channel 8-bit images. Out-of-range x or y give black.
 				int index = y * RowStride + x * SamplesPerPixel;
-				return(Color.FromArgb((int)ImageBuffer[index + 2], 
-									  (int)ImageBuffer[index + 1], 
-								      (int)ImageBuffer[index]));
+				return(Color.FromArgb(ImageBuffer[index + 2], 
+									  ImageBuffer[index + 1], 
+								      ImageBuffer[index]));
 			}
 
 			return(Color.Black);

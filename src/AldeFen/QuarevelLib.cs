@@ -32,7 +32,7 @@ namespace AldeFen
 		public static unsafe long Average(int z, int w, int h, int rowStride, int bps, int sppImage, byte[] imgs, IntPtr resImage)
 		{
 			GCHandle bf = GCHandle.Alloc(imgs, GCHandleType.Pinned);
-			byte* r = (byte*)((IntPtr)bf.AddrOfPinnedObject()).ToPointer();
+			byte* r = (byte*)bf.AddrOfPinnedObject().ToPointer();
 			byte* d = (byte*)resImage.ToPointer();
 			int offset = rowStride * h;
 			// Scan through pixels
@@ -72,8 +72,7 @@ namespace AldeFen
 		public static int CalcRowStride(int w, int spp)
 		{
 			// rowStride must be a multiple of 4
-			int rowStride = (int)Math.Ceiling((double)(w * spp / 4.0f)) * 4;
-			return rowStride;
+			return (int)Math.Ceiling(w * spp / 4.0f) * 4;
 		}
 
 		public static int GetImageBufferSize(bool isBatch, int w, int h, int rowStride, int spp, int nBytes)
@@ -177,7 +176,7 @@ namespace AldeFen
 		public static int LevelForTargetDim(int targetDim, int wImage, int hImage)
 		{
 			int numLevel = 0;
-			int averageDim = (int)(Math.Log((double)(wImage + hImage) *.5) / Math.Log((double)2));
+			int averageDim = (int)(Math.Log((wImage + hImage) *.5) / Math.Log(2));
 			int maxIteration = wImage;
 			int prevIteration = maxIteration;
 

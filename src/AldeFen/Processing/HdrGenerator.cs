@@ -234,13 +234,13 @@ namespace AldeFen.Processing
                  ghostThresh =1;
                 
                 InteropWrapper.GenerateHdrGhosted(loadImage ? 1 : 0, ghostThresh, NbImages, w, h, spp, bpsIn,
-                ((int)CurveTypeInt), curve, 1.0f,
+                CurveTypeInt, curve, 1.0f,
                 deltaT, imagesBuffer, stats, hdrDataBuffer);
             }
             else
             {
                 InteropWrapper.GenerateHdr(loadImage ? 1 : 0, NbImages, w, h, spp, bpsIn,
-                ((int) CurveTypeInt), curve, 1.0f,
+                CurveTypeInt, curve, 1.0f,
                 deltaT, imagesBuffer, stats, hdrDataBuffer);
                
             }

@@ -86,8 +86,7 @@ namespace AldeFen.Processing
 					// message, keeping the original as the inner exception.
 					if ((int)pex.ReturnCode == -4)
 					{	// Get the localized error message
-						OutOfMemoryException newException = new OutOfMemoryException(LocalText.TextMsgOutOfMemCombine, pex);
-						throw newException;		// Throw a better error string
+						throw new OutOfMemoryException(LocalText.TextMsgOutOfMemCombine, pex);		// Throw a better error string
 					}
 				}
 				throw;      // error will be captured by GUI

@@ -869,7 +869,7 @@ namespace AldeFen.Processing
         private unsafe void ReStackBigBuffer(int oldSize)
         {
             int tgtSize = size;
-            byte* buf = (byte*)(IntPtr)imagesBuffer;
+            byte* buf = (byte*)imagesBuffer;
             int pass = oldSize;
             int tg = tgtSize;
             for (int i = 1; i < NbImages; i++)

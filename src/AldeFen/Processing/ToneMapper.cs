@@ -184,7 +184,7 @@ namespace AldeFen.Processing
 			// takes objects.
 			Object[] prms = new Object[tmParams.Length];
 			Array.Copy(tmParams, prms, tmParams.Length);
-			((XmpSettings)CurrentSettings).SetParams(prms);
+			CurrentSettings.SetParams(prms);
 		}
 
 		private float[] GetParams()

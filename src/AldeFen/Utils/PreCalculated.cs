@@ -44,7 +44,7 @@ namespace AldeFen.Utils
 				if (exps2 == null)
 				{
 					exps2 = new float[256];
-					for (int i = 0; i < 256; i++) exps2[i] = (float)Math.Pow((double)2, (double)(i - 128));
+					for (int i = 0; i < 256; i++) exps2[i] = (float)Math.Pow(2, i - 128);
 				}
 				return exps2;
 			}
@@ -70,14 +70,12 @@ namespace AldeFen.Utils
 
 		public float[] GetExponentsOfTwo()
 		{
-			float[] retVal = (float[]) ExponentsOfTwo.Clone();
-			return retVal;
+			return (float[]) ExponentsOfTwo.Clone();
 		}
 
 		public float[] GetExpLut()
 		{
-			float[] retVal = (float[]) ExpLut.Clone();
-			return retVal;
+			return (float[]) ExpLut.Clone();
 		}
 	}
 }

@@ -1011,7 +1011,7 @@ namespace AldeFen.Processing.Batch
 				//by user), we must take care of closing the handle through calling Dispose().
 				//closing the handle should be done also after a blind kill of thread
 				//use of Component.Dispose() : http://msdn2.microsoft.com/en-us/library/system.diagnostics.process.aspx
-				((System.Diagnostics.Process)procQuarevelCL).Dispose();
+				procQuarevelCL.Dispose();
 
 				//kinda policing way to check if the process has finished or not
 				int generation = System.GC.GetGeneration(procQuarevelCL);
