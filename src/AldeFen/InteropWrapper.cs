@@ -360,7 +360,7 @@ namespace AldeFen
 											int[] infos)
 		{
 			// Uses conversion type 0 and output colour space 1.
-			return ReadRawFile (fileName, 0, 1, whiteBalance, infos);
+			return ReadRawFile (fileName, 0, (int) EColorProfile.AdobeRgb, whiteBalance, infos);
 		}
 		#endregion
 		

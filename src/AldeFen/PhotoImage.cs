@@ -1709,7 +1709,7 @@ namespace AldeFen
 
 					fixed(int *rrbptr = &rrb[0])
 					{
-						InteropPM.ReadRawFile(FileName, 2, 0, temperature, 
+						InteropPM.ReadRawFile(FileName, (int) EDemosaicingQuality.VeryLow, (int) EColorProfile.sRgb, temperature, 
 							rrbptr, previewData.Scan0);
 					}
 				}

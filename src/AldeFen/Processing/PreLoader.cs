@@ -77,7 +77,7 @@ namespace AldeFen.Processing
 			if (photo.ImageFormat != EImageFormatType.Raw)
 				photo.LoadBuffer(loadAsBatch);
 			else
-                photo.ImageBuffer = photo.GetRawBuffer(11, (int)OutputColorSpace, Quarevel.Misc.RegistryAccess.DefaultWhiteBalance);
+                photo.ImageBuffer = photo.GetRawBuffer((int)EDemosaicingQuality.Medium, (int)OutputColorSpace, Quarevel.Misc.RegistryAccess.DefaultWhiteBalance);
 		}
 		protected override void ProcessPhoto()
 		{

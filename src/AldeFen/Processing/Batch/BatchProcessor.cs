@@ -437,11 +437,11 @@ namespace AldeFen.Processing.Batch
 						sb.AppendFormat("{0} ", "-mh");
 					// Only positive temperatures or the value -1 are passed on. Zero and other
 					// negative values leave white balance unset.
-					if (HdrGenerationSettings.ColorTemperature>0 || HdrGenerationSettings.ColorTemperature == -1)
+					if (HdrGenerationSettings.ColorTemperature>0 || HdrGenerationSettings.ColorTemperature == (int)EWhiteBalance.Auto)
 						sb.AppendFormat("{0} {1} ", "-wb", HdrGenerationSettings.ColorTemperature);
 					// An output color space of 1 is left off the command line, and any other value
 					// is sent explicitly.
-					if (HdrGenerationSettings.OutputColorSpace != 1)
+					if (HdrGenerationSettings.OutputColorSpace != (int)EColorProfile.AdobeRgb)
 						sb.AppendFormat("{0} {1} ", "-co", HdrGenerationSettings.OutputColorSpace);
 				}
 			}
