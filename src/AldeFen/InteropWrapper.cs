@@ -77,7 +77,7 @@ namespace AldeFen
 				// -4 from the in-memory reader makes the loader fall back to reading from disk
 				// into the same buffer. Only a failure of that second attempt, or any other
 				// negative code, is thrown.
-				if (result == -4)
+				if (result == (int) EReturnCode.OutOfMemory)
 					result = InteropPM.ReadRadianceFileFromDisk (fileName, pInfoHDR, pImage);
 				if (result < 0)
 					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Decoding);
@@ -235,7 +235,7 @@ namespace AldeFen
 
 					// -4 is mapped to OutOfMemoryException. Other negative codes become
 					// CantOpenHdrException.
-					if (retCode == -4)
+					if (retCode == (int) EReturnCode.OutOfMemory)
 						throw new System.OutOfMemoryException ();
 
 					if (retCode < 0)
@@ -310,7 +310,7 @@ namespace AldeFen
 							break;
 					}
 
-					if (retCode == -4)
+					if (retCode == (int) EReturnCode.OutOfMemory)
 						throw new System.OutOfMemoryException ();
 
 					if (retCode < 0)
@@ -345,7 +345,7 @@ namespace AldeFen
 												     infosPtr,
 												     imageBuffer);
 
-				if (retCode == -4)
+				if (retCode == (int) EReturnCode.OutOfMemory)
 					throw new System.OutOfMemoryException ();
 
 				if (retCode < 0)
@@ -1857,7 +1857,7 @@ namespace AldeFen
 				else
 				{
 					MemoryManager.FreeMem (pTemp);
-					if (result == -4)
+					if (result == (int) EReturnCode.OutOfMemory)
 						throw new OutOfMemoryHdrGenerationReduceCA ();
 
 					throw new ProcessException (result);
@@ -1907,7 +1907,7 @@ namespace AldeFen
 				else
 				{
 					MemoryManager.FreeMem (pTemp);
-					if (result == -4)
+					if (result == (int) EReturnCode.OutOfMemory)
 					throw new OutOfMemoryHdrGenerationReduceNoise ();
 
 					throw new ProcessException (result);

@@ -84,7 +84,7 @@ namespace AldeFen.Processing
 					ProcessException pex = ex as ProcessException;
 					// A return code of -4 is rethrown as an out-of-memory error with the localized
 					// message, keeping the original as the inner exception.
-					if ((int)pex.ReturnCode == -4)
+					if (pex.ReturnCode == EReturnCode.OutOfMemory)
 					{	// Get the localized error message
 						throw new OutOfMemoryException(LocalText.TextMsgOutOfMemCombine, pex);		// Throw a better error string
 					}

@@ -933,7 +933,7 @@ namespace AldeFen.Processing.Batch
 				// The out-of-memory hint depends on context. Without HDR generation, or when
 				// already in strip mode, only the plain message is shown. Otherwise the hint to
 				// use strip mode differs by whether the inputs are already TIFF.
-				case -4: if (!GenerateHdr)  msg = LocalText.TextMsgOutOfMemoryBatch;
+				case (int)EReturnCode.OutOfMemory: if (!GenerateHdr)  msg = LocalText.TextMsgOutOfMemoryBatch;
 						else if (HdrGenerationSettings != null && HdrGenerationSettings.StripByStrip)
 							     msg = LocalText.TextMsgOutOfMemoryBatch; 
 						else if(CurrentFilesAreTIFF) 
