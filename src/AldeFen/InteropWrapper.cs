@@ -1532,7 +1532,7 @@ namespace AldeFen
 												   EToneMappingMethod method)
 		{
 			// The native parser fills 18 floats.
-			float[] xmpParams = new float [18];
+			float[] xmpParams = new float [QuarevelConstants.XmpParamsLength];
 
 			fixed (float *xmpParamsPtr = &xmpParams[0])
 			{
@@ -1547,7 +1547,7 @@ namespace AldeFen
 		public static unsafe float[] GetXmpParams (string xmpFileName,
 												   EBlendingType method)
 		{
-			float[] xmpParams = new float [18];
+			float[] xmpParams = new float [QuarevelConstants.XmpParamsLength];
 
 			// Only the two tone-mapped average blend types read an XMP file. Every other type
 			// returns 18 zeros without touching the file.
@@ -1571,7 +1571,7 @@ namespace AldeFen
 
 		public static unsafe float[] GetDefaultXmpParams (int method, int docType)
 		{
-			float[] xmpParams = new float [18];
+			float[] xmpParams = new float [QuarevelConstants.XmpParamsLength];
 
 			fixed (float *xmpParamsPtr = &xmpParams[0])
 			{

@@ -1143,7 +1143,7 @@ namespace AldeFen
 
 		private	int[] GetSaveInfoBuffer()
 		{
-			int[] buf = new int[41];
+			int[] buf = new int[QuarevelConstants.ImageInfoLength];
 			
 			buf[0] = w;
 			buf[1] = h;
@@ -1269,7 +1269,7 @@ namespace AldeFen
 				GpsBuffer, 
 				IptcLen, 
 				IptcBuffer, 
-				(int) tmparams[18], 
+				(int) tmparams[QuarevelConstants.XmpParamsLength], 
 				tmparams, 
 				photoFileName) > 0;
 			MiscUtils.TraceMsg("After Buf2Tif");
@@ -1308,7 +1308,7 @@ namespace AldeFen
 
 			// Exif Buffer can not be null.
 			if (exifBuf == null)
-				exifBuf = new int[42];
+				exifBuf = new int[QuarevelConstants.ExifLength];
 
 			// Rgbw Coords can not be null
 			if (rgbwCoords == null)
@@ -1468,7 +1468,7 @@ namespace AldeFen
 		private unsafe bool TifIsRaw(string fileName)
 		{
 			
-				int[] info = new int[41];
+				int[] info = new int[QuarevelConstants.ImageInfoLength];
 				float[] rgbwCoords = null;
 				fixed (int* infoptr = &info[0])
 				{
@@ -1758,11 +1758,11 @@ namespace AldeFen
 			// Slots 16 and 17 of the EXIF buffer hold the embedded thumbnail's file offset and
 			// byte size. A buffer of 17 entries or fewer has no thumbnail data.
 			if (this.info != null && this.info.ExifBuffer != null && 
-				this.info.ExifBuffer.Length > 16 
-				&& this.info.ExifBuffer.Length > 17)
+				this.info.ExifBuffer.Length > QuarevelConstants.IndexExifThumbOffset 
+				&& this.info.ExifBuffer.Length > QuarevelConstants.IndexExifThumbLength)
 			{
-				int thumbOffset			= this.info.ExifBuffer[16];
-				int thumbSize			= this.info.ExifBuffer[17];
+				int thumbOffset			= this.info.ExifBuffer[QuarevelConstants.IndexExifThumbOffset];
+				int thumbSize			= this.info.ExifBuffer[QuarevelConstants.IndexExifThumbLength];
 				// Sizes of 32 bytes or less, or 3,000,000 bytes or more, are skipped, so a bad
 				// size in the tag never drives the allocation below.
 				if (thumbOffset						 > 0  && 

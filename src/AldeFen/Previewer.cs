@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Threading;
+using Quarevel.Misc;
 
 namespace AldeFen
 {
@@ -46,7 +47,7 @@ namespace AldeFen
 				this.h = h;
 			}
 
-			internal PreviewQueueItem(PhotoImage photo, PreviewLoadedHandler callBack): this(photo, callBack, 120, 90)
+			internal PreviewQueueItem(PhotoImage photo, PreviewLoadedHandler callBack): this(photo, callBack, QuarevelConstants.DefaultPreviewWidth, QuarevelConstants.DefaultPreviewHeight)
 			{
 			}
 		}
@@ -67,7 +68,7 @@ namespace AldeFen
 
 		public void AddPhoto (PhotoImage photo, PreviewLoadedHandler callBack)
 		{
-			AddPhoto(photo, callBack, 120, 90);
+			AddPhoto(photo, callBack, QuarevelConstants.DefaultPreviewWidth, QuarevelConstants.DefaultPreviewHeight);
 		}
 
 
@@ -78,7 +79,7 @@ namespace AldeFen
 
 		public void AddPhoto(string photoFileName, PreviewLoadedHandler callBack)
 		{
-			AddPhoto(photoFileName, callBack, 120, 90);
+			AddPhoto(photoFileName, callBack, QuarevelConstants.DefaultPreviewWidth, QuarevelConstants.DefaultPreviewHeight);
 		}
 
 		public void AddPhoto(string photoFileName, PreviewLoadedHandler callBack, int w, int h)

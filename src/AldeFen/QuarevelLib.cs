@@ -364,10 +364,10 @@ namespace AldeFen
 		public static unsafe void SetExif(ImageInfo info, string fileName, EImageFormatType format)
 		{
 			int[] exif = null;
-			exif = new int[ 42 ];
+			exif = new int[ QuarevelConstants.ExifLength ];
 			info.ExifBuffer = exif;
 
-			int[] gps = new int[ 24 ];
+			int[] gps = new int[ QuarevelConstants.GpsLength ];
 			info.GpsBuffer = gps;
 
 			if ((format != EImageFormatType.Jpeg) &&
@@ -450,7 +450,7 @@ namespace AldeFen
 		public static unsafe ImageInfo GetImageFileInfo(string fileName, EImageFormatType format)
 		{
 			ImageInfo imageInfo = null;
-			int[] infobuf = new int[41];
+			int[] infobuf = new int[QuarevelConstants.ImageInfoLength];
 			float[] rgbwCoords = null;
 			int status = -1;
 

@@ -1154,8 +1154,8 @@ namespace AldeFen.Processing
                 PhotoImage pi = InputPhotos[MedianPhotoIndex];
                 if (pi != null && pi.ExifBuffer != null)
                 {
-                    int[] ebMedian = new int[42];
-                    Array.Copy(pi.ExifBuffer, ebMedian, 42);
+                    int[] ebMedian = new int[QuarevelConstants.ExifLength];
+                    Array.Copy(pi.ExifBuffer, ebMedian, QuarevelConstants.ExifLength);
                     this.exifBuffer = ebMedian;
                 }
 			}
@@ -1228,11 +1228,11 @@ namespace AldeFen.Processing
 
             // The first 7 EXIF values of each image are flattened into one array, 7 per image, as
             // GetEV expects.
-            float[] exifInfo = new float[NbImages * 7];
+            float[] exifInfo = new float[NbImages * QuarevelConstants.ExpositionLength];
             //Fill buffer now. Easier than downcasting in proper dim class
             for (int i = 0; i < NbImages; i++)
-                for (int j = 0; j < 7; j++)
-                    exifInfo[i * 7 + j] = InputPhotos[i].ExifBuffer[j];
+                for (int j = 0; j < QuarevelConstants.ExpositionLength; j++)
+                    exifInfo[i * QuarevelConstants.ExpositionLength + j] = InputPhotos[i].ExifBuffer[j];
             
 			float[] EV = new float[NbImages];
 			
