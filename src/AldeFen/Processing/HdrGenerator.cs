@@ -211,7 +211,7 @@ namespace AldeFen.Processing
 			ProgressMeter.SetProgress(LocalText.TextTxtCombiHdr, ++stepNo, NumSteps);
 			
 			int ghostThresh = (int)GhostingDetection;
-			// Disregard mode is told apart by adding 10 to the detection level; the first byte of
+			// Ripples mode is told apart by adding 10 to the detection level; the first byte of
 			// the HDR buffer then records the level without that offset.
 			if (GhostingType == EGhostingType.Ripples)
 				ghostThresh += 10;

@@ -61,7 +61,7 @@ namespace AldeFen.Processing
 		/// Details Enhancer: a local operator. Step 1 gives the smoothing radii from the light
 		/// smoothing (the preset level VeryLow..VeryHigh stands for -10..10 on the slider scale)
 		/// and the micro smoothing, for the full-size image so that a reduced preview looks the
-		/// same; step 2 turns the settings into the stand-in's ranges; step 3 tone maps. Then the
+		/// same; step 2 turns the settings into the native call's ranges; step 3 tone maps. Then the
 		/// output level under which all but the white point share of the pixels fall is kept as
 		/// PercentileWhitePoint.
 		/// </summary>
@@ -106,7 +106,7 @@ namespace AldeFen.Processing
 
 		/// <summary>
 		/// Tone Compressor: a global operator on the RGBE image. The sliders (-10..10) become
-		/// the stand-in's arguments: a brightness exponent of 0.3 stop a step, a power of
+		/// the native call's arguments: a brightness exponent of 0.3 stop a step, a power of
 		/// 0.6 - 0.04 a compression step, a contrast adaptation of 0..1, colour temperature and
 		/// saturation of -100..100; white and black points are shares of the pixels already.
 		/// </summary>

@@ -580,7 +580,7 @@ namespace AldeFen.Processing.Batch
 			//jpeg quality
 			if (LdrSaveType == EImageFormatType.Jpeg && JpegQuality!=100)
 				sb.AppendFormat("{0} {1} ", "-j", JpegQuality);
-			// Only Tiff16Ldr selects TIFF. Every other LDR type is saved as JPEG.
+			// Only Tiff selects TIFF. Every other LDR type is saved as JPEG.
 			sb.AppendFormat("{0} {1} ", "-s", LdrSaveType==EImageFormatType.Tiff ? "tif" : "jpg");
 
 			// The output path is always quoted. An extra backslash is written before the closing
@@ -885,7 +885,7 @@ namespace AldeFen.Processing.Batch
 			}
 			catch (Exception x)
 			{
-				// Any other read failure ends reading for this set, and only an advanced log entry
+				// Any other read failure ends reading for this set, and only a debug log entry
 				// is made.
 				NotifyProgress("*** Error in read output: " + x.Message, ELoggingType.Debug);
 			}
