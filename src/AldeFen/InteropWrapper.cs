@@ -77,7 +77,7 @@ namespace AldeFen
 				// -4 from the in-memory reader makes the loader fall back to reading from disk
 				// into the same buffer. Only a failure of that second attempt, or any other
 				// negative code, is thrown.
-				if (result == -4)
+				if (result == (int) EReturnCode.OutOfMemory)
 					result = InteropPM.ReadRadianceFileFromDisk (fileName, pInfoHDR, pImage);
 				if (result < 0)
 					throw new CantOpenHdrException (result, CantOpenHdrException.ExceptionLocation.Decoding);
@@ -159,9 +159,9 @@ namespace AldeFen
 			byte[] imgBuf = new byte [wImage*hImage*4];
 
 			fixed (byte* imgBufPtr = & imgBuf [0])
-			fixed (float* pImage = & pixDim [0])
+			fixed (float* pixDimPtr = & pixDim [0])
 			{
-				retCode = InteropPM.FloatingPointTiff2Rgbe (fileName, wImage, hImage, pImage, imgBufPtr);
+				retCode = InteropPM.FloatingPointTiff2Rgbe (fileName, wImage, hImage, pixDimPtr, imgBufPtr);
 				if (retCode < 0)
 					throw new CantOpenHdrException (retCode, CantOpenHdrException.ExceptionLocation.Decoding);
 			}
@@ -235,7 +235,7 @@ namespace AldeFen
 
 					// -4 is mapped to OutOfMemoryException. Other negative codes become
 					// CantOpenHdrException.
-					if (retCode == -4)
+					if (retCode == (int) EReturnCode.OutOfMemory)
 						throw new System.OutOfMemoryException ();
 
 					if (retCode < 0)
@@ -310,7 +310,7 @@ namespace AldeFen
 							break;
 					}
 
-					if (retCode == -4)
+					if (retCode == (int) EReturnCode.OutOfMemory)
 						throw new System.OutOfMemoryException ();
 
 					if (retCode < 0)
@@ -345,7 +345,7 @@ namespace AldeFen
 												     infosPtr,
 												     imageBuffer);
 
-				if (retCode == -4)
+				if (retCode == (int) EReturnCode.OutOfMemory)
 					throw new System.OutOfMemoryException ();
 
 				if (retCode < 0)
@@ -360,7 +360,7 @@ namespace AldeFen
 											int[] infos)
 		{
 			// Uses conversion type 0 and output colour space 1.
-			return ReadRawFile (fileName, 0, 1, whiteBalance, infos);
+			return ReadRawFile (fileName, 0, (int) EColorProfile.AdobeRgb, whiteBalance, infos);
 		}
 		#endregion
 		
@@ -490,7 +490,7 @@ namespace AldeFen
 		{
 			// hdrBuff is the output; it is pinned and passed as the destination pointer.
 			// imagesBuffer is pinned by the overload being called.
-			fixed (byte* imagesBufferPointer = & hdrBuff [0])
+			fixed (byte* hdrBufferPointer = & hdrBuff [0])
 			{
 				return GenerateHdr (isBatch,
 									nbImages,
@@ -504,7 +504,7 @@ namespace AldeFen
 									deltaT,
 									imagesBuffer,
 									pixDim,
-									imagesBufferPointer);
+									hdrBufferPointer);
 			}
 		}
 
@@ -522,7 +522,7 @@ namespace AldeFen
 											  	float[] pixDim,
 											  	byte[] hdrBuff)
 		{
-			fixed (byte* imagesBufferPointer = & hdrBuff [0])
+			fixed (byte* hdrBufferPointer = & hdrBuff [0])
 			{
 				return GenerateHdr (isBatch,
 									nbImages,
@@ -536,7 +536,7 @@ namespace AldeFen
 									deltaT,
 									imagesBuffer,
 									pixDim,
-									imagesBufferPointer);
+									hdrBufferPointer);
 			}
 		}
 
@@ -557,7 +557,7 @@ namespace AldeFen
 			// because failures throw.
 			byte[] bufImage = new byte [width*height*4];
 
-			fixed (byte* imagesBufferPointer = & bufImage [0])
+			fixed (byte* hdrBufferPointer = & bufImage [0])
 			{
 				GenerateHdr (isBatch,
 						nbImages,
@@ -571,7 +571,7 @@ namespace AldeFen
 						deltaT,
 						imagesBuffer,
 						pixDim,
-						imagesBufferPointer);
+						hdrBufferPointer);
 			}
 
 			return bufImage;
@@ -1048,7 +1048,7 @@ namespace AldeFen
 												h,
 												isBatch ?  w*spp : rowStride,
 												spp,
-												(int) dataOffset,
+												dataOffset,
 												pImage);
 		}
 
@@ -1532,7 +1532,7 @@ namespace AldeFen
 												   EToneMappingMethod method)
 		{
 			// The native parser fills 18 floats.
-			float[] xmpParams = new float [18];
+			float[] xmpParams = new float [QuarevelConstants.XmpParamsLength];
 
 			fixed (float *xmpParamsPtr = &xmpParams[0])
 			{
@@ -1547,7 +1547,7 @@ namespace AldeFen
 		public static unsafe float[] GetXmpParams (string xmpFileName,
 												   EBlendingType method)
 		{
-			float[] xmpParams = new float [18];
+			float[] xmpParams = new float [QuarevelConstants.XmpParamsLength];
 
 			// Only the two tone-mapped average blend types read an XMP file. Every other type
 			// returns 18 zeros without touching the file.
@@ -1571,7 +1571,7 @@ namespace AldeFen
 
 		public static unsafe float[] GetDefaultXmpParams (int method, int docType)
 		{
-			float[] xmpParams = new float [18];
+			float[] xmpParams = new float [QuarevelConstants.XmpParamsLength];
 
 			fixed (float *xmpParamsPtr = &xmpParams[0])
 			{
@@ -1857,7 +1857,7 @@ namespace AldeFen
 				else
 				{
 					MemoryManager.FreeMem (pTemp);
-					if (result == -4)
+					if (result == (int) EReturnCode.OutOfMemory)
 						throw new OutOfMemoryHdrGenerationReduceCA ();
 
 					throw new ProcessException (result);
@@ -1907,7 +1907,7 @@ namespace AldeFen
 				else
 				{
 					MemoryManager.FreeMem (pTemp);
-					if (result == -4)
+					if (result == (int) EReturnCode.OutOfMemory)
 					throw new OutOfMemoryHdrGenerationReduceNoise ();
 
 					throw new ProcessException (result);

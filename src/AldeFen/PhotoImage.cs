@@ -595,8 +595,7 @@ namespace AldeFen
 		{
 			get
 			{
-				byte[] image = this.ImageBuffer;
-				return((int) InteropWrapper.GetImageMedian(1, w, h, RowStride, spp, bps, image)[0]);
+				return(InteropWrapper.GetImageMedian(1, w, h, RowStride, spp, bps, this.ImageBuffer)[0]);
 			}
 		}
 
@@ -970,12 +969,12 @@ namespace AldeFen
 			else
 			{
 				// the buffer size is not known in advance -- allocate extra
-				int index = info.Width * info.Height * 4 * 2;
-				ret = new byte[index];
-				fixed (byte *dummy = &ret[0])
+				int bufLen = info.Width * info.Height * 4 * 2;
+				ret = new byte[bufLen];
+				fixed (byte *retPtr = &ret[0])
 				{
 					InteropWrapper.RawConvert(FileName, conversionType, 
-						outColorSpace, colorTemperature, info.InfoBuffer, 0, false, dummy);
+						outColorSpace, colorTemperature, info.InfoBuffer, 0, false, retPtr);
 				}
 				
 			}
@@ -1117,9 +1116,7 @@ namespace AldeFen
 			{
 				// Native failures surface as SystemException and are rethrown with the
 				// raw-conversion cause attached.
-				CantOpenImageException ex2 = 
-					new CantOpenImageException(CantOpenImageException.ELoadingImageError.RawConversionFailed, ex);
-				throw ex2;
+				throw new CantOpenImageException(CantOpenImageException.ELoadingImageError.RawConversionFailed, ex);
 			}
 		}
 
@@ -1146,7 +1143,7 @@ namespace AldeFen
 
 		private	int[] GetSaveInfoBuffer()
 		{
-			int[] buf = new int[41];
+			int[] buf = new int[QuarevelConstants.ImageInfoLength];
 			
 			buf[0] = w;
 			buf[1] = h;
@@ -1180,8 +1177,7 @@ namespace AldeFen
 			if (ToneMappingSettings != null)
 				return(ToneMappingSettings);
 			
-			float[] ret = new float[19];
-			return(ret);
+			return(new float[19]);
 		}
 
 		public void From16To8()
@@ -1273,7 +1269,7 @@ namespace AldeFen
 				GpsBuffer, 
 				IptcLen, 
 				IptcBuffer, 
-				(int) tmparams[18], 
+				(int) tmparams[QuarevelConstants.XmpParamsLength], 
 				tmparams, 
 				photoFileName) > 0;
 			MiscUtils.TraceMsg("After Buf2Tif");
@@ -1312,7 +1308,7 @@ namespace AldeFen
 
 			// Exif Buffer can not be null.
 			if (exifBuf == null)
-				exifBuf = new int[42];
+				exifBuf = new int[QuarevelConstants.ExifLength];
 
 			// Rgbw Coords can not be null
 			if (rgbwCoords == null)
@@ -1472,7 +1468,7 @@ namespace AldeFen
 		private unsafe bool TifIsRaw(string fileName)
 		{
 			
-				int[] info = new int[41];
+				int[] info = new int[QuarevelConstants.ImageInfoLength];
 				float[] rgbwCoords = null;
 				fixed (int* infoptr = &info[0])
 				{
@@ -1713,7 +1709,7 @@ namespace AldeFen
 
 					fixed(int *rrbptr = &rrb[0])
 					{
-						InteropPM.ReadRawFile(FileName, 2, 0, temperature, 
+						InteropPM.ReadRawFile(FileName, (int) EDemosaicingQuality.VeryLow, (int) EColorProfile.sRgb, temperature, 
 							rrbptr, previewData.Scan0);
 					}
 				}
@@ -1762,11 +1758,11 @@ namespace AldeFen
 			// Slots 16 and 17 of the EXIF buffer hold the embedded thumbnail's file offset and
 			// byte size. A buffer of 17 entries or fewer has no thumbnail data.
 			if (this.info != null && this.info.ExifBuffer != null && 
-				this.info.ExifBuffer.Length > 16 
-				&& this.info.ExifBuffer.Length > 17)
+				this.info.ExifBuffer.Length > QuarevelConstants.IndexExifThumbOffset 
+				&& this.info.ExifBuffer.Length > QuarevelConstants.IndexExifThumbLength)
 			{
-				int thumbOffset			= this.info.ExifBuffer[16];
-				int thumbSize			= this.info.ExifBuffer[17];
+				int thumbOffset			= this.info.ExifBuffer[QuarevelConstants.IndexExifThumbOffset];
+				int thumbSize			= this.info.ExifBuffer[QuarevelConstants.IndexExifThumbLength];
 				// Sizes of 32 bytes or less, or 3,000,000 bytes or more, are skipped, so a bad
 				// size in the tag never drives the allocation below.
 				if (thumbOffset						 > 0  && 
@@ -1943,9 +1939,9 @@ namespace AldeFen
 				// Three bytes are read as B, G, R, the order of an 8-bit buffer, so this suits
 				// three-channel 8-bit images. Out-of-range x or y give black.
 				int index = y * RowStride + x * SamplesPerPixel;
-				return(Color.FromArgb((int)ImageBuffer[index + 2], 
-									  (int)ImageBuffer[index + 1], 
-								      (int)ImageBuffer[index]));
+				return(Color.FromArgb(ImageBuffer[index + 2], 
+									  ImageBuffer[index + 1], 
+								      ImageBuffer[index]));
 			}
 
 			return(Color.Black);

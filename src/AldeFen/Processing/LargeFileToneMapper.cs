@@ -84,10 +84,9 @@ namespace AldeFen.Processing
 					ProcessException pex = ex as ProcessException;
 					// A return code of -4 is rethrown as an out-of-memory error with the localized
 					// message, keeping the original as the inner exception.
-					if ((int)pex.ReturnCode == -4)
+					if (pex.ReturnCode == EReturnCode.OutOfMemory)
 					{	// Get the localized error message
-						OutOfMemoryException newException = new OutOfMemoryException(LocalText.TextMsgOutOfMemCombine, pex);
-						throw newException;		// Throw a better error string
+						throw new OutOfMemoryException(LocalText.TextMsgOutOfMemCombine, pex);		// Throw a better error string
 					}
 				}
 				throw;      // error will be captured by GUI

@@ -437,11 +437,11 @@ namespace AldeFen.Processing.Batch
 						sb.AppendFormat("{0} ", "-mh");
 					// Only positive temperatures or the value -1 are passed on. Zero and other
 					// negative values leave white balance unset.
-					if (HdrGenerationSettings.ColorTemperature>0 || HdrGenerationSettings.ColorTemperature == -1)
+					if (HdrGenerationSettings.ColorTemperature>0 || HdrGenerationSettings.ColorTemperature == (int)EWhiteBalance.Auto)
 						sb.AppendFormat("{0} {1} ", "-wb", HdrGenerationSettings.ColorTemperature);
 					// An output color space of 1 is left off the command line, and any other value
 					// is sent explicitly.
-					if (HdrGenerationSettings.OutputColorSpace != 1)
+					if (HdrGenerationSettings.OutputColorSpace != (int)EColorProfile.AdobeRgb)
 						sb.AppendFormat("{0} {1} ", "-co", HdrGenerationSettings.OutputColorSpace);
 				}
 			}
@@ -580,7 +580,7 @@ namespace AldeFen.Processing.Batch
 			//jpeg quality
 			if (LdrSaveType == EImageFormatType.Jpeg && JpegQuality!=100)
 				sb.AppendFormat("{0} {1} ", "-j", JpegQuality);
-			// Only Tiff16Ldr selects TIFF. Every other LDR type is saved as JPEG.
+			// Only Tiff selects TIFF. Every other LDR type is saved as JPEG.
 			sb.AppendFormat("{0} {1} ", "-s", LdrSaveType==EImageFormatType.Tiff ? "tif" : "jpg");
 
 			// The output path is always quoted. An extra backslash is written before the closing
@@ -885,7 +885,7 @@ namespace AldeFen.Processing.Batch
 			}
 			catch (Exception x)
 			{
-				// Any other read failure ends reading for this set, and only an advanced log entry
+				// Any other read failure ends reading for this set, and only a debug log entry
 				// is made.
 				NotifyProgress("*** Error in read output: " + x.Message, ELoggingType.Debug);
 			}
@@ -933,7 +933,7 @@ namespace AldeFen.Processing.Batch
 				// The out-of-memory hint depends on context. Without HDR generation, or when
 				// already in strip mode, only the plain message is shown. Otherwise the hint to
 				// use strip mode differs by whether the inputs are already TIFF.
-				case -4: if (!GenerateHdr)  msg = LocalText.TextMsgOutOfMemoryBatch;
+				case (int)EReturnCode.OutOfMemory: if (!GenerateHdr)  msg = LocalText.TextMsgOutOfMemoryBatch;
 						else if (HdrGenerationSettings != null && HdrGenerationSettings.StripByStrip)
 							     msg = LocalText.TextMsgOutOfMemoryBatch; 
 						else if(CurrentFilesAreTIFF) 
@@ -1011,7 +1011,7 @@ namespace AldeFen.Processing.Batch
 				//by user), we must take care of closing the handle through calling Dispose().
 				//closing the handle should be done also after a blind kill of thread
 				//use of Component.Dispose() : http://msdn2.microsoft.com/en-us/library/system.diagnostics.process.aspx
-				((System.Diagnostics.Process)procQuarevelCL).Dispose();
+				procQuarevelCL.Dispose();
 
 				//kinda policing way to check if the process has finished or not
 				int generation = System.GC.GetGeneration(procQuarevelCL);
