@@ -1269,7 +1269,7 @@ namespace AldeFen
 				GpsBuffer, 
 				IptcLen, 
 				IptcBuffer, 
-				(int) tmparams[QuarevelConstants.XmpParamsLength], 
+				(int) tmparams[18], 
 				tmparams, 
 				photoFileName) > 0;
 			MiscUtils.TraceMsg("After Buf2Tif");
